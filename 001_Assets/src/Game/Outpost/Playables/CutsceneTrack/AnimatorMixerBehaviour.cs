@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Playables;
+
+namespace Outpost
+{
+	public class AnimatorMixerBehaviour
+    {
+    }
+}

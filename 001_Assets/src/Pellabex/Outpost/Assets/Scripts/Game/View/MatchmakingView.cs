@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Pellabex.Outpost.Game.View
+{
+  public class MatchmakingView : MonoBehaviour {
+    
+  }
+}

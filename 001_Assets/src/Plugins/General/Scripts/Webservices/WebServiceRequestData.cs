@@ -1,0 +1,9 @@
+using System;
+
+namespace Pellabex.Senso.Model.Net
+{
+	[Serializable]
+	public class WebServiceRequestData
+	{
+	}
+}

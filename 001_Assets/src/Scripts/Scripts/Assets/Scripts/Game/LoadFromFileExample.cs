@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Pellabex {
+	public class LoadFromFileExample {
+	}
+}

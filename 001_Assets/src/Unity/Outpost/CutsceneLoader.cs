@@ -1,0 +1,14 @@
+using Pellabex.Senso.Reflection;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+
+namespace Outpost
+{
+	public class CutsceneLoader
+	{
+		public CutsceneLoader()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Verso.Core
+{
+	internal class ConnectedEventArgs
+	{
+		public ConnectedEventArgs()
+		{
+		}
+	}
+}

@@ -1,0 +1,293 @@
+using System;
+using System.Threading;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Verso.Protocols.AMF3
+{
+	public class AMF3Decoder
+	{
+		private Queue<byte[]> incomingData;
+		private List<String> stringlist;
+		private List<object> objectlist;
+		
+		private int dataIndex;
+		
+		private object sync = new object();
+		
+		private byte[] currentData = null;
+
+		public AMF3Decoder()
+		{
+			incomingData = new Queue<byte[]>();
+		}
+	
+		private byte ReadByte()
+		{			
+			if (currentData == null)
+			{
+				bool dataAvailable = false;
+				while (dataAvailable == false)
+				{
+					lock (sync)
+					{
+						dataAvailable = incomingData.Count > 0;
+					}
+					Thread.Sleep(1);
+				}
+				
+				lock (sync)
+				{
+					currentData = incomingData.Dequeue();
+				}
+				dataIndex = 0;
+			}
+			
+			byte b = currentData[dataIndex++];
+			
+			if (dataIndex == currentData.Length)
+				currentData = null;
+			
+			return b;
+		}
+
+		public void AddData(byte[] data)
+		{
+			lock (sync)
+			{
+				incomingData.Enqueue(data);
+			}
+		}
+		
+		public object Decode()
+		{
+			stringlist = new List<String>();
+			objectlist = new List<object>();
+			object obj = ReadData();
+			
+			return obj;
+		}
+		
+		private object ReadData()
+		{
+			object data = null;
+			
+			byte type = this.ReadByte();
+			switch (type)
+			{
+				case 0: //Undefined
+					data = null;
+					break;
+				case 1: //Null
+					data = null;
+					break;
+				case 2: //Boolean false
+					data = false;
+					break;
+				case 3: //Boolean true
+					data = true;
+					break;
+				case 4: //Integer
+					data = ReadInt();
+					break;
+				case 5: //Double
+					data = this.ReadFloat();
+					break;
+				case 6: //String
+					data = ReadString();
+					break;
+				case 8: //Date
+					data = ReadDate();
+					break;
+				case 9: //Array
+					data = ReadArray();
+					break;
+				case 10: //Object
+					data = ReadObject();
+					break;
+				case 11: //XML string
+					data = ReadXMLString();
+					break;
+			}
+
+			return data;
+		}
+		
+		private int ReadInt()
+		{
+			UInt32 d = 0;
+			
+			UInt32 b;
+			UInt32 i;
+			UInt32 bc = 0;
+			
+			do 
+			{
+				b = this.ReadByte();
+				i = b & 128;
+				b = b & 127;
+				d = (d * 128) + b;
+				bc++;
+						
+			} while (i == 128 && bc < 3);
+			
+			if (i == 128) d = (d * 256) + this.ReadByte();
+
+			if (bc == 3 && (d & 0x10000000) != 0)
+     	        d |= 0xE0000000;
+
+			int n = (int) d;
+			return n;
+		}
+		
+	    private double ReadFloat()
+        {
+            Int64 bits = 0;
+            for (int i = 0; i < 8; ++i)
+                bits = (bits * 256) + this.ReadByte();
+
+            double value = BitConverter.Int64BitsToDouble(bits);
+            return value;
+        }
+
+        private string ReadString()
+        {
+			int i;
+        	
+        	int sref = this.ReadInt();
+			int Q = sref & 1;
+            int P = sref / 2;
+
+            string str;
+
+			if (Q == 1)
+			{     
+				str = "";  
+  				   for (i=0; i<P; i++) str += Convert.ToChar(this.ReadByte());
+ 				   if (str != "") this.stringlist.Add(str);
+			} 
+			else
+			{
+				str = this.stringlist[P];
+			}
+	        return str;
+        }
+        
+        
+        private DateTime ReadDate()
+        {
+        	
+        	int bref = this.ReadByte();
+
+        	bool Q;
+			if ((bref & 1)==1) Q = true; else Q = false;
+            
+			if (Q) 
+			{
+				DateTime zeroUnixTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+				double time = this.ReadFloat();
+				
+				DateTime date = zeroUnixTime.AddMilliseconds(time);
+				this.objectlist.Add(date);
+				
+				return date;
+			}
+			else return (DateTime) this.objectlist[bref / 2];                   
+        	
+        }
+ 
+        private List<object> ReadArray()
+		{
+			List<object> array = new List<object>();
+
+			int i,P;
+			
+			int aref = this.ReadInt();
+            P = aref / 2;
+            int Q = aref & 1;
+			this.ReadByte();
+
+			bool b;
+			if (Q==1) b = true; else b = false;
+			
+			if (b) 
+			{
+  				   for (i=0; i<P; i++) 
+   				   {
+   				       object asd = this.ReadData();
+   				       array.Add(asd);
+    				   }
+                   this.objectlist.Add(array);
+				   return array;
+			}
+			else 
+			{
+				return (List<object>)this.objectlist[aref/2];
+			}
+
+		}
+
+		   
+        private Dictionary<string, object> ReadObject()
+        {
+        	Dictionary<string, object> obj = new Dictionary<string,object>();
+        	
+        	
+			int P;
+			
+			int oref = this.ReadInt();
+			
+			bool b1;
+			if ((oref & 1)==1) b1 = true; else b1 = false;
+		    if (b1) 
+			{       
+				P = oref >> 1;
+				
+				bool b2;
+				if ((P & 1)==1) b2 = true; else b2 = false;
+				string className;
+  				if (b2) 
+				{
+					className = this.ReadString();
+					if (className != "") this.stringlist.Add(className);
+				}
+				else 
+				{
+					className = (string)this.stringlist[P/2];
+				}               
+
+				string tref;
+				while ((tref = this.ReadString()) != null && tref.Length > 0)
+ 				{
+					obj.Add(tref, this.ReadData());					
+ 				}
+					
+				this.objectlist.Add(obj);
+ 				return obj;
+			}
+			else 
+			{
+				return (Dictionary<string,object>)this.objectlist[oref/2];
+			}			
+        	
+        }
+        
+		private string ReadXMLString()
+		{
+			
+			int sref;
+			bool b;
+ 			sref = this.ReadInt();
+			if ((sref & 1)==1) b = true; else b = false;
+			if (b) 
+			{
+				string nullXML = null;
+				return nullXML;
+			}
+			else
+			{
+				return (string)this.stringlist[sref/2];
+			}
+		}        
+	}
+}

@@ -1,0 +1,7 @@
+namespace Verso
+{
+    interface ITaskProcessor
+    {
+        void PerformTask(Task task);
+    }
+}
