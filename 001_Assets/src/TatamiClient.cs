@@ -1,4 +1,3 @@
-using BestHTTP.SocketIO;
 using BestHTTP.WebSocket;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Net;
@@ -14,7 +13,6 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Timers;
-using UnityAsyncAwaitUtil;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Timer = System.Threading.Timer;

@@ -13,14 +13,11 @@ using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Input;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.Network;
 using Pellabex.Parzival.Notifications;
 using Pellabex.Parzival.Scenes;
-using Pellabex.Parzival.Tween;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
 using Pellabex.Parzival.UnityObject;
-using Pellabex.Parzival.Video;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using SceneManager = Pellabex.Parzival.Scenes.SceneManager;
@@ -79,7 +76,7 @@ namespace Pellabex.Outpost
 			Screen.autorotateToPortraitUpsideDown = false;
 
 			// Set App to use a higher background loading priority to improve Splash Scene load
-			Application.backgroundLoadingPriority = ThreadPriority.High;
+			Application.backgroundLoadingPriority = UnityEngine.ThreadPriority.High;
 
 			// Store synchronization context
 			SynchronizationContext = SynchronizationContext.Current;

@@ -4,10 +4,8 @@ using System.Text;
 using System.Threading.Tasks;
 using Firebase;
 using Firebase.Analytics;
-using Pellabex.Parzival.Debugging;
 using UnityEngine;
 using UnityEngine.Analytics;
-using UnityEngine.Analytics.Experimental;
 using UnityEngine.Assertions;
 using Debug = UnityEngine.Debug;
 

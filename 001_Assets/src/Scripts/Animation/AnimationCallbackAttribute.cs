@@ -21,7 +21,7 @@ namespace Pellabex.Parzival.Animation
                 return false;
             }
 
-            var overrides = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AnimationClip, AnimationClip>>(overrideController.overridesCount);
+            var overrides = new global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<AnimationClip, AnimationClip>>(overrideController.overridesCount);
             overrideController.GetOverrides(overrides);
 
             for (var i = 0; i < overrides.Count; i++)

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Lidgren.Network;
-using Pellabex.Senso.Network;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model.Config;
-using Pellabex.Senso.Network.MessageHandler;
 using Pellabex.Senso.Physics;
 using Pellabex.Senso.Utils;
 
@@ -17,6 +15,9 @@ namespace Pellabex.Senso.Model
     /// </summary>
     public class Mercenary : Entity
     {
+        // Team index of a mercenary that is in no team
+        public const byte NO_TEAM = 255;
+
         public bool Ready;
         public string Name;
         public float CurrentLinearSpeed;
@@ -326,7 +327,7 @@ namespace Pellabex.Senso.Model
             }
 
             Weapon newWeapon = (fromReserve && ReserveWeapon != null) ? ReserveWeapon : new Weapon(game, weaponId == 0 ? GetNewId() : weaponId, cmWeapon, this, special);
-            newWeapon.Spawn(cmWeapon.ColliderRadius, cmWeapon.ColliderHeight);
+            newWeapon.Spawn(cmWeapon.ColliderRadius, cmWeapon.ColliderHeight, Collider.Position, new Point(), Angle, 0f, 0f);
 
             if (special)
             {
@@ -445,7 +446,7 @@ namespace Pellabex.Senso.Model
 
                     Item item = new Item(game, GetNewId(), cmItem, itemAmmo);
                     item.InteractionCooldown = game.ServerUpdateFrequency * 2;
-                    game.Shared_SpawnEntity(item, 0.4f, 0.5f, lastPosition, new Point(-inverseVelocity.X, 0.25f, -inverseVelocity.Z));
+                    game.Shared_SpawnEntity(item, 0.4f, 0.5f, lastPosition, new Point(-inverseVelocity.X, 0.25f, -inverseVelocity.Z), 0f, 0f);
 
                     if (ItemDropped != null) ItemDropped(this, item);
                 }
@@ -520,7 +521,7 @@ namespace Pellabex.Senso.Model
 
                 Point lastPosition = new Point { X = this.Collider.Position.X, Y = (!isInside) ? 0.15f : 0, Z = this.Collider.Position.Z };
                 Point inverseVelocity = new Point { X = (float)System.Math.Sin(angle) * radius, Y = (!isInside) ? 0.25f : 0, Z = (float)System.Math.Cos(angle) * radius };
-                game.Shared_SpawnEntity(item, 0.4f, 0.5f, lastPosition, inverseVelocity);
+                game.Shared_SpawnEntity(item, 0.4f, 0.5f, lastPosition, inverseVelocity, 0f, 0f);
 
                 Items.Remove(item.Id);
 
@@ -999,7 +1000,7 @@ namespace Pellabex.Senso.Model
                     // Generate a flare weapon for each flare fired, so bug state won't break
                     var flareWeapon = game.ConfigModel.GetWeaponById("flare_launcher");
                     ThirdWeapon = new Weapon(game, GetNewId(), flareWeapon, this, false);
-                    ThirdWeapon.Spawn(flareWeapon.ColliderRadius, flareWeapon.ColliderHeight, Collider.Position);
+                    ThirdWeapon.Spawn(flareWeapon.ColliderRadius, flareWeapon.ColliderHeight, Collider.Position, new Point(), Angle, 0f, 0f);
                     ThirdWeapon.StartFiring(direction.Angle(), range);
                     revealedCounter = (int)(CmClass.FireRevealTime * game.ServerUpdateFrequency);
                 }

@@ -18,8 +18,8 @@ namespace Pellabex.Parzival.Audio
 		[SerializeField] private AudioSource twoDReferenceSource;
 		[SerializeField] private AudioSource threeDReferenceSource;
 
-		private readonly System.Collections.Generic.Dictionary<string, AudioMixerGroup> groupNameToInstance =
-			new System.Collections.Generic.Dictionary<string, AudioMixerGroup>();
+		private readonly global::System.Collections.Generic.Dictionary<string, AudioMixerGroup> groupNameToInstance =
+			new global::System.Collections.Generic.Dictionary<string, AudioMixerGroup>();
 
 		public float MasterPitch
 		{

@@ -10,7 +10,7 @@ namespace Pellabex.Parzival.Audio
 		/// Negative values are possible
 		/// </summary>
 		public static float SemitonesToPitch(int semitones){
-			return (float)Math.Pow (1.05946, semitones);
+			return (float)global::System.Math.Pow (1.05946, semitones);
 		}
 
 		/// <summary>

@@ -18,6 +18,7 @@ namespace Verso.Protocols.AMF3
 			decoder = new AMF3Decoder();
 			
 			Thread thread = new Thread(new ThreadStart(DecodingThread));
+			thread.IsBackground = true;
 			thread.Start();
 		}
 

@@ -162,8 +162,9 @@ namespace Verso.Protocols.AMF3
 
 			if (Q == 1)
 			{     
-				str = "";  
-  				   for (i=0; i<P; i++) str += Convert.ToChar(this.ReadByte());
+				byte[] bytes = new byte[P];
+  				   for (i=0; i<P; i++) bytes[i] = this.ReadByte();
+				str = System.Text.Encoding.UTF8.GetString(bytes);
  				   if (str != "") this.stringlist.Add(str);
 			} 
 			else
@@ -177,7 +178,7 @@ namespace Verso.Protocols.AMF3
         private DateTime ReadDate()
         {
         	
-        	int bref = this.ReadByte();
+        	int bref = this.ReadInt();
 
         	bool Q;
 			if ((bref & 1)==1) Q = true; else Q = false;

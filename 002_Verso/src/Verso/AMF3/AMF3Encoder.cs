@@ -39,12 +39,12 @@ namespace Verso.Protocols.AMF3
 				else
 					WriteByte(3); //Boolean true
 			}
-			else if (data is int)
+			else if (data is int && (int)data >= -0x10000000 && (int)data <= 0xFFFFFFF)
 			{
 				WriteByte(4); //Integer
 				WriteInt((int)data);
 			}
-			else if (data is uint)
+			else if (data is uint && (uint)data <= 0xFFFFFFF)
 			{
 				WriteByte(4); //Integer
 				WriteInt((int)(uint)data);
@@ -54,7 +54,7 @@ namespace Verso.Protocols.AMF3
 				WriteByte(5); //Double
 				WriteFloat((double)data);
 			}
-			else if (data is float)
+			else if (data is float || data is int || data is uint) //ints beyond 29 bits go as double
 			{
 				WriteByte(5); //Double
 				WriteFloat(Convert.ToDouble(data));
@@ -125,10 +125,11 @@ namespace Verso.Protocols.AMF3
 		private void WriteString(string data)
 		{
 			int i;
-			int len = data.Length;
+			byte[] bytes = Encoding.UTF8.GetBytes(data);
+			int len = bytes.Length;
 			this.WriteInt(len*2 +1);
 			
-			for (i=0; i<len; i++) this.WriteByte((byte)data[i]);
+			for (i=0; i<len; i++) this.WriteByte(bytes[i]);
 		}
 
 		private void WriteDate(DateTime data)

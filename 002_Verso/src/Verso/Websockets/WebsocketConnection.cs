@@ -19,6 +19,8 @@ namespace Verso.Protocols.Websockets
 		private string secWebSocketProtocol="";
 
 		private bool receivingRequest = false;
+
+		private bool upgradeAccepted = false;
 		
 		private bool binaryMode = false;
 		
@@ -147,8 +149,19 @@ namespace Verso.Protocols.Websockets
 		
 		internal void OnStringReceived_client(string str)
 		{
+			if (str.StartsWith("Sec-WebSocket-Accept: ", StringComparison.OrdinalIgnoreCase))
+				upgradeAccepted = str.Split(new char[]{' '})[1] == Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(this.config.websocketKey + this.guid)));
 			if (str.Length == 0)
-				SwitchToBinary();
+			{
+				if (upgradeAccepted)
+					SwitchToBinary();
+				else
+				{
+					if (this.OnError!=null)
+						OnError(this,"Upgrade refused: no valid Sec-WebSocket-Accept in the reply");
+					this.connection.Close();
+				}
+			}
 		}
 
 		//Once we sent the upgrade request,

@@ -275,6 +275,9 @@ namespace Pellabex.Senso.Model.Config
                 var cmEffect = AppliedLevelModifierEffectMap[modifiedEffectKey];
                 cmEffect.ApplyLevelModifierReferences(this, mercenaryLevel);
             }
+
+            // Loot rolls draw from this model
+            Pellabex.Senso.Utils.ItemUtils.Init(this);
         }
 
         private static object GetLevelModifierValue(CMLevelModifier levelModifier, uint mercenaryLevel)

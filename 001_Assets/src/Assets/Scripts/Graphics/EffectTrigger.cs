@@ -22,7 +22,7 @@ namespace Pellabex.Parzival.Graphics
 
         private void Update()
         {
-            time += Time.deltaTime;
+            time += UnityEngine.Time.deltaTime;
         }
 
         private void OnGUI()

@@ -65,7 +65,7 @@ namespace Pellabex.Parzival.Graphics
 
         private void FixedUpdate()
         {
-            time += Time.deltaTime;
+            time += UnityEngine.Time.deltaTime;
 
             if (state == State.Animating)
             {

@@ -1,12 +1,9 @@
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View;
-using Pellabex.Outpost.Game.View.Component;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Event;
-using Pellabex.Parzival.Utility;
-using Pellabex.Senso.Logging;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Utils;
@@ -32,7 +29,7 @@ namespace Pellabex.Outpost.Game.Message
             int id = binaryReader.ReadInt32();
             float explodeDownForce = binaryReader.ReadSingle();
             string crateId = binaryReader.ReadString();
-            CmCrate cmCrate = game.ConfigModel.GetCrateById(crateId);
+            Senso.Model.Config.CMCrate cmCrate = game.ConfigModel.GetCrateById(crateId);
             Crate crate = new Crate(id, game, cmCrate, (int)explodeDownForce, 0);
 
             gameController.ProcessEntityInfo(binaryReader, crate);

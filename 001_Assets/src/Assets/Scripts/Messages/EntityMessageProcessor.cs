@@ -2,7 +2,6 @@ using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Model.Config.Enum;
 using Pellabex.Outpost.Utils;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Utils;

@@ -1,14 +1,9 @@
-using BestHTTP.SignalR;
-using Pellabex.Outpost.Android.Notification;
-using Pellabex.Outpost.Inbox;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Net;
-using Pellabex.Outpost.Model.Wallet;
 using Pellabex.Outpost.Rewards;
 using Pellabex.Parzival.Event;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Bushido;
-using Pellabex.Senso.Model.Equipment;
 using Pellabex.Senso.Model.Net;
 using System;
 using System.Collections.Generic;

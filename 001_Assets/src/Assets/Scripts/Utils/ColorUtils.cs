@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace Pellabex.Utils
 {
-    public class ColorUtils
+    public static class ColorUtils
     {
         public static Color FromArray(float[] input, float defaultAlpha = 1)
         {
@@ -24,7 +24,7 @@ namespace Pellabex.Utils
             return color;
         }
 
-        public static void SetImageTransparency(Image targetImage, float transparency)
+        public static void SetImageTransparency(this Image targetImage, float transparency)
         {
             if (targetImage == null)
             {
@@ -36,7 +36,7 @@ namespace Pellabex.Utils
             targetImage.color = imageColor;
         }
 
-        public static Color HexToColor(string hex)
+        public static Color HexToColor(this string hex)
         {
             hex = hex.Replace ("0x", string.Empty);
             hex = hex.Replace ("#", string.Empty);
@@ -57,7 +57,7 @@ namespace Pellabex.Utils
         /// Converts a color into a nearest 6-digit hexdecimal representation
         /// NOTE: This does ignore the alpha, to keep it minimal.
         /// </summary>
-        public static string ToRGBAHex(Color c)
+        public static string ToRGBAHex(this Color c)
         {
             return string.Format("{0:X2}{1:X2}{2:X2}", ToByte(c.r), ToByte(c.g), ToByte(c.b));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Pellabex.Outpost.Graphics;
 using Pellabex.Parzival.Coroutines;
-using Pellabex.Parzival.Interpolation;
 using Pellabex.Parzival.Vfx;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;

@@ -1,14 +1,7 @@
-using DG.Tweening;
-using Pellabex.Outpost.Event;
 using Pellabex.Outpost.Game;
-using Pellabex.Outpost.Game.Grid;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Model.Config.Types;
 using Pellabex.Outpost.Model.Persistence;
-using Pellabex.Outpost.Resource.Prefab;
-using Pellabex.Parzival.Action.Tween;
-using Pellabex.Parzival.Sound;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;

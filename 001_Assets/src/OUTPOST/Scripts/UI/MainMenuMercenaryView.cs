@@ -1,4 +1,3 @@
-using Pellabex.Outpost.Model.Config.Types;
 using Pellabex.Parzival.Graphics;
 using Pellabex.Parzival.UnityObject;
 using JetBrains.Annotations;
@@ -81,7 +80,7 @@ namespace Pellabex.Outpost.UI.View
             }
             Canvas.ForceUpdateCanvases();
             var rect = mercenaryImage.rectTransform.rect;
-            renderTextureRenderer = RenderTextureRenderer.CreateMercenaryRenderer(AppUser.Instance.SelectedMercenary.CmClass, mercenaryImage, Mathf.CeilToInt(rect.width), Mathf.CeilToInt(rect.height), 150f);
+            renderTextureRenderer = RenderTextureRenderer.CreateMercenaryRenderer(AppUser.Instance.SelectedMercenary.CmClass, mercenaryImage, Mathf.CeilToInt(rect.width), Mathf.CeilToInt(rect.height), 150f, true);
             mercenaryImage.enabled = true;
         }
 

@@ -1,13 +1,10 @@
 using Pellabex.Outpost.Model;
-using Pellabex.Outpost.Model.Config.Types;
 using Pellabex.Outpost.Model.Persistence;
-using Pellabex.Outpost.Resource.Prefab;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Security.FakeTimer;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

@@ -50,7 +50,7 @@ namespace Pellabex.Parzival.Net
 
         #endregion
 
-        private static readonly Dictionary<string, System.Uri> endpointUriMap = new Dictionary<string, System.Uri>();
+        private static readonly Dictionary<string, global::System.Uri> endpointUriMap = new Dictionary<string, global::System.Uri>();
 
         public static WebServiceManager Shared { get; private set; }
 
@@ -172,7 +172,7 @@ namespace Pellabex.Parzival.Net
 
             HTTPRequest request = CreateRequest(HTTPMethods.Post, route, completeCallback, errorCallback, priority, extraData);
 
-            request.RawData = System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(data));
+            request.RawData = global::System.Text.Encoding.UTF8.GetBytes(JsonUtility.ToJson(data));
 
             request.Send();
 
@@ -181,7 +181,7 @@ namespace Pellabex.Parzival.Net
 
         private HTTPRequest CreateRequest(HTTPMethods method, string route, RequestCompleteCallback completeCallback = null, RequestErrorCallback errorCallback = null, int priority = -1, object extraData = null)
         {
-            System.Uri endpointUri = GetEndpointUri(route);
+            global::System.Uri endpointUri = GetEndpointUri(route);
 
             HTTPRequest request = new HTTPRequest(endpointUri, method, IsKeepAlive, DisableCache, RequestOnFinished);
             ApplyHeaders(request);
@@ -275,7 +275,7 @@ namespace Pellabex.Parzival.Net
             }
         }
 
-        private System.Uri GetEndpointUri(string route)
+        private global::System.Uri GetEndpointUri(string route)
         {
             string uriString = string.Format("{0}/{1}", BaseUri, route);
 
@@ -284,7 +284,7 @@ namespace Pellabex.Parzival.Net
                 return endpointUriMap[uriString];
             }
 
-            System.Uri uri = new System.Uri(uriString);
+            global::System.Uri uri = new global::System.Uri(uriString);
             endpointUriMap.Add(uriString, uri);
 
             return uri;

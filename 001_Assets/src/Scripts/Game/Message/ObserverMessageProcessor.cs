@@ -2,7 +2,6 @@ using System.IO;
 using UnityEngine;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
-using Pellabex.Outpost.Game.View.UI.Game;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;

@@ -87,7 +87,7 @@ namespace Pellabex.Outpost.Game.Message
             var health = binaryReader.ReadSingle();
 
             var cmWeapon = ConfigManager.ConfigModel.GetWeaponById(cmId, cmVariantId);
-            var weapon = new Weapon(game, weaponId, cmWeapon, game.GetMercenary(mercenaryId));
+            var weapon = new Weapon(game, weaponId, cmWeapon, game.GetMercenary(mercenaryId), false);
             weapon.Health = health;
 
             gameController.ProcessEntityInfo(binaryReader, weapon);

@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using Pellabex.Outpost.Datatables;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View;
-using Pellabex.Outpost.Game.View.Trail;
 using Pellabex.Outpost.Graphics;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Animation;
 using Pellabex.Parzival.Assets;
-using Pellabex.Parzival.Coroutine;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Senso.Model.Config;
 using TMPro;
@@ -306,7 +303,7 @@ namespace Pellabex.Parzival.Graphics
                                                                     int width,
                                                                     int height,
                                                                     float rotation,
-                                                                    bool withPlinth)
+                                                                    bool withPlinth = true)
         {
             var settings = new RenderViewSettings(width, height, targetImage)
             {

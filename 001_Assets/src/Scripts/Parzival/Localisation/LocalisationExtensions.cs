@@ -20,6 +20,21 @@ namespace Pellabex.Parzival.Localisation
             LocalisationManager.ApplyLocale(text, new Locale(localeId, args));     
         }
 
+        public static void ApplyLocaleId(this TMP_Text text, string localeId)
+        {
+            LocalisationManager.ApplyLocaleId(text, localeId);
+        }
+
+        public static void ApplyFormattedLocaleId(this TMP_Text text, string localeId, params object[] args)
+        {
+            LocalisationManager.ApplyFormattedLocaleId(text, localeId, args);
+        }
+
+        public static void ApplyLiteral(this TMP_Text text, string textBody)
+        {
+            LocalisationManager.ApplyLiteral(text, textBody);
+        }
+
         public static Locale ToLocale(this string str)
         {
             return new Locale(str, Array.Empty<object>());

@@ -1,4 +1,3 @@
-using Pellabex.Parzival.Misc;
 using Pellabex.Senso.Model;
 using UnityEngine;
 

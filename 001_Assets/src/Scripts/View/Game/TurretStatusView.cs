@@ -1,5 +1,3 @@
-using Pellabex.Member.Game.View.UI;
-using Pellabex.Parzival.Numerical;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using TMPro;

@@ -1,22 +1,12 @@
-using Pellabex.Member.Game.Controller;
-using Pellabex.Member.Graphics;
-using Pellabex.Member.Model.Network.Request;
 using Pellabex.Outpost.Game.Camera;
-using Pellabex.Outpost.Game.Controller;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Outpost.IK;
 using Pellabex.Parzival.Assets;
-using Pellabex.Parzival.Misc;
-using Pellabex.Parzival.Numerical;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Parzival.Vfx;
-using Pellabex.Senso.Flow;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Physics;
-using Pellabex.Senso.Time;
-using Pellabex.Senso.Util;
 using UnityEngine;
 
 namespace Pellabex.Outpost.Game.View

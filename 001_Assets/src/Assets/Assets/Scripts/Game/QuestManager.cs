@@ -3,19 +3,15 @@ using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Game.View.UI;
 using System.Collections.Generic;
 using System.Linq;
-using Pellabex.Outpost.Game.RewardedVideo;
-using Pellabex.Outpost.Game.SlotMachine;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Net;
 using UnityEngine;
-using Pellabex.Parzival.Utils;
 
 using Pellabex.Parzival.Platform;
 using Firebase.Analytics;
 using Pellabex.Parzival.Localisation;
 
 using Pellabex.Parzival.Audio;
-using Pellabex.Parzival.Utils;
 
 using Pellabex.Senso.Physics;
 
@@ -88,7 +84,7 @@ namespace Pellabex.Outpost.Game
             }
         }
 
-        public void ProcessQuestInGameEvent(QuestEventType questType, QuestEventData questEventData, GameController gameController, Game game, GameUIView gameUIView)
+        public void ProcessQuestInGameEvent(QuestEventType questType, QuestEventData questEventData, GameController gameController, Pellabex.Senso.Model.Game game, GameUIView gameUIView)
         {
             List<Quest> quests = GetQuests(questType);
 

@@ -3,7 +3,6 @@ using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Assets;
-using Pellabex.Parzival.Messaging;
 using Pellabex.Parzival.Pooling;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Pellabex.Outpost.Controller.Audio;
-using Pellabex.Outpost.Game.Model;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Utils;

@@ -194,7 +194,7 @@ namespace Pellabex.Outpost.Analytics
         private static void BootstrapManagerOnBootstrapComplete()
         {
             string eventName = AppUser.Instance.TutorialComplete ? BootstrapComplete : FirstBootstrapComplete;
-            var completion = AnalyticManager.LogEvent(eventName, true,
+            AnalyticManager.LogEvent(eventName, true,
                 "supportsInstancing", SystemInfo.supportsInstancing,
                 "deviceModel", SystemInfo.deviceModel,
                 "deviceName", SystemInfo.deviceName,
@@ -209,27 +209,27 @@ namespace Pellabex.Outpost.Analytics
 
         private static void BootstrapManagerOnBootstrapError(BootstrapStep step, string error)
         {
-            var completion = AnalyticManager.LogEvent(BootstrapError, true, 
+            AnalyticManager.LogEvent(BootstrapError, true, 
                 "step", step,
                 "error", error);
         }
 
         private static void OnNotificationManagerPushNotificationToken(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(PushNotificationToken, true);
+            AnalyticManager.LogEvent(PushNotificationToken, true);
         }
 
         private static void OnNotificationManagerPushNotificationMessage(object source, object data0, object data1)
         {
             var eventData = data0 as string;
-            var completion = AnalyticManager.LogEvent(PushNotificationMessage, true,
+            AnalyticManager.LogEvent(PushNotificationMessage, true,
                 "id", eventData);
         }
 
         private static void OnNotificationManagerRequestNotificationRequest(object source, object data0, object data1)
         {
             var eventData = data0 as string;
-            var completion = AnalyticManager.LogEvent(RequestNotifiationPermision, true,
+            AnalyticManager.LogEvent(RequestNotifiationPermision, true,
                 "response", eventData,
                 "utcDate", (long)data1);
         }
@@ -375,20 +375,20 @@ namespace Pellabex.Outpost.Analytics
         {
             var eventName = AppUser.Instance.TutorialComplete ? MatchmakingStarted : FirstMatchmakingStarted;
             matchmakingStartTime = DateTime.UtcNow;
-            var completion = AnalyticManager.LogEvent(eventName, true);
+            AnalyticManager.LogEvent(eventName, true);
         }
         
         private static void OnMatchmakingManagerMatchmakingComplete(object source, object data0, object data1)
         {
             var eventName = AppUser.Instance.TutorialComplete ? MatchmakingComplete : FirstMatchmakingComplete;
-            var completion = AnalyticManager.LogEvent(eventName, true,
+            AnalyticManager.LogEvent(eventName, true,
                 "error", data0,
                 "code", data1);
         }
 
         private static void OnMatchmakingManagerMatchmakingError(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(MatchmakingError, true,
+            AnalyticManager.LogEvent(MatchmakingError, true,
                 "error", data0);
         }
 
@@ -396,35 +396,35 @@ namespace Pellabex.Outpost.Analytics
         {
             var eventName = AppUser.Instance.TutorialComplete ? DeployScreen : FirstDeployScreen;
             var duration = Math.Ceiling(DateTime.UtcNow.Subtract(matchmakingStartTime).TotalSeconds);
-            var completion = AnalyticManager.LogEvent(eventName, true,
+            AnalyticManager.LogEvent(eventName, true,
                 "duration", duration);
         }
 
         private static void OnGameUIVIewExit(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(GameExit, false);
+            AnalyticManager.LogEvent(GameExit, false);
         }
 
         private static void OnGameMessageProcessorTCPFallback(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(TCPFallback, true);
+            AnalyticManager.LogEvent(TCPFallback, true);
         }
 
         private static void OnGameMessageProcessorGameCancel(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(GameCancel, true);
+            AnalyticManager.LogEvent(GameCancel, true);
         }
 
         private static void OnGameMessageProcessorMatchmakingComplete(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(GameMatchmakingComplete, true,
+            AnalyticManager.LogEvent(GameMatchmakingComplete, true,
                 "observed", data0);
         }
 
         private static void OnGameMessageProcessorGameStart(object source, object data0, object data1)
         {
             var eventName = AppUser.Instance.TutorialComplete ? GameStart : FirstGameStart;
-            var completion = AnalyticManager.LogEvent(eventName, true);
+            AnalyticManager.LogEvent(eventName, true);
         }
 
         private static void OnGameMessageProcessorGameResult(object source, object data0, object data1)
@@ -437,7 +437,7 @@ namespace Pellabex.Outpost.Analytics
                 {
                     if (eventData.PlayerMode)
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true,
+                        AnalyticManager.LogEvent(eventName, true,
                             "success", eventData.Success,
                             "duration", eventData.GameDuration,
                             "userLevel", eventData.UserLevel,
@@ -452,7 +452,7 @@ namespace Pellabex.Outpost.Analytics
                     }
                     else
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true, 
+                        AnalyticManager.LogEvent(eventName, true, 
                             "success", true,
                             "duration", eventData.GameDuration
                         );
@@ -461,7 +461,7 @@ namespace Pellabex.Outpost.Analytics
                 }
                 else
                 {
-                    var completion = AnalyticManager.LogEvent(eventName, true, 
+                    AnalyticManager.LogEvent(eventName, true, 
                         "success", false
                     );
                 }
@@ -471,7 +471,7 @@ namespace Pellabex.Outpost.Analytics
 
         private static void OnGameMessageProcessorGameEnd(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(GameEnd, true,
+            AnalyticManager.LogEvent(GameEnd, true,
                 "success", data0);
         }
 
@@ -492,7 +492,7 @@ namespace Pellabex.Outpost.Analytics
                 {
                     if (eventData.PlayerMode)
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true,
+                        AnalyticManager.LogEvent(eventName, true,
                             "success", eventData.Success,
                             "duration", eventData.GameDuration,
                             "gameState", eventData.GameState,
@@ -506,14 +506,14 @@ namespace Pellabex.Outpost.Analytics
                     }
                     else
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true,
+                        AnalyticManager.LogEvent(eventName, true,
                             "success", true,
                             "duration", eventData.GameDuration);
                     }
                 }
                 else
                 {
-                    var completion = AnalyticManager.LogEvent(eventName, true, 
+                    AnalyticManager.LogEvent(eventName, true, 
                         "success", false
                     );
                 }
@@ -530,7 +530,7 @@ namespace Pellabex.Outpost.Analytics
                 {
                     if (eventData.PlayerMode)
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true,
+                        AnalyticManager.LogEvent(eventName, true,
                             "success", eventData.Success,
                             "duration", eventData.GameDuration,
                             "gameState", eventData.GameState,
@@ -544,14 +544,14 @@ namespace Pellabex.Outpost.Analytics
                     }
                     else
                     {
-                        var completion = AnalyticManager.LogEvent(eventName, true,
+                        AnalyticManager.LogEvent(eventName, true,
                             "success", true,
                             "duration", eventData.GameDuration);
                     }
                 }
                 else
                 {
-                    var completion = AnalyticManager.LogEvent(eventName, true, 
+                    AnalyticManager.LogEvent(eventName, true, 
                         "success", false
                         );
                 }
@@ -560,29 +560,29 @@ namespace Pellabex.Outpost.Analytics
 
         private static void OnGameControllerPlayAgain(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(PlayAgain, true, 
+            AnalyticManager.LogEvent(PlayAgain, true, 
                 "mRank", data0,
                 "kills", data1);
         }
 
         private static void OnObserverMessageProcessorChatMessage(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(ChatMessage, false);
+            AnalyticManager.LogEvent(ChatMessage, false);
         }
         
         private static void OnObserverMessageProcessorTeamBet(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(TeamBet, false);
+            AnalyticManager.LogEvent(TeamBet, false);
         }
         
         private static void OnObserverMessageProcessorDeathBet(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(DeathBet, false);
+            AnalyticManager.LogEvent(DeathBet, false);
         }
 
         private static void OnObserverMessageProcessorDeathBetResult(object source, object data0, object data1)
         {
-            var completion = AnalyticManager.LogEvent(DeathBetResult, false, 
+            AnalyticManager.LogEvent(DeathBetResult, false, 
                 "result", data0);
         }
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using Pellabex.Outpost.Default;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Graphics;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Outpost.SharedModel.Constants;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Senso.Model;
 using UnityEngine;

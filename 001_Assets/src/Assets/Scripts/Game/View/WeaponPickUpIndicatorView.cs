@@ -2,6 +2,8 @@ using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Parzival.Localisation;
+using Pellabex.Parzival.UI.View;
+using Pellabex.Senso.Model.Config;
 using Pellabex.Utils;
 using TMPro;
 using UnityEngine;

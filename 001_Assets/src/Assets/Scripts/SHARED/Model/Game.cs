@@ -574,8 +574,8 @@ namespace Pellabex.Senso.Model
 		{
 			if (position.X < 0) position.X = 0;
 			if (position.X > World.Width - 1) position.X = World.Width - 1;
-			if (position.Y < 0) position.Y = 0;
-			if (position.Y > World.Height - 1) position.Y = World.Height - 1;
+			if (position.Z < 0) position.Z = 0;
+			if (position.Z > World.Height - 1) position.Z = World.Height - 1;
 
 			mercenary.SurvivalDeploymentPoint = position;
 		}
@@ -1224,7 +1224,7 @@ namespace Pellabex.Senso.Model
 		bool OutOfBounds(Entity entity)
 		{
 			Math.Point pos = entity.Collider.Position;
-			return pos.X < -1f || pos.X > World.Width || pos.Y < -1f || pos.Y > World.Height;
+			return pos.X < -1f || pos.X > World.Width || pos.Z < -1f || pos.Z > World.Height;
 		}
 
 		void ServerUpdate_UpdateExplosions()
@@ -2393,7 +2393,7 @@ namespace Pellabex.Senso.Model
 					Tile tile = World.GetTile(i, j);
 					if (tile.BuildingId != 0)
 					{
-						if (tile.Height > yPos)
+						if (tile.Height / 16.0f > yPos)
 						{
 							if ((tile.Extra & 1) > 0)
 							{
@@ -2436,7 +2436,7 @@ namespace Pellabex.Senso.Model
 							}
 						}
 					}
-					else if (tile.CanopyId == 0 && tile.Height > yPos)
+					else if (tile.CanopyId == 0 && tile.Height / 16.0f > yPos)
 					{
 						if (Collisions.SegmentBoxCollision(A, B, new Box(new Math.Point(i, 0, j), new Math.Point(1 + radius, 1, 1 + radius))).Side != CollisionSide.None)
 						{

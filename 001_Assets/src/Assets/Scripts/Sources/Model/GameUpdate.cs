@@ -615,7 +615,7 @@ namespace Pellabex.Senso.Model
 
   public class GameUpdate_QuestEvent : GameUpdate
   {
-    public GameUpdate_QuestEvent(Mercenary mercenary, QuestEventType type, string cmId, bool weaponIsSpecial)
+    public GameUpdate_QuestEvent(Mercenary mercenary, QuestEventType type, string cmId = null, bool weaponIsSpecial = false)
     {
       MessageCode = ServerMessageCode.QuestEvent;
       Mercenary = mercenary;

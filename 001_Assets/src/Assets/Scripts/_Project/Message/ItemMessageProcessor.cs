@@ -3,8 +3,6 @@ using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Model.Message;
-using Pellabex.Outpost.Model.Network;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Utils;

@@ -5,10 +5,7 @@ using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Model.Message;
-using Pellabex.Outpost.Model.Network;
 using Pellabex.Outpost.UI.View;
-using Pellabex.Parzival.App;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.UI;
 using Pellabex.Senso.Math;
@@ -39,7 +36,7 @@ namespace Pellabex.Outpost.Game.Message
             var configId = binaryReader.ReadString();
             var nickname = binaryReader.ReadString();
             var itemAndEffect = ConfigManager.ConfigModel.GetClassById(configId, classId);
-            var mercenary = new Mercenary(id, classId, itemAndEffect, game, nickname, gender);
+            var mercenary = new Mercenary(id, classId, itemAndEffect, game, nickname, gender, -1);
 
             gameController.ProcessEntityInfo(binaryReader, mercenary, false, true);
 
@@ -261,7 +258,7 @@ namespace Pellabex.Outpost.Game.Message
                         {
                             if (mercenary != killerMercenary)
                             {
-                                gameController.StartObservingMercenary(killerId);
+                                gameController.StartObservingMercenary(killerId, false);
                             }
                             else
                             {
@@ -272,7 +269,7 @@ namespace Pellabex.Outpost.Game.Message
                                         var agentView = gameView.GetMercenaryView(agent.Id);
                                         if (agentView != null && !agentView.Hidden)
                                         {
-                                            gameController.StartObservingMercenary(agentView.Mercenary.Id);
+                                            gameController.StartObservingMercenary(agentView.Mercenary.Id, false);
                                             break;
                                         }
                                     }
@@ -292,7 +289,7 @@ namespace Pellabex.Outpost.Game.Message
                     
                     if (gameController.IsUserMercenary(id) && noDeathDelay > 0)
                     {
-                        gameController.DeactivateSpecialFire();
+                        gameController.DeactivateSpecialFire(false);
                         gameUIView.ShowCountdown((uint) Mathf.RoundToInt(noDeathDelay) + 1, "game_respawn_countdown", true);
                     }
                     

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Pellabex.Senso.Utils;
 using Pellabex.Senso.Math;
-using Pellabex.Senso.Network;
 using Pellabex.Senso.Model.Config;
 
 namespace Pellabex.Senso.Model

@@ -112,7 +112,7 @@ namespace Pellabex.Parzival.Vfx
         {
             while (fadeOutTime < fadeOutDuration)
             {
-                fadeOutTime += Time.deltaTime;
+                fadeOutTime += UnityEngine.Time.deltaTime;
                 var lifeTimeRatio = Mathf.Clamp01(1f - fadeOutTime / fadeOutDuration);
 
                 trailRenderer.material.SetFloat(VfxShaderPropertyIds.AlphaDepth,

@@ -159,8 +159,8 @@ namespace Pellabex.Parzival.Vfx
             var headObjectTransform = Matrix4x4.TRS(transform.position, transform.rotation, headScale);
             var tailObjectTransform = Matrix4x4.TRS(transform.position, transform.rotation, tailScale);
 
-            Graphics.DrawMesh(headMesh, headObjectTransform, headMaterialInstance, 0);
-            Graphics.DrawMesh(tailMesh, tailObjectTransform, tailMaterialInstance, 0);
+            UnityEngine.Graphics.DrawMesh(headMesh, headObjectTransform, headMaterialInstance, 0);
+            UnityEngine.Graphics.DrawMesh(tailMesh, tailObjectTransform, tailMaterialInstance, 0);
         }
 
         private void StopFadeRoutine()
@@ -178,7 +178,7 @@ namespace Pellabex.Parzival.Vfx
             fadeOut = true;
             while (fadeOutTime < fadeOutDuration)
             {
-                fadeOutTime += Time.deltaTime;
+                fadeOutTime += UnityEngine.Time.deltaTime;
                 yield return null;
             }
 

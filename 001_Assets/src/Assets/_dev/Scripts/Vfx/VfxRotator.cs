@@ -48,12 +48,12 @@ namespace Pellabex.Parzival.Vfx
             {
                 if (movement.sqrMagnitude > stopToleranceSqr)
                 {
-                    transform.Rotate(direction * Time.deltaTime, Space.Self);
+                    transform.Rotate(direction * UnityEngine.Time.deltaTime, Space.Self);
                 }
             }
             else
             {
-                transform.Rotate(direction * Time.deltaTime, Space.Self);
+                transform.Rotate(direction * UnityEngine.Time.deltaTime, Space.Self);
             }
 
             lastPosition = transform.position;

@@ -30,13 +30,13 @@ namespace Pellabex.Parzival.Vfx
                 var material = textureController.Renderer.material;
                 var offset = material.GetTextureOffset(textureController.PropertyId);
 
-                offset += textureController.OffsetVelocity * Application.targetFrameRate * Time.deltaTime;
+                offset += textureController.OffsetVelocity * Application.targetFrameRate * UnityEngine.Time.deltaTime;
 
                 material.SetTextureOffset(textureController.PropertyId, offset);
 
                 if (textureController.Duration > 0f)
                 {
-                    textureController.Time += Time.deltaTime;
+                    textureController.Time += UnityEngine.Time.deltaTime;
 
                     if (textureController.Time >= textureController.Duration)
                     {
@@ -67,7 +67,7 @@ namespace Pellabex.Parzival.Vfx
             }
         }
 
-        [System.Serializable]
+        [global::System.Serializable]
         public class TextureController
         {
             public MeshRenderer Renderer;
@@ -75,11 +75,11 @@ namespace Pellabex.Parzival.Vfx
             public Vector2 OffsetVelocity;
             public float Duration;
 
-            [System.NonSerialized]
+            [global::System.NonSerialized]
             public int PropertyId;
-            [System.NonSerialized]
+            [global::System.NonSerialized]
             public float Time;
-            [System.NonSerialized]
+            [global::System.NonSerialized]
             public bool Active = true;
         }
     }

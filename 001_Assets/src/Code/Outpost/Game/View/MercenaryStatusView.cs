@@ -4,15 +4,12 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Pellabex.Outpost.Game.Model;
 using Pellabex.Outpost.Game.View;
-using Pellabex.Parzival.Core;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Utils;
-using Pellabex.Parzival.Core.Command;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Outpost.Game.View.UI;
 
@@ -526,13 +523,13 @@ public class MercenaryStatusView : BaseUIView
 		//Set Icon
 		switch (calibre)
 		{
-		case (int)CMWeapon.Calibre.Light:
+		case (int)WeaponCalibre.Light:
 			ammoIconImage.sprite = lightAmmoSprite;
 			break;
-		case (int)CMWeapon.Calibre.Medium:
+		case (int)WeaponCalibre.Medium:
 			ammoIconImage.sprite = mediumAmmoSprite;
 			break;
-		case (int)CMWeapon.Calibre.Heavy:
+		case (int)WeaponCalibre.Heavy:
 			ammoIconImage.sprite = heavyAmmoSprite;
 			break;
 		default:

@@ -108,7 +108,7 @@ namespace Pellabex.Parzival.Assets
         {
             Log($"[AssetManager.LoadAssetBundleInternal] uri {uri}");
             
-            var loadStartTime = Time.unscaledTime;
+            var loadStartTime = UnityEngine.Time.unscaledTime;
             
             WWW www;
             if (version == -1)
@@ -201,7 +201,7 @@ namespace Pellabex.Parzival.Assets
                 
                 if (AssetBundleLoaded != null)
                 {
-                    AssetBundleLoaded(assetBundle, Time.unscaledTime - loadStartTime);
+                    AssetBundleLoaded(assetBundle, UnityEngine.Time.unscaledTime - loadStartTime);
                 }
             }
         }

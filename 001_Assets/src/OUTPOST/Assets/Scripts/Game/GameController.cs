@@ -574,12 +574,13 @@ namespace Pellabex.Outpost.Game {
 
             // Process the game map file
             GameMap = SerializationUtils.DeserializeObject<Map>(new MemoryStream(data as byte[]));
+            World.InitializeSearch(System.Math.Max(GameMap.Width, GameMap.Height));
 
             // Create the game object
             GameConfig config = new GameConfig {
                 TeamCount = 2,
                 MercenaryCount = 1,
-                World = new World("tutorial", GameMap, 2),
+                World = new World("tutorial", GameMap, 2, false, 0),
                 ConfigModel = ConfigManager.ConfigModel,
                 GameMode = GameMode.Survival,
                 MaxItemsPerEntity = -1,
@@ -597,7 +598,7 @@ namespace Pellabex.Outpost.Game {
             Game = new Pellabex.Senso.Model.Game(config, CMArena);
 
             // Simulate the back-end matchmaking response
-            Game.ProcessMatchmakingComplete(string.Empty);
+            Game.ProcessMatchmakingComplete(string.Empty, false, 0);
             Game.State = GameState.Playing;
 
             UserMercenaryId = 0;
@@ -606,7 +607,7 @@ namespace Pellabex.Outpost.Game {
 
             // Create the user's mercenary
             CMClass cmClass = ConfigManager.ConfigModel.GetClassById("class_0", 1u);
-            UserMercenary = new Mercenary(UserMercenaryId, 1u, cmClass, Game, LocalisationManager.GetLocale(cmClass.NameLocaleId));
+            UserMercenary = new Mercenary(UserMercenaryId, 1u, cmClass, Game, LocalisationManager.GetLocale(cmClass.NameLocaleId), (int) TeamType.User, -1);
             UserMercenary.SetTeam(UserMercenary.TeamIndex);
             UserMercenary.Collider.Position = new Point(11f, 0f, 3f);
             UserMercenary.Grounded = true;
@@ -655,7 +656,7 @@ namespace Pellabex.Outpost.Game {
             GameConfig config = new GameConfig {
                 TeamCount = matchmakingGameConfig.TeamCount,
                 MercenaryCount = matchmakingGameConfig.MercenaryCount,
-                World = new World(matchmakingGameConfig.GameMapName, matchmakingGameConfig.GameMap, matchmakingGameConfig.TeamCount),
+                World = new World(matchmakingGameConfig.GameMapName, matchmakingGameConfig.GameMap, matchmakingGameConfig.TeamCount, false, 0),
                 ConfigModel = ConfigManager.ConfigModel,
                 GameMode = GameMode,
                 MaxItemsPerEntity = -1,
@@ -1461,7 +1462,7 @@ namespace Pellabex.Outpost.Game {
         /// <param name="binaryReader"> The message with the entity state information. </param>
         /// <param name="entity"> The entity to process the information on. </param>
         /// <param name="interpolate"> Whether to interpolate or simply call update server state. </param>
-        public void ProcessEntityInfo(BinaryReader binaryReader, Entity entity, bool interpolate, bool setAlive = false) {
+        public void ProcessEntityInfo(BinaryReader binaryReader, Entity entity, bool interpolate = false, bool setAlive = false) {
             // Read the common message parameters
             float angle = binaryReader.ReadSingle();
             Point position = binaryReader.ReadPoint();
@@ -1473,7 +1474,7 @@ namespace Pellabex.Outpost.Game {
                 return;
             }
 
-            entity.ExternalUpdate(position, targetPosition, angle, speed, targetLinearSpeed, setAlive);
+            entity.ExternalUpdate(position, targetPosition - position, angle, targetLinearSpeed, speed, setAlive);
         }
 
         public int ProcessMirrorCoordinateX(int input) {
@@ -1640,7 +1641,7 @@ namespace Pellabex.Outpost.Game {
         /// Closes the network connection.
         /// </summary>
         public void CloseConnection() {
-            if (IsNetworked && TatamiClient.State != NetworkClientState.None) {
+            if (IsNetworked && TatamiClient.State != TatamiClientState.Idle) {
                 TatamiClient.Close();
             }
         }

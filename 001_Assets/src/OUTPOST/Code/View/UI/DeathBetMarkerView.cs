@@ -1,5 +1,4 @@
 using System;
-using Pellabex.Outpost.Game.Model;
 using Pellabex.Parzival.Time;
 using TMPro;
 using Pellabex.Parzival.UI.View;

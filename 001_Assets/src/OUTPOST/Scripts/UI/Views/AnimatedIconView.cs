@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pellabex.Parzival.ApplicationStateManager;
 using Pellabex.Parzival.UnityObject;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,4 +1,3 @@
-using Prime31.ZestKit;
 using UnityEngine;
 using UnityEngine.UI;
 using Pellabex.Parzival.UI;

@@ -6,6 +6,8 @@ using UnityEngine.UI;
 
 public class StatListItemView : BaseUIView
 {
+    public static readonly string NameStatic = nameof(StatListItemView);
+
     #region Inspector
 
     [SerializeField]

@@ -1,10 +1,8 @@
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Parzival.Diagnostics;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Graphics;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.Streaming;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using JetBrains.Annotations;

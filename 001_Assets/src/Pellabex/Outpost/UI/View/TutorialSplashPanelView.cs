@@ -78,7 +78,7 @@ namespace Pellabex.Outpost.UI.View
 
         #region Overrides
 
-        public override void Init(string id, BaseUIView parent)
+        public override void Init(string id, BaseUIView parent = null)
         {
             base.Init(id, parent);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BestHTTP;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Net;

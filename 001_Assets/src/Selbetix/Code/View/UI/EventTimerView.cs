@@ -1,9 +1,7 @@
-using Pellabex.Outpost.Game.Enum;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;
 using UnityEngine.UI;
-using Pellabex.Utils.ExtensionMethods;
 using Pellabex.Senso.Model.Config;
 
 public class EventTimerView : BaseUIView

@@ -1,5 +1,4 @@
 using Pellabex.Senso.Model.Config;
-using Pellabex.Senso.Generate;
 
 namespace Pellabex.Senso.Model
 {

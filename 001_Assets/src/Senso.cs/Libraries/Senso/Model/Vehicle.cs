@@ -17,13 +17,13 @@ namespace Pellabex.Senso.Model
         private int energyRecoveryCounter;
 
         private bool FiringSpecial;
-        private Point FireTarget = null;
+        private Point FireTarget = new Point();
         private int revealedCounter;
 
         public bool LeftPressed;
         public bool RightPressed;
 
-        public Vehicle(int id, CMClass cmClass, byte teamIndex, byte mercenaryIndex, Game game) : base(id, 1, cmClass, game, string.Empty, 255)
+        public Vehicle(int id, CMClass cmClass, byte teamIndex, byte mercenaryIndex, Game game) : base(id, 1, cmClass, game, string.Empty, 255, -1)
         {
         }
 

@@ -7,7 +7,6 @@ using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Net;
-using Pellabex.Outpost.UI.Component;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Assets;
@@ -174,7 +173,7 @@ namespace Pellabex.Outpost.Tutorial
                 if (tile.Walkable)
                 {
                     this.game.DestroyTile(x, z);
-                    this.gameView.DestroyTile(1, x, z);
+                    this.gameView.DestroyTile(1, new[] { x, z });
                 }
                 else
                 {

@@ -66,7 +66,7 @@ namespace Pellabex.Outpost.Game.View
 
             mesh.uv = uvs;
             mesh.vertices = vertices;
-            Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
+            UnityEngine.Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
         }
         
         public void Disable()
@@ -118,7 +118,7 @@ namespace Pellabex.Outpost.Game.View
 
             if (!initialised)
             {
-                Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
+                UnityEngine.Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
                 initialised = true;
             }
         }

@@ -147,7 +147,7 @@ public class MercenaryInfoPopupView : BaseUIView
         }
         Canvas.ForceUpdateCanvases();
         Rect cachedRect = mercenaryImage.rectTransform.rect;
-        renderTextureRenderer = RenderTextureRenderer.CreateMercenaryRenderer(UserMercenary.CmClass, mercenaryImage, Mathf.CeilToInt(cachedRect.width), Mathf.CeilToInt(cachedRect.height));
+        renderTextureRenderer = RenderTextureRenderer.CreateMercenaryRenderer(UserMercenary.CmClass, mercenaryImage, Mathf.CeilToInt(cachedRect.width), Mathf.CeilToInt(cachedRect.height), 150f, true);
         if (upgrade)
         {
             renderTextureRenderer.TriggerMercenaryUpgradeAnimation();

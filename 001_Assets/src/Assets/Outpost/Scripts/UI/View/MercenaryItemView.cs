@@ -16,6 +16,8 @@ namespace Pellabex.Outpost.UI.View
 {
     public class MercenaryItemView : BaseUIView
     {
+        public static readonly string NameStatic = nameof(MercenaryItemView);
+
         #region Members
 
         [SerializeField]

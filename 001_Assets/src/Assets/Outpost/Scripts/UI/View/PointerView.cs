@@ -12,7 +12,7 @@ namespace Pellabex.Outpost.UI.View
         private GoTween tween;
 
         public void Init(string id, BaseUIView parent, RectTransform origin, bool tap, float offsetX, float offsetY,
-            float originX, float originY)
+            float originX = 0f, float originY = 0f)
         {
             base.Init(id, parent);
 

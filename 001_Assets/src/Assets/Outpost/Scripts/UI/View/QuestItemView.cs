@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Image = UnityEngine.UI.Image;
 using Pellabex.Parzival.Assets;
-using Pellabex.Outpost.PayloadLoader;
 
 namespace Pellabex.Outpost.UI.View
 {

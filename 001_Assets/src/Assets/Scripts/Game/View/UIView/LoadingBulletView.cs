@@ -1,5 +1,4 @@
 using Pellabex.Parzival.UI.View;
-using Pellabex.Senso.Game;
 using Pellabex.Utils;
 using UnityEngine;
 using UnityEngine.UI;

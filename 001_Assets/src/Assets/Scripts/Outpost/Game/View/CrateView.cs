@@ -1,7 +1,6 @@
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Outpost.Service;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.Vfx;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Pellabex.Outpost;
 using Pellabex.Parzival.Coroutines;
 using Pellabex.Outpost.Game.View.UI;
-using Pellabex.Outpost.UI.Manager;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Outpost.UI.View.Rewards;
 using Pellabex.Parzival.Localisation;
@@ -324,7 +323,7 @@ namespace Pellabex.Parzival.UI
             delayedShowLoadingPanelCoroutines.Clear();
         }
         
-        public static PopupView ShowPopup(Locale titleLocale = new Locale(), Locale bodyLocale = new Locale(), Locale[] optionLocales = null, System.Action closeCallback = null, System.Action<uint> optionSelectedCallback = null)
+        public static PopupView ShowPopup(Locale titleLocale = new Locale(), Locale bodyLocale = new Locale(), Locale[] optionLocales = null, global::System.Action closeCallback = null, global::System.Action<uint> optionSelectedCallback = null)
         {
             if (popupPrefabGameObject == null)
             {
@@ -380,12 +379,12 @@ namespace Pellabex.Parzival.UI
                 pointerView = null;
             }
         }
-       public static HintMessageView ShowHintMessageView(Sprite sprite, string message, HintMessageType type, HintMessagePosition position, System.Action callback = null)
+       public static HintMessageView ShowHintMessageView(Sprite sprite, string message, HintMessageType type, HintMessagePosition position, global::System.Action callback = null)
         {
             return ShowHintMessageView(sprite, new[]{ message }, type, position, callback);
         }
         
-        public static HintMessageView ShowHintMessageView(Sprite sprite, string[] messages, HintMessageType type, HintMessagePosition position, System.Action callback = null)
+        public static HintMessageView ShowHintMessageView(Sprite sprite, string[] messages, HintMessageType type, HintMessagePosition position, global::System.Action callback = null)
         {
             HideHintMessageView();
             
@@ -419,7 +418,7 @@ namespace Pellabex.Parzival.UI
             return userNameSelectionPopupView;
         }
         
-        public static PopupView ShowNotificationPermissionPopup(System.Action closeCallback = null, System.Action<uint> optionSelectedCallback = null)
+        public static PopupView ShowNotificationPermissionPopup(global::System.Action closeCallback = null, global::System.Action<uint> optionSelectedCallback = null)
         {
             if (notificationPermissionPopupPrefabGameObject == null)
             {

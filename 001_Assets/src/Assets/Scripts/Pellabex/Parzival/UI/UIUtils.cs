@@ -46,7 +46,7 @@ namespace Pellabex.Parzival.UI
         /// </summary>
         /// <returns>The UI element gameobject parent game object's canvas.</returns>
         /// <param name="go">Go.</param>
-        public static GameObject GetParentCanvasGameObject(GameObject go)
+        public static GameObject GetParentCanvasGameObject(this GameObject go)
         {
             Transform parent = go.transform.parent;
             while (parent != null && parent.GetComponent<Canvas>() == null)

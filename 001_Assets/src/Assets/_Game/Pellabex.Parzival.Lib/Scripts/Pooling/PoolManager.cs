@@ -1,6 +1,6 @@
 namespace Pellabex.Parzival.Pooling
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using UnityEngine;
 
     public class PoolManager

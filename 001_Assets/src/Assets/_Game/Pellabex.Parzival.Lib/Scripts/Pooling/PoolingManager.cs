@@ -1,8 +1,8 @@
 namespace Pellabex.Parzival.Pooling
 {
-    using System;
+    using global::System;
     using UnityEngine;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     public static class PoolingManager
     {

@@ -1,8 +1,8 @@
 namespace Pellabex.Parzival.Reflection
 {
-    using System;
-    using System.Collections.Generic;
-    using System.Reflection;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Reflection;
     using UnityEngine;
 
     public static class ReflectionUtils

@@ -1,7 +1,7 @@
 namespace Pellabex.Parzival.Scenes
 {
-    using System;
-    using System.Collections;
+    using global::System;
+    using global::System.Collections;
     using UnityEngine;
     using UnityEngine.SceneManagement;
     using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;

@@ -3,7 +3,6 @@ using Pellabex.Outpost.Pooling;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Outpost.Game.Camera;
-using Pellabex.Senso.Config;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Pellabex.Outpost.Console;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Pooling;

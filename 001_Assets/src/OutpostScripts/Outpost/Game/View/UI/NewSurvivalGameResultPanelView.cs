@@ -1,10 +1,7 @@
 using System.Linq;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Parzival.Tween;
-using Prime31.ZestKit;
 using UnityEngine;
 using JetBrains.Annotations;
-using Assets.Scripts.Util;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Game;
 using Pellabex.Outpost.UI.View;

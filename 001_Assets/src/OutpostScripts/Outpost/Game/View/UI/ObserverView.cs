@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Pellabex.Senso.Model.Config;
 using JetBrains.Annotations;
-using Prime31.ZestKit;
 
 namespace Pellabex.Outpost.Game.View.UI
 {

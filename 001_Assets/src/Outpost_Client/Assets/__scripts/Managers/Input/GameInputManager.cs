@@ -1,12 +1,8 @@
 using System;
-using Pellabex.Outpost.Game.Config;
-using Pellabex.Outpost.Game.Controller;
-using Pellabex.Outpost.Game.Ui;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Parzival.Input;
 using Pellabex.Parzival.UI;
-using Pellabex.Racoon.Input;
 using Pellabex.Senso.Model;
 using JetBrains.Annotations;
 using UnityEngine;

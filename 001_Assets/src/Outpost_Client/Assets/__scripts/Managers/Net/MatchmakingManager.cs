@@ -69,7 +69,7 @@ namespace Pellabex.Outpost.Game
                 tatamiClient.MessageReceived += TatamiClientOnMessageReceived;
                 tatamiClient.AuthenticationResult += TatamiClientOnAuthenticationResult;
 
-                tatamiClient.Connect(gameServerResponse.HostIPV4, gameServerResponse.TcpPort, gameServerResponse.UdpPort);
+                tatamiClient.Connect(gameServerResponse.HostIPV4, (int) gameServerResponse.TcpPort, (int) gameServerResponse.UdpPort);
             }
             else
             {

@@ -1,7 +1,6 @@
 #region
 
 using Pellabex.Parzival.Time;
-using Pellabex.Parzival.Unity.Renderer2D;
 using Pellabex.Utils;
 using UnityEngine;
 using UnityEngine.UI;

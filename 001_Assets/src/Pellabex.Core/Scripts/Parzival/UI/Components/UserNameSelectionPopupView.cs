@@ -52,7 +52,7 @@ namespace Pellabex.Parzival.UI.Components
 
         #region Initialisation
 
-        public override void Init(string id, BaseUIView parent)
+        public override void Init(string id, BaseUIView parent = null)
         {
             base.Init(id, parent);
 

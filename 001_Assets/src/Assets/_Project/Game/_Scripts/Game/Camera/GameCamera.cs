@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Pellabex.Outpost.Audio;
-using Pellabex.Outpost.Game.TileGrid;
 using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Graphics;
@@ -151,7 +150,7 @@ namespace Pellabex.Outpost.Game.Camera
 			StartCoroutine(DelayTarget(delay, target, snap));
 		}
 
-		public void SetTarget(Transform target, bool snap)
+		public void SetTarget(Transform target, bool snap = false)
 		{
 			TargetTransform = target;
 			if (snap)

@@ -6,7 +6,6 @@ namespace Pellabex.Outpost.Game.View
   using Audio;
   using Pellabex.Outpost.Model;
   using Pellabex.Outpost.Model.Config;
-  using Pellabex.Outpost.Model.Factories;
   using Pellabex.Outpost.Pooling;
   using Levels;
   using Parzival.UnityObject;
@@ -352,7 +351,7 @@ namespace Pellabex.Outpost.Game.View
       if (GameController.Instance.IsUserMercenary(mercenary.Id))
       {
         GameTutorialPopupManager.UserMercenary = mercenary;
-        GameController.Instance.StartObservingMercenary(mercenary.Id);
+        GameController.Instance.StartObservingMercenary(mercenary.Id, true);
       }
 
       VfxPoolContainer.Instance.PoolVFXForWeapon(mercenary.CmClass.SpecialWeapon);

@@ -1,6 +1,4 @@
 using System.Collections;
-using Pellabex.Outpost.Model.Animations;
-using Pellabex.Outpost.Model.ViewPool;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.Vfx;

@@ -76,7 +76,7 @@ namespace Pellabex.Outpost.Game.View
       eulRot.y = MathUtils.LerpAngle(eulRot.y, targetAngle, rotationInterpolationFactor, Time.deltaTime);
       transform.eulerAngles = eulRot;
 
-      if (!deploymentMessagePositionSent && (Input.GetMouseButtonDown(0)))
+      if (!deploymentMessagePositionSent && (UnityEngine.Input.GetMouseButtonDown(0)))
       {
         SendDeploymentPosition();
         if (gameCountdownView != null)

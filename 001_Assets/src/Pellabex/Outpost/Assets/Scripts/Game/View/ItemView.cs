@@ -1,6 +1,4 @@
-using Pellabex.Outpost.Model.ViewPool;
 using Pellabex.Parzival.Pooling;
-using Pellabex.Parzival.Utils;
 using Pellabex.Parzival.Vfx;
 using Pellabex.Senso.Model;
 using UnityEngine;

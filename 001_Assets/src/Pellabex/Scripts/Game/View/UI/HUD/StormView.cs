@@ -1,6 +1,5 @@
 #region
 
-using Pellabex.Outpost.Game.ViewModel;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;
 #endregion

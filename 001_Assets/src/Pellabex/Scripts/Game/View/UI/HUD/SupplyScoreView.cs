@@ -1,4 +1,3 @@
-using Pellabex.Outpost.Game.ViewModel;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;
 using TMPro;

@@ -4,20 +4,12 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Pellabex.Parzival.Event;
-using Pellabex.Parzival.Fsm;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Outpost.Game;
-using Pellabex.Outpost.Game.Integration;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.UI.Signal;
-using Pellabex.Outpost.Service;
-using Pellabex.Senso.Util.Algorithm;
-using Pellabex.Senso.Util.DebugFramework;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Model.Net;
-using Pellabex.Senso.Model.Service;
-using Pellabex.Senso.Util.Random;
 
 namespace Pellabex.Outpost.UI.View
 {

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Pellabex.Parzival.ObjectPool;
-using DG.Tweening;
-using Pellabex.Outpost.Events;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.UI.View;
@@ -17,8 +14,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DataManager = Pellabex.Outpost.Model.DataManager;
-using Pellabex.Outpost.Model.Analytics.Firebase;
 using Pellabex.Outpost.Model.Game;
 using Pellabex.Outpost.Utils;
 

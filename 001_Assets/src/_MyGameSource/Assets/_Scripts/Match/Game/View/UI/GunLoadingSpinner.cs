@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pellabex.Parzival.ObjectPool;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;
 

@@ -5,16 +5,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Pellabex.Outpost.UI.View;
 using UnityEngine;
-using DG.Tweening;
-using Pellabex.Senso.Event;
-using Pellabex.Parzival.Animations;
 using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Reflection;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
-using Pellabex.Parzival.Utils.Extensions;
 using Pellabex.Outpost.Analytics;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View;
@@ -26,6 +22,7 @@ using Pellabex.Outpost.Net;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Bushido;
+using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Model.Net;
 using Pellabex.Senso.Utils;
 
@@ -379,7 +376,7 @@ namespace Pellabex.Outpost.Game.Message
             {
                 var popup = UIManager.ShowErrorPopup("general_error_title".ToLocale(),
                     "game_result_error_body".ToLocale(),
-                    "option_accept".ToLocale());
+                    new[] { "option_accept".ToLocale() });
 
                 if (!stayAsObserver)
                 {
@@ -820,7 +817,7 @@ namespace Pellabex.Outpost.Game.Message
                     {
                         UIManager.ShowPopup("bet_result_title".ToLocale(),
                             ubrrd.TeamBet ? "bet_result_success_body".ToLocale() : "bet_result_failure_body".ToLocale(),
-                            "option_accept".ToLocale());
+                            new[] { "option_accept".ToLocale() });
                     }
                     else
                     {

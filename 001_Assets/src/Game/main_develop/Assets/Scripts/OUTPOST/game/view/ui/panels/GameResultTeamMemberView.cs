@@ -1,17 +1,10 @@
 using System.Collections;
 
 using Pellabex.Outpost.Model.Config;
-using Pellabex.Outpost.Model.Dialog;
 using Pellabex.Outpost.Model.Game;
-using Pellabex.Outpost.Model.Meta.Mercenary;
-using Pellabex.Outpost.Service;
-using Pellabex.Parzival.Action;
 using Pellabex.Parzival.Audio;
-using Pellabex.Parzival.Camera;
 using Pellabex.Parzival.Graphics;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.Random;
-using Pellabex.Parzival.UI.Event;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Senso.Model;

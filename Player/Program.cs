@@ -1,0 +1,74 @@
+// The host's part (what Unity's player does when the app opens): builds the scenes' root objects, as the scene files
+// would hold them, and runs the engine stand-in's frames until Application.Quit(). Scenes are not written: each scene
+// is this builder's plain roots, whose serialized references the stand-in wires with blank children.
+using System;
+using Pellabex.Outpost;
+using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Model.Persistence;
+using Pellabex.Outpost.Pooling;
+using Pellabex.Parzival.Graphics;
+using Pellabex.Outpost.UI.View;
+using Pellabex.Parzival.Audio;
+using Pellabex.Parzival.Coroutines;
+using Pellabex.Parzival.Time;
+using Pellabex.Parzival.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            RegisterScenes();
+            Host.Start();
+            Host.Run();
+        }
+
+        /// <summary>Main = 0 (the app, its managers, the UI canvases and the menu), Game = 1 (the match).</summary>
+        public static void RegisterScenes()
+        {
+            Host.RegisterScene((int) OutpostScene.Main, "Main", BuildMainScene);
+            Host.RegisterScene((int) OutpostScene.Game, "Game", BuildGameScene);
+        }
+
+        private static void BuildMainScene(Scene scene)
+        {
+            Transform canvases = BuildUIRoot();
+            Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView));
+            Root("OutpostApp", null, typeof(TimeManager), typeof(CoroutineManager), typeof(AudioManager),
+                typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(OutpostApp));
+        }
+
+        private static void BuildGameScene(Scene scene)
+        {
+            BuildUIRoot();
+            Root("Main Camera", null, typeof(Camera)).tag = "MainCamera";
+            Root("GameController", null, typeof(GameController));
+        }
+
+        /// <summary>The [UI] root: one canvas per UILayer below Global, in order (UIManager.InitCanvases maps child i to layer i).</summary>
+        private static Transform BuildUIRoot()
+        {
+            GameObject ui = Root("[UI]", null);
+            for (UILayer layer = UILayer.Backgroud; layer < UILayer.Global; layer++)
+            {
+                Root(layer.ToString(), ui.transform, typeof(RectTransform), typeof(Canvas));
+            }
+            return ui.transform;
+        }
+
+        private static GameObject Root(string name, Transform parent, params Type[] components)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.transform.SetParent(parent, false);
+            Host.MarkAsSceneRoot(gameObject);
+            foreach (Type component in components)
+            {
+                gameObject.AddComponent(component);
+            }
+            return gameObject;
+        }
+    }
+}

@@ -1,0 +1,172 @@
+// Stand-in for UnityEngine.EventSystems (Unity UI package, not rebuilt): EventSystem with a real raycast over the UI rectangles, event data and handler interfaces; input is delivered by tests or a driver.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public interface IPointerDownHandler : IEventSystemHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler : IEventSystemHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IInitializePotentialDragHandler : IEventSystemHandler
+    {
+        void OnInitializePotentialDrag(PointerEventData eventData);
+    }
+
+    public interface IBeginDragHandler : IEventSystemHandler
+    {
+        void OnBeginDrag(PointerEventData eventData);
+    }
+
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+            currentEventSystem = eventSystem;
+        }
+
+        public EventSystem currentEventSystem { get; }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+        {
+        }
+
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public Vector2 delta { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+        public BaseRaycaster module { get; set; }
+        public float distance { get; set; }
+        public int depth { get; set; }
+        public int sortingOrder { get; set; }
+        public Vector2 screenPosition { get; set; }
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        private static readonly List<BaseRaycaster> raycasters = new List<BaseRaycaster>();
+
+        protected BaseRaycaster()
+        {
+            raycasters.Add(this);
+        }
+
+        internal static IEnumerable<BaseRaycaster> Active
+        {
+            get
+            {
+                raycasters.RemoveAll(r => ReferenceEquals(r, null) || r.isDestroyed);
+                return raycasters.FindAll(r => r.gameObject != null && r.IsActive());
+            }
+        }
+
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> systems = new List<EventSystem>();
+        private static EventSystem assigned;
+
+        public EventSystem()
+        {
+            systems.Add(this);
+        }
+
+        // Unity: the first enabled event system, unless one was assigned.
+        public static EventSystem current
+        {
+            get
+            {
+                if (assigned != null && assigned.IsActive())
+                {
+                    return assigned;
+                }
+                systems.RemoveAll(s => ReferenceEquals(s, null) || s.isDestroyed);
+                return systems.Find(s => s.gameObject != null && s.IsActive());
+            }
+            set => assigned = value;
+        }
+
+        public int pixelDragThreshold { get; set; } = 10;
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            currentSelectedGameObject = selected;
+        }
+
+        // Every active raycaster's hits, topmost first (higher canvas sorting order, then later in draw order).
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (BaseRaycaster raycaster in BaseRaycaster.Active)
+            {
+                raycaster.Raycast(eventData, raycastResults);
+            }
+            raycastResults.Sort((a, b) =>
+            {
+                if (a.sortingOrder != b.sortingOrder) return b.sortingOrder.CompareTo(a.sortingOrder);
+                if (a.depth != b.depth) return b.depth.CompareTo(a.depth);
+                return a.distance.CompareTo(b.distance);
+            });
+        }
+    }
+}
