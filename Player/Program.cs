@@ -14,6 +14,7 @@ using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -35,10 +36,13 @@ namespace Player
 
         private static void BuildMainScene(Scene scene)
         {
+            // The app object is the scene's first root, so it starts (and hears BootstrapComplete) before the menu.
+            GameObject app = Root("OutpostApp", null, typeof(TimeManager), typeof(CoroutineManager), typeof(AudioManager),
+                typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(OutpostApp));
+            // Its Global layer canvas (UIManager.GetCanvas(UILayer.Global)) lives with it across scenes.
+            AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject);
             Transform canvases = BuildUIRoot();
             Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView));
-            Root("OutpostApp", null, typeof(TimeManager), typeof(CoroutineManager), typeof(AudioManager),
-                typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(OutpostApp));
         }
 
         private static void BuildGameScene(Scene scene)
@@ -54,9 +58,20 @@ namespace Player
             GameObject ui = Root("[UI]", null);
             for (UILayer layer = UILayer.Backgroud; layer < UILayer.Global; layer++)
             {
-                Root(layer.ToString(), ui.transform, typeof(RectTransform), typeof(Canvas));
+                AddCanvas(Root(layer.ToString(), ui.transform, typeof(RectTransform)));
             }
             return ui.transform;
+        }
+
+        /// <summary>What a UI canvas object carries: the canvas, its scaler (reference resolution as UIManager's) and its raycaster.</summary>
+        private static void AddCanvas(GameObject gameObject)
+        {
+            var canvas = gameObject.GetComponent<Canvas>() ?? gameObject.AddComponent<Canvas>();
+            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+            var scaler = gameObject.AddComponent<CanvasScaler>();
+            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            scaler.referenceResolution = new Vector2(UIManager.ReferenceWidth, UIManager.ReferenceHeight);
+            gameObject.AddComponent<GraphicRaycaster>();
         }
 
         private static GameObject Root(string name, Transform parent, params Type[] components)

@@ -97,7 +97,7 @@ namespace OutpostServer
         public bool UpdateVictoryRewardPoints;
         public uint VictoryRewardPoints;
         public bool UpdateVictoryRewardDate;
-        public string VictoryRewardDate;
+        public string VictoryRewardDate = string.Empty;
         public bool UpdateMedals;
         public uint Medals;
         public bool UpdateTutorialComplete;

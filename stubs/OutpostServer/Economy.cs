@@ -136,7 +136,10 @@ namespace OutpostServer
             return reward;
         }
 
-        public static bool IsUnlocked(UserReward reward, DateTime now) => reward.UnlockEndDate != DateTime.MinValue && reward.UnlockEndDate <= now;
+        // Time checks allow the client's clock (set from the config's ServerTime) to run this much ahead
+        public static readonly TimeSpan ClockSlack = TimeSpan.FromSeconds(2);
+
+        public static bool IsUnlocked(UserReward reward, DateTime now) => reward.UnlockEndDate != DateTime.MinValue && reward.UnlockEndDate <= now + ClockSlack;
 
         // As the client's Reward.ForceHardCurrencyCost: the minutes still to wait (the whole unlock time when it has
         // not started) times the crate's force factor, rounded up; nothing once unlocked

@@ -33,7 +33,7 @@ namespace OutpostServer
         GameResult = 16, GameEnd = 17, QuestEvent = 27,
         MercenaryIn = 40, MercenaryOut = 41, MercenaryUpdate = 42, MercenaryDead = 43, MercenaryEffect = 44,
         DeploymentPosition = 50, MercenaryGrounded = 52, UserMercenaryInfo = 55,
-        WeaponFire = 80, ObserverCount = 125
+        WeaponFire = 80
     }
 
     public enum ClientCode : ushort

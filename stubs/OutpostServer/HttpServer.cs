@@ -140,8 +140,9 @@ namespace OutpostServer
                         }
                     }
                 }
-                catch (Exception e) when (e is IOException || e is SocketException || e is OperationCanceledException || e is ObjectDisposedException)
+                catch (Exception)
                 {
+                    // a broken or malformed connection is dropped
                 }
             }
         }

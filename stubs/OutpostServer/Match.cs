@@ -277,10 +277,6 @@ namespace OutpostServer
             {
                 SendUserInfo();
             }
-            else
-            {
-                player.Send(new Message(ServerCode.ObserverCount).Int(1));
-            }
 
             player.Send(new Message(ServerCode.MatchmakingComplete).Bool(false).Byte((byte)rules.Countdown));
             phase = Phase.Countdown;

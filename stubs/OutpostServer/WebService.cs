@@ -385,14 +385,14 @@ namespace OutpostServer
             switch (how)
             {
                 case "renew":
-                    if (!quest.IsClaimed || quest.CooldownEndDate > now)
+                    if (!quest.IsClaimed || quest.CooldownEndDate > now + Economy.ClockSlack)
                     {
                         throw new RouteError(400, quest.IsClaimed ? "cooldown not over" : "not claimed");
                     }
 
                     break;
                 case "skip":
-                    if (!data.Rules.QuestRules.Skippable || quest.IsClaimed || quest.SkipTimeoutEndDate > now)
+                    if (!data.Rules.QuestRules.Skippable || quest.IsClaimed || quest.SkipTimeoutEndDate > now + Economy.ClockSlack)
                     {
                         throw new RouteError(400, "cannot skip yet");
                     }

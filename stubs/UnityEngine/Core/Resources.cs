@@ -30,12 +30,13 @@ namespace UnityEngine
             if (type == typeof(Object) && DataType(json) is Type dataType) type = dataType;
             if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(json))
             {
+                if (Engine.Placeholders.Cached(path, type) is Object same) return same;   // Unity hands out one asset per path
                 var so = (ScriptableObject)Engine.Cloner.NewInstance(type);
                 so.name = Path.GetFileName(path);
                 Engine.Serialized.ApplyDefaults(so);
                 JsonUtility.FromJsonOverwrite(File.ReadAllText(json), so);
                 Engine.LifeCycle.ScriptableObjectCreated(so);
-                return so;
+                return Engine.Placeholders.Remember(path, type, so);
             }
             return Engine.Placeholders.Asset(path, type);
         }

@@ -19,7 +19,7 @@ namespace UnityEngine.Engine
         public static Object Asset(string path, Type type)
         {
             type ??= typeof(GameObject);
-            if (cache.TryGetValue((path, type), out Object cached) && cached) return cached;
+            if (Cached(path, type) is Object cached) return cached;
             string name = Path.GetFileNameWithoutExtension(path ?? "") ?? "";
             Object asset;
             if (type == typeof(GameObject) || type == typeof(Object)) asset = Template(name);
@@ -29,15 +29,13 @@ namespace UnityEngine.Engine
                 asset = concrete == null ? null : Template(name).AddComponent(concrete);
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && !Serialized.IsEngineType(type)) asset = null; // data, not art
-            else if (type.IsAbstract || type.IsInterface || !typeof(Object).IsAssignableFrom(type)) asset = null;
-            else
-            {
-                asset = (Object)Serialized.New(type);
-                asset.name = name;
-            }
+            else asset = typeof(Object).IsAssignableFrom(type) && Concrete(type) is Type concrete ? BlankAsset(concrete, name) : null;
             if (asset != null) cache[(path, type)] = asset;
             return asset;
         }
+
+        public static Object Cached(string path, Type type) => cache.TryGetValue((path, type), out Object o) && o ? o : null;
+        public static Object Remember(string path, Type type, Object asset) => cache[(path, type)] = asset;
 
         public static GameObject Template(string name) => new GameObject(name, false, false) { isPlaceholder = true, wireOnAdd = true };
 
@@ -55,7 +53,9 @@ namespace UnityEngine.Engine
 
         private static int Depth(Type t) { int d = 0; for (; t != null; t = t.BaseType) d++; return d; }
 
-        /// <summary>Gives each serialized GameObject/Component field of a script that is still null a blank child carrying that type.</summary>
+        /// <summary>Gives each serialized field of a script that is still null what the prefab would have held: a blank child carrying
+        /// the GameObject/Component type, a blank engine asset (material, mixer, sprite...), or for a data asset (script
+        /// ScriptableObject) the one named after its type under Resources, if there is one.</summary>
         public static void Wire(Component component)
         {
             Type type = component.GetType();
@@ -68,12 +68,27 @@ namespace UnityEngine.Engine
                 foreach (FieldInfo f in Serialized.Fields(type))
                 {
                     Type ft = f.FieldType;
-                    if (ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)) continue;
-                    if (f.GetValue(component) is Object existing && !ReferenceEquals(existing, null)) continue;
-                    f.SetValue(component, WiredValue(component, f.Name, ft));
+                    if (!typeof(Object).IsAssignableFrom(ft) || f.GetValue(component) is Object existing && !ReferenceEquals(existing, null)) continue;
+                    if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) f.SetValue(component, WiredValue(component, f.Name, ft));
+                    else if (!Serialized.IsEngineType(ft)) f.SetValue(component, typeof(ScriptableObject).IsAssignableFrom(ft) ? DataAsset(ft) : null);
+                    else if (Concrete(ft) is Type asset && asset != typeof(Object)) f.SetValue(component, BlankAsset(asset, f.Name));
                 }
             }
             finally { wiring.RemoveAt(wiring.Count - 1); }
+        }
+
+        private static Object BlankAsset(Type type, string name)
+        {
+            var asset = (Object)Serialized.New(type);
+            asset.name = name;
+            return asset;
+        }
+
+        private static Object DataAsset(Type type)
+        {
+            string root = Resources.Root;
+            string file = Directory.Exists(root) ? Directory.EnumerateFiles(root, type.Name + ".json", SearchOption.AllDirectories).OrderBy(f => f.Length).FirstOrDefault() : null;
+            return file == null ? null : Resources.Load(Path.ChangeExtension(Path.GetRelativePath(root, file), null).Replace('\\', '/'), type);
         }
 
         private static Object WiredValue(Component owner, string fieldName, Type ft)
