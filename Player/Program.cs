@@ -2,6 +2,7 @@
 // would hold them, and runs the engine stand-in's frames until Application.Quit(). Scenes are not written: each scene
 // is this builder's plain roots, whose serialized references the stand-in wires with blank children.
 using System;
+using System.Runtime.InteropServices;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Model.Persistence;
@@ -22,6 +23,18 @@ namespace Player
     {
         public static void Main(string[] args)
         {
+            // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                Host.Post(Application.Quit);
+            };
+            using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context =>
+            {
+                context.Cancel = true;
+                Host.Post(Application.Quit);
+            });
+
             RegisterScenes();
             Host.Start();
             Host.Run();

@@ -59,7 +59,7 @@ namespace OutpostServer
         public BackendOptions Options { get; }
         public GameData Data { get; }
         public UserStore Users { get; }
-        public Economy Economy { get; }
+        internal Economy Economy { get; }
 
         public int HttpPort => http.EndPoint.Port;
         public int TcpPort => game.TcpEndPoint.Port;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace OutpostServer
 {
-    public class MercenaryData
+    internal class MercenaryData
     {
         public uint Id;
         public string ClassId;
@@ -16,7 +16,7 @@ namespace OutpostServer
             new MercenaryData { Id = m.Id, ClassId = m.ClassId, Xp = m.Xp, Level = m.Level, Medals = m.Medals };
     }
 
-    public class RewardData
+    internal class RewardData
     {
         public uint Id;
         public string RewardId, Type, UnlockEndDate;
@@ -32,7 +32,7 @@ namespace OutpostServer
         };
     }
 
-    public class QuestData
+    internal class QuestData
     {
         public uint QuestId;
         public string QuestDifficulty;
@@ -80,7 +80,7 @@ namespace OutpostServer
         };
     }
 
-    public class UserUpdateData
+    internal class UserUpdateData
     {
         public bool UpdateXp;
         public uint Xp;
@@ -105,7 +105,7 @@ namespace OutpostServer
     }
 
     // The user's values before an operation; Diff gives the UserUpdateData of what changed since
-    public class UserSnapshot
+    internal class UserSnapshot
     {
         private readonly uint xp, level, elo, arena, soft, hard, victoryPoints, medals;
         private readonly DateTime victoryDate;
@@ -141,27 +141,27 @@ namespace OutpostServer
         };
     }
 
-    public class RewardMercenaryData
+    internal class RewardMercenaryData
     {
         public string ClassId;
         public uint Xp;
         public bool IsNew;
     }
 
-    public class RewardContentData
+    internal class RewardContentData
     {
         public uint SoftCurrency, HardCurrency;
         public RewardMercenaryData[] Mercenaries = Array.Empty<RewardMercenaryData>();
     }
 
-    public class MercenaryMedalData
+    internal class MercenaryMedalData
     {
         public string ClassId;
         public uint Medals;
         public int MedalChange;
     }
 
-    public class UserGameResultResponseData
+    internal class UserGameResultResponseData
     {
         public uint UserId;
         public string ClassId, UserName;
@@ -183,12 +183,12 @@ namespace OutpostServer
         public bool HasRewards;
     }
 
-    public class GameResultResponse
+    internal class GameResultResponse
     {
         public UserGameResultResponseData[] Results = Array.Empty<UserGameResultResponseData>();
     }
 
-    public static class UserResponses
+    internal static class UserResponses
     {
         // The body of user/auth and user/create (UserAuthResponse / UserCreateResponse: the same fields, Auth and Games
         // only read from the first)

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace OutpostServer
 {
-    public sealed class Economy
+    internal sealed class Economy
     {
         private readonly GameData data;
         private readonly Random random = new Random();

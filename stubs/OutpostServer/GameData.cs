@@ -11,7 +11,7 @@ using System.Text.Json.Nodes;
 
 namespace OutpostServer
 {
-    public static class Json
+    internal static class Json
     {
         public static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
@@ -123,6 +123,11 @@ namespace OutpostServer
         public float[] FValues;
     }
 
+    public class ModelAssetBundle
+    {
+        public string Id;
+    }
+
     public class GameModel
     {
         public ModelLevelModifier[] LevelModifiers;
@@ -136,6 +141,7 @@ namespace OutpostServer
         public ModelArena[] Arenas;
         public ModelProgression[] Progressions;
         public ModelReward[] Rewards;
+        public ModelAssetBundle[] AssetBundles = Array.Empty<ModelAssetBundle>();
 
         public ModelClass Class(string id) => Classes.FirstOrDefault(c => c.Id == id);
         public ModelRarity Rarity(string id) => ClassRarities.FirstOrDefault(r => r.Id == id);
@@ -230,7 +236,7 @@ namespace OutpostServer
 
     public class MatchRules
     {
-        public int SurvivalBots, SupplyTeamSize, Duration, Countdown, DeployTime, HandshakeTimeout;
+        public int SurvivalBots, SupplyTeamSize, Duration, Countdown, HandshakeTimeout;
         public float DropHeight, FallSpeed, BotDamageFactor, BotFireRange, SpecialChargeTime, SpecialRadius, SpecialDamage, HitRadius;
         public string[] BotNames = Array.Empty<string>();
         public uint SoftCurrencyPerKill;
@@ -305,6 +311,14 @@ namespace OutpostServer
         public ServerRules Rules { get; }
         public Dictionary<string, GameMap> Maps { get; }
 
+        // An asset bundle the model lists, as the client's engine stand-in reads one (asset_bundles/{id}.json: its name and
+        // asset paths; the art itself does not exist); null for another id
+        public byte[] AssetBundle(string id)
+        {
+            string file = Path.Combine(Folder, "asset_bundles", id + ".json");
+            return Model.AssetBundles.Any(b => b.Id == id) && File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+
         public int CommandErrorStatus => Config.BushidoCustomErrorStatusCodes.Length > 0 ? Config.BushidoCustomErrorStatusCodes[0] : 460;
 
         public string ConfigJson(string baseUri, DateTime now) =>
@@ -332,7 +346,7 @@ namespace OutpostServer
         }
     }
 
-    public static class Dates
+    internal static class Dates
     {
         public static string Format(DateTime utc) => utc.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", System.Globalization.CultureInfo.InvariantCulture);
     }

@@ -26,7 +26,7 @@ using System.Threading.Tasks;
 
 namespace OutpostServer
 {
-    public enum ServerCode : ushort
+    internal enum ServerCode : ushort
     {
         HandshakeToken = 1, HandshakeResult = 2, AuthResult = 3, TCPFallback = 4, Ping = 5, Pong = 6,
         Cancel = 10, LevelInfo = 11, GameInfo = 12, MatchmakingComplete = 13, GameStart = 14, GameResume = 15,
@@ -36,7 +36,7 @@ namespace OutpostServer
         WeaponFire = 80
     }
 
-    public enum ClientCode : ushort
+    internal enum ClientCode : ushort
     {
         Ping = 1, Pong = 2, AuthRequest = 3, MatchmakingRequest = 10, Ready = 11,
         UserControlUpdate = 20, UserJoystickControlUpdate = 21, UserInputFire = 22, UserInputFireUpdate = 23,
@@ -45,7 +45,7 @@ namespace OutpostServer
     }
 
     // One server message: its code and payload
-    public sealed class Message
+    internal sealed class Message
     {
         private readonly MemoryStream stream = new MemoryStream();
 
@@ -88,7 +88,7 @@ namespace OutpostServer
         }
     }
 
-    public sealed class Connection
+    internal sealed class Connection
     {
         private readonly GameServer server;
         private readonly WebSocket socket;
@@ -229,7 +229,7 @@ namespace OutpostServer
         }
     }
 
-    public sealed class GameServer : IDisposable
+    internal sealed class GameServer : IDisposable
     {
         private const string WebSocketGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
@@ -557,7 +557,7 @@ namespace OutpostServer
     }
 
     // The client's GameMode and GameUserMode, as sent in the matchmaking request
-    public enum GameModeCode : byte { None = 0, Supply = 1, Survival = 2, Tutorial = 3 }
+    internal enum GameModeCode : byte { None = 0, Supply = 1, Survival = 2, Tutorial = 3 }
 
-    public enum GameUserModeCode : byte { Player = 0, Observer = 1, Ghost = 2 }
+    internal enum GameUserModeCode : byte { Player = 0, Observer = 1, Ghost = 2 }
 }

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace OutpostServer
 {
-    public sealed class HttpRequest
+    internal sealed class HttpRequest
     {
         public string Method;
         public string Target;
@@ -47,7 +47,7 @@ namespace OutpostServer
         }
     }
 
-    public sealed class HttpResponse
+    internal sealed class HttpResponse
     {
         public int Status = 200;
         public string ContentType = "application/json; charset=utf-8";
@@ -64,7 +64,7 @@ namespace OutpostServer
             new HttpResponse { ContentType = contentType, Body = data };
     }
 
-    public sealed class HttpServer : IDisposable
+    internal sealed class HttpServer : IDisposable
     {
         private readonly TcpListener listener;
         private readonly Func<HttpRequest, HttpResponse> handler;

@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace OutpostServer
 {
-    public sealed class Match
+    internal sealed class Match
     {
         private enum Phase
         {
@@ -373,7 +373,7 @@ namespace OutpostServer
 
                     return;
                 case Phase.Countdown:
-                    if (ticks >= (rules.Countdown + rules.DeployTime) * frequency)
+                    if (ticks >= rules.Countdown * frequency)
                     {
                         Start();
                     }

@@ -3,7 +3,7 @@
 //   --http PORT   web service port (OUTPOST_HTTP_PORT; default 5080, where the client's AdminModel points)
 //   --tcp PORT    game server WebSocket port (OUTPOST_TCP_PORT; default 0: a free port, told to clients by game/server)
 //   --udp PORT    game server UDP port (OUTPOST_UDP_PORT; default 0)
-//   --data DIR    data folder (OUTPOST_DATA; default: Data beside the program)
+//   --data DIR    data folder (OUTPOST_SERVER_DATA; default: Data beside the program)
 //   --users FILE  where users are kept between runs (OUTPOST_USERS; default: OutpostServer/users.json in the user's
 //                 local application data folder; "none" keeps them in memory only)
 //   --verbose     one line per request and match event
@@ -30,7 +30,7 @@ namespace OutpostServer
                 options.HttpPort = Setting(args, "--http", "OUTPOST_HTTP_PORT", options.HttpPort);
                 options.TcpPort = Setting(args, "--tcp", "OUTPOST_TCP_PORT", options.TcpPort);
                 options.UdpPort = Setting(args, "--udp", "OUTPOST_UDP_PORT", options.UdpPort);
-                options.DataFolder = Setting(args, "--data", "OUTPOST_DATA", null);
+                options.DataFolder = Setting(args, "--data", "OUTPOST_SERVER_DATA", null);
                 string users = Setting(args, "--users", "OUTPOST_USERS", options.UsersFile);
                 options.UsersFile = string.Equals(users, "none", StringComparison.OrdinalIgnoreCase) ? null : users;
                 options.Verbose = Array.IndexOf(args, "--verbose") >= 0;

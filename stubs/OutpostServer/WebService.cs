@@ -1,5 +1,5 @@
 // Stand-in for the Outpost backend (game server not rebuilt): the web service. Answers every route the client registers
-// (config, model, user, quest, reward, mercenary, game/server, news, shop) and serves the static files (maps) under
+// (config, model, user, quest, reward, mercenary, game/server, news, shop) and serves the static files (maps, asset bundles) under
 // /static. Request bodies are the JSON of the client's WebServiceRequestData types (or form fields holding JSON);
 // answers are the JSON the route's mapped type reads. The session is the token given at sign-in: sent back as a cookie
 // (or an "Authorization: Bearer" header); a client that keeps neither is taken to be the user who signed in last.
@@ -14,7 +14,7 @@ using System.Web;
 
 namespace OutpostServer
 {
-    public sealed class WebService
+    internal sealed class WebService
     {
         public const string SessionCookie = "outpost_session";
 
@@ -581,10 +581,15 @@ namespace OutpostServer
 
         private HttpResponse Static(string[] parts)
         {
-            // maps/{name}.map; asset_bundles/{platform}/{id}: none are served (the model lists none to download)
+            // maps/{name}.map; asset_bundles/{platform}/{id}: the bundles the model lists, the same for every platform
             if (parts.Length == 3 && parts[1] == "maps" && data.Maps.TryGetValue(parts[2], out GameMap map))
             {
                 return HttpResponse.Bytes(map.Bytes);
+            }
+
+            if (parts.Length == 4 && parts[1] == "asset_bundles" && data.AssetBundle(parts[3]) is byte[] bundle)
+            {
+                return HttpResponse.Bytes(bundle);
             }
 
             throw new RouteError(404, "no file " + string.Join("/", parts));

@@ -24,19 +24,27 @@ namespace Outpost.Tests
                 return false;
             }
 
+            InFreshContext(test.GetType(), method);
+            return true;
+        }
+
+        /// <summary>
+        /// Runs a public method of the tests (static, or on a new instance) in a fresh copy of the game, the engine
+        /// stand-in and the backend, as a new start of the app would; e.g. the second start of a test that starts twice.
+        /// </summary>
+        public static void InFreshContext(Type type, string method, params object[] args)
+        {
             var context = new FreshContext();
-            Assembly tests = context.LoadFromAssemblyName(typeof(Isolated).Assembly.GetName());
-            Type type = tests.GetType(test.GetType().FullName, true);
+            Type fresh = context.LoadFromAssemblyName(type.Assembly.GetName()).GetType(type.FullName, true);
+            MethodInfo info = fresh.GetMethod(method);
             try
             {
-                type.GetMethod(method).Invoke(Activator.CreateInstance(type), null);
+                info.Invoke(info.IsStatic ? null : Activator.CreateInstance(fresh), args);
             }
             catch (TargetInvocationException e)
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
-
-            return true;
         }
 
         private sealed class FreshContext : AssemblyLoadContext

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Events (Unity engine, not rebuilt): UnityEvent listeners added at run time, invoked in order; exceptions are logged.
+// Persistent calls (what a prefab wires in the inspector: a target object's method) run first and survive RemoveAllListeners.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -13,15 +15,26 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         private readonly List<Delegate> listeners = new List<Delegate>();
+        private readonly List<(Object target, MethodInfo method)> persistent = new List<(Object, MethodInfo)>();
 
         public int GetListenerCount() => listeners.Count;
+        public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => listeners.Clear();
+
+        internal IReadOnlyList<(Object target, MethodInfo method)> PersistentCalls => persistent;
+        internal void AddPersistentCall(Object target, MethodInfo method) => persistent.Add((target, method));
 
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) => listeners.Remove(d);
 
-        protected void Fire(Action<Delegate> call)
+        protected void Fire(Action<Delegate> call, params object[] args)
         {
+            foreach ((Object target, MethodInfo method) in persistent.ToArray())
+            {
+                if (target == null) continue;   // destroyed target: Unity skips the call
+                try { method.Invoke(target, method.GetParameters().Length == 0 ? null : args); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
             foreach (Delegate d in listeners.ToArray())
             {
                 try { call(d); }
@@ -43,7 +56,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) => Fire(d => ((UnityAction<T0>)d)(arg0));
+        public void Invoke(T0 arg0) => Fire(d => ((UnityAction<T0>)d)(arg0), arg0);
     }
 
     [Serializable]
@@ -51,7 +64,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) => Fire(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
+        public void Invoke(T0 arg0, T1 arg1) => Fire(d => ((UnityAction<T0, T1>)d)(arg0, arg1), arg0, arg1);
     }
 
     [Serializable]
@@ -59,6 +72,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Fire(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Fire(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2), arg0, arg1, arg2);
     }
 }

@@ -63,14 +63,14 @@ namespace Pellabex.Senso.Math
 		}
 
 		/// <summary>
-		/// Enlarges the box by the given size, half on each side, keeping its centre
+		/// Enlarges the box by the size of a body standing on a point (a collider stands on its base): half its width and
+		/// depth on each side, its whole height below, so the point enters the box exactly when the body overlaps it
 		/// </summary>
 		public void Grow(Point size)
 		{
 			Left -= size.X / 2f;
 			Right += size.X / 2f;
-			Back -= size.Y / 2f;
-			Front += size.Y / 2f;
+			Back -= size.Y;
 			Bottom -= size.Z / 2f;
 			Top += size.Z / 2f;
 		}

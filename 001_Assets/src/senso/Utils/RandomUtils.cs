@@ -19,7 +19,7 @@ namespace Pellabex.Senso.Utils
 
 		public static float GetRandom()
 		{
-			return GetRandom(0, 1);
+			return GetRandom(0f, 1f);
 		}
 
 		public static int GetRandom(int min, int max)

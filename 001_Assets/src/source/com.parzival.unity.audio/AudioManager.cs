@@ -95,7 +95,7 @@ namespace Pellabex.Parzival.Audio
 		public void SetGroupVolume(string parameterName, float volume)
 		{
 			volume = Mathf.Clamp(volume, 0.001f, 1f);
-			audioMixer.SetFloat(parameterName, Mathf.Log(volume) * 20f);
+			audioMixer.SetFloat(parameterName, Mathf.Log10(volume) * 20f);
 		}
 
 		private void Awake()

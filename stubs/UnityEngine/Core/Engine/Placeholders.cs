@@ -102,7 +102,46 @@ namespace UnityEngine.Engine
             child.transform.SetParent(owner.transform, false);
             if (concrete == typeof(GameObject)) return child;
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
-            return child.AddComponent(concrete);
+            Component wired = child.AddComponent(concrete);
+            BindEvents(owner, fieldName, wired);
+            return wired;
+        }
+
+        /// <summary>The inspector wiring a prefab holds for a UI part: each UnityEvent of the part (onClick, onValueChanged,
+        /// onSelect, onEndEdit...) calls the owner's public method named after the field and the event, as the project names
+        /// them (acceptButton.onClick -> AcceptButtonClick, inputField.onSelect -> InputFieldSelected), when there is one.</summary>
+        private static void BindEvents(Component owner, string fieldName, Component part)
+        {
+            if (part == null || string.IsNullOrEmpty(fieldName)) return;
+            string field = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1);
+            const BindingFlags Public = BindingFlags.Instance | BindingFlags.Public;
+            IEnumerable<(string name, Type type, Func<object> get)> events =
+                part.GetType().GetProperties(Public).Where(p => p.GetIndexParameters().Length == 0 && p.CanRead)
+                    .Select(p => (p.Name, p.PropertyType, (Func<object>)(() => p.GetValue(part))))
+                .Concat(part.GetType().GetFields(Public).Select(f => (f.Name, f.FieldType, (Func<object>)(() => f.GetValue(part)))));
+            foreach ((string name, Type type, Func<object> get) in events)
+            {
+                if (!typeof(Events.UnityEventBase).IsAssignableFrom(type) || name.Length < 3 || !name.StartsWith("on")) continue;
+                string ev = name.Substring(2);
+                Type[] args = EventArguments(type);
+                MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
+                    .Select(n => owner.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && Fits(m, args)))
+                    .FirstOrDefault(m => m != null);
+                if (method != null && get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(owner, method);
+            }
+        }
+
+        private static Type[] EventArguments(Type eventType)
+        {
+            for (Type t = eventType; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.Namespace == "UnityEngine.Events") return t.GetGenericArguments();
+            return Type.EmptyTypes;
+        }
+
+        private static bool Fits(MethodInfo method, Type[] args)
+        {
+            ParameterInfo[] ps = method.GetParameters();
+            return ps.Length == 0 || (ps.Length == args.Length && ps.Select((p, i) => p.ParameterType.IsAssignableFrom(args[i])).All(x => x));
         }
     }
 }

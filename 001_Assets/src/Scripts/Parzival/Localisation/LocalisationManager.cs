@@ -70,7 +70,7 @@ namespace Pellabex.Parzival.Localisation
                 "Ar" => SystemLanguage.Arabic,
                 "Pt" => SystemLanguage.Portuguese,
                 "Ru" => SystemLanguage.Russian,
-                "Jp" => SystemLanguage.Japanese,
+                "Ja" => SystemLanguage.Japanese,
                 "De" => SystemLanguage.German,
                 "Ko" => SystemLanguage.Korean,
                 "Fr" => SystemLanguage.French,
@@ -141,6 +141,11 @@ namespace Pellabex.Parzival.Localisation
                 return false;
             }
             
+            if (!locales.ContainsKey(languageId))
+            {
+                locales.Add(languageId, new Dictionary<string, string>());
+            }
+
             CurrentLanguageId = languageId;
             currentLocales = locales[CurrentLanguageId];
 
