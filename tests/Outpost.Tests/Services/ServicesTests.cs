@@ -10,6 +10,7 @@ using Pellabex.Outpost.Model;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Audio;
+using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Notifications;
 using Pellabex.Parzival.UI.Components;
@@ -77,6 +78,8 @@ namespace Outpost.Tests.Services
 
                 Assert.Equal("Fr", LocalisationManager.CurrentLanguageId);
                 Assert.Equal("Yes", LocalisationManager.GetLocale("option_yes"));
+
+                // Every language the bootstrap adds is known, Japanese ("Ja") included
                 Assert.True(LocalisationManager.HasLanguage(SystemLanguage.Japanese));
             }
             finally
@@ -129,6 +132,34 @@ namespace Outpost.Tests.Services
             }
         }
 
+        [Fact]
+        public void EventSoundsPlayOnTheirEventAndGoBackToThePool()
+        {
+            if (Isolated.Run(this)) return;
+
+            using OutpostRun run = OutpostRun.Start();
+            run.RunUntilBootstrapped();
+
+            // A sound for two occurrences of an event, with a clip from the initial bundle
+            Host.Call(() =>
+            {
+                OutpostAudioManager.SfxVolume = 0.5f;
+                OutpostAudioManager.AddAudioSfxEventTrigger("RewardManager.RewardOpen", new AudioSfxEventTrigger("sfx_explosion", 0.8f, count: 2));
+                for (int i = 0; i < 3; i++)
+                {
+                    EventManager.Dispatch(null, "RewardManager.RewardOpen");
+                }
+            });
+
+            AudioSource[] played = OutpostRun.FindAll<AudioSource>().Where(s => s.clip != null && s.clip.name == "sfx_explosion").ToArray();
+            Assert.Equal(2, played.Length);
+            Assert.All(played, s => Assert.Equal(0.4f, s.volume, 3));
+
+            // Both sources go back to the pool once played
+            run.RunFor(1f);
+            Assert.DoesNotContain(OutpostRun.FindAll<AudioSource>(), s => s.clip != null && s.clip.name == "sfx_explosion");
+        }
+
         // J15 //////////////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
@@ -136,26 +167,45 @@ namespace Outpost.Tests.Services
         {
             if (Isolated.Run(this)) return;
 
-            using OutpostRun run = OutpostRun.Start();
-            run.RunUntilBootstrapped();
-            Assert.Empty(EtceteraAndroid.ScheduledNotifications);
+            string folder = NewFolder("outpost-notifications");
+            try
+            {
+                string dataPath = Path.Combine(folder, "player");
+                string usersFile = Path.Combine(folder, "users.json");
+                using (OutpostRun run = OutpostRun.Start(dataPath: dataPath, usersFile: usersFile))
+                {
+                    run.RunUntilBootstrapped();
+                    Assert.Empty(EtceteraAndroid.ScheduledNotifications);
 
-            // The tutorial pages ask for the permission; the player accepts
-            run.RunUntil(() => OutpostRun.Find<TutorialSplashPanelView>() != null && OutpostRun.Find<PopupView>() != null, "the permission popup");
-            OutpostRun.Find<PopupView>().OptionButtonClick(1);
+                    // The tutorial pages ask for the permission; the player accepts
+                    run.RunUntil(() => OutpostRun.Find<TutorialSplashPanelView>() != null && OutpostRun.Find<PopupView>() != null, "the permission popup");
+                    OutpostRun.Find<PopupView>().OptionButtonClick(1);
 
-            Assert.Equal(1, PlayerPrefs.GetInt("notifications_enabled", 0));
+                    Assert.Equal(1, PlayerPrefs.GetInt("notifications_enabled", 0));
+                    AssertReminders();
+
+                    // The push service hands a token over: it reaches the user on the backend
+                    ServicesSecondStarts.AssertTokenReachesTheBackend(run, "push-token-1");
+                }
+
+                // The next start schedules them again and listens for the token
+                OutpostRun.InNewStart(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.NotificationsSecondStart), dataPath, usersFile);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // The short and long reminders: 1 and 3 days (the backend's config) counted from today's reminder hour
+        internal static void AssertReminders()
+        {
             AndroidNotificationConfiguration[] reminders = EtceteraAndroid.ScheduledNotifications.Values.OrderBy(n => n.secondsFromNow).ToArray();
             Assert.Equal(2, reminders.Length);
             Assert.InRange(reminders[0].secondsFromNow, 0, 2 * 86400);
             Assert.InRange(reminders[1].secondsFromNow, 2 * 86400, 4 * 86400);
             Assert.All(reminders, n => Assert.Equal(LocalisationManager.GetLocale("reminder_notification_title"), n.title));
             Assert.True(PlayerPrefs.HasKey(NotificationManager.ShortReminderNotificationKey));
-
-            // The push service hands a token over: it reaches the user on the backend
-            FirebaseMessaging.DeliverToken("push-token-1");
-            uint id = AppUser.Instance.Id;
-            run.RunUntil(() => run.Backend.Users.Get(id).NotificationToken == "push-token-1", "the token on the backend");
         }
 
         // J16 //////////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -289,6 +339,22 @@ namespace Outpost.Tests.Services
             SettingPanelView settings = ServicesTests.OpenSettings(run);
             Assert.Equal(0.25f, ServicesTests.Part<Slider>(settings, "effectVolumeSlider").value);
             Assert.Equal(0.5f, ServicesTests.Part<Slider>(settings, "musicVolumeSlider").value);
+        }
+
+        public static void NotificationsSecondStart(string dataPath, string usersFile)
+        {
+            using OutpostRun run = OutpostRun.Start(dataPath: dataPath, usersFile: usersFile);
+            run.RunUntilBootstrapped();
+
+            ServicesTests.AssertReminders();
+            AssertTokenReachesTheBackend(run, "push-token-2");
+        }
+
+        internal static void AssertTokenReachesTheBackend(OutpostRun run, string token)
+        {
+            FirebaseMessaging.DeliverToken(token);
+            uint id = AppUser.Instance.Id;
+            run.RunUntil(() => run.Backend.Users.Get(id).NotificationToken == token, "the token on the backend");
         }
 
         public static void BundlesSecondStart(string dataPath, string usersFile, string serverData)

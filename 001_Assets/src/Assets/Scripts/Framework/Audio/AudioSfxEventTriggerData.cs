@@ -103,9 +103,10 @@ namespace Pellabex.Outpost.Audio
 
         public IEnumerator Return(float delay)
         {
+            var returnedPoolableAudioSource = poolableAudioSource;
             yield return new WaitForSecondsRealtime(delay);
             
-            AudioManager.Instance.TwoDAudioSourcePoolManager.Return(poolableAudioSource);
+            AudioManager.Instance.TwoDAudioSourcePoolManager.Return(returnedPoolableAudioSource);
         }
     }
 }

@@ -81,7 +81,8 @@ namespace Pellabex.Parzival.UI.View
 
         protected virtual void OnDestroy()
         {
-            if (!Disposed)
+            // A view that was never initialised has nothing to dispose
+            if (Initialised && !Disposed)
             {
                 InternalDispose();
             }
