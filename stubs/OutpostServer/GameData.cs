@@ -54,6 +54,7 @@ namespace OutpostServer
     public class ModelProjectile
     {
         public string Id, EnemyEffectId, ExpireEffectId;
+        public float Range;
     }
 
     public class ModelEffect

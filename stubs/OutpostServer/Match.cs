@@ -410,7 +410,7 @@ namespace OutpostServer
                 if (m.Moving)
                 {
                     m.Angle = m.MoveAngle;
-                    Step(m, m.Class.ForwardSpeed);
+                    Step(m, m.Class.ForwardSpeed * dt);
                 }
 
                 m.Speed = (float)Math.Sqrt((m.X - fromX) * (m.X - fromX) + (m.Z - fromZ) * (m.Z - fromZ));
@@ -544,7 +544,9 @@ namespace OutpostServer
                 return;
             }
 
-            float range = weapon.MaxRadius > 0 ? weapon.MaxRadius : 8f;
+            // a shot reaches its projectile's range (a melee weapon its reach)
+            ModelProjectile projectile = string.IsNullOrEmpty(weapon.ProjectileId) ? null : data.Model.Projectile(weapon.ProjectileId);
+            float range = projectile != null && projectile.Range > 0 ? projectile.Range : weapon.MaxRadius > 0 ? weapon.MaxRadius : 8f;
             float aimRadius = autoaim ? Math.Max(rules.HitRadius, weapon.AutoaimRadius) : rules.HitRadius;
             Merc target = mercs.Where(o => o.Alive && o.Team != shooter.Team && Distance(o, x, z) <= aimRadius && Distance(shooter, o.X, o.Z) <= range)
                 .OrderBy(o => Distance(o, x, z)).FirstOrDefault();
@@ -763,9 +765,10 @@ namespace OutpostServer
             return EntityInfo(message, m, 0, 0).Int(m.WeaponEntityId).Int(m.SpecialWeaponEntityId).Bool(true);
         }
 
-        // Angle, position, target position (where it will be next tick), maximum speed, current linear speed
-        private static Message EntityInfo(Message message, Merc m, float dx, float dz) =>
-            message.Float(m.Angle).Point(m.X, m.Y, m.Z).Point(m.X + dx, m.Y, m.Z + dz).Float(m.Class.ForwardSpeed).Float(m.Speed);
+        // Angle, position, target position (where it will be next tick), maximum speed, current linear speed; speeds per
+        // tick, as the client's model keeps them (the class's ForwardSpeed is per second)
+        private Message EntityInfo(Message message, Merc m, float dx, float dz) =>
+            message.Float(m.Angle).Point(m.X, m.Y, m.Z).Point(m.X + dx, m.Y, m.Z + dz).Float(m.Class.ForwardSpeed / frequency).Float(m.Speed);
 
         private void SendUserInfo()
         {

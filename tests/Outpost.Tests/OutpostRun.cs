@@ -161,9 +161,6 @@ namespace Outpost.Tests
             return port;
         }
 
-        /// <summary>Runs a public static method of the tests in a fresh copy of the game (a second start).</summary>
-        public static void InNewStart(Type type, string method, params string[] args) => Isolated.InFreshContext(type, method, args);
-
         private void OnLogged(LogType type, string message)
         {
             lock (log)

@@ -78,6 +78,50 @@ namespace Outpost.Tests.Senso
 		}
 
 		[Fact]
+		public void PistolShotsAndGrenadesReachTheirTargetsAtRangeAsTheTutorialFiresThem()
+		{
+			if (Isolated.Run(this)) return;
+			using SensoModel model = SensoModel.Load();
+
+			// Weapon0: by the second marker the user picks up the pistol and shoots the sniper 8 units north; the bullet flies
+			// the distance and hits it once
+			Game game = TrainingGame(model);
+			Mercenary user = SensoModel.User(game, new Point(12f, 0f, 28f));
+			Mercenary sniper = SensoModel.Bot(game, 1, TeamType.Bots, "class_5", 500f, new Point(12f, 0f, 36f));
+			Item pistol = ItemUtils.CreateItem(game, ItemType.Weapon, false, SensoModel.ConfigModel.GetItemById("item_pistol"));
+			game.Shared_SpawnEntity(pistol, 0.4f, 0.5f, user.Collider.Position, new Point(), 0, 0, true);
+			TickUntil(game, () => user.Weapon.CmWeapon.Id == "pistol", 10);
+			Assert.Equal("pistol", user.Weapon.CmWeapon.Id);
+			Fire(user, sniper.Collider.Position);
+			List<GameUpdate> updates = TickUntil(game, () => false, 10);
+			GameUpdate_ProjectileImpact shot = updates.OfType<GameUpdate_ProjectileImpact>().Single();
+			Assert.Equal((sniper, "bullet_damage"), (shot.Entity, shot.EffectId));
+			Assert.Equal(500f - shot.Damage, sniper.Energy);
+			Assert.Empty(game.GetProjectiles());
+
+			// SpecialWeapon1: charged, the user throws the grenade at the three scouts 5 units north; the shell arcs down
+			// where it was thrown and its one blast takes all three
+			game = TrainingGame(model);
+			user = SensoModel.User(game, new Point(9.5f, 0f, 61f));
+			Mercenary[] scouts =
+			{
+				SensoModel.Bot(game, 4, TeamType.Bots, "class_2", 200f, new Point(9f, 0f, 66.5f)),
+				SensoModel.Bot(game, 5, TeamType.Bots, "class_2", 200f, new Point(10f, 0f, 66.5f)),
+				SensoModel.Bot(game, 6, TeamType.Bots, "class_2", 200f, new Point(9.5f, 0f, 65.5f))
+			};
+			game.ServerUpdate();
+			user.SpecialWeapon.UpdateEnergy(1f);
+			Point aim = new Point(9.5f, 0f, 66.2f);
+			Assert.True(user.RequestFire(true, false, aim.X, aim.Z));
+			updates = TickUntil(game, () => scouts.All(s => !s.Alive), 30);
+			List<GameUpdate_ExplosionImpact> blasts = updates.OfType<GameUpdate_ExplosionImpact>().ToList();
+			Assert.Equal(scouts, blasts.Select(b => b.Entity));
+			Assert.Single(blasts.Select(b => b.Explosion).Distinct());
+			Assert.True(Point.DistanceXZ(blasts[0].Explosion.Collider.Position, aim) < 1f, $"landed at {blasts[0].Explosion.Collider.Position}");
+			Assert.All(scouts, s => Assert.False(s.Alive));
+		}
+
+		[Fact]
 		public void DamageSpendsArmourFirstThenKillsTheMercenary()
 		{
 			if (Isolated.Run(this)) return;

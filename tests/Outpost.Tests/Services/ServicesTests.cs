@@ -54,7 +54,7 @@ namespace Outpost.Tests.Services
                     Assert.Equal("Yes", LocalisationManager.GetLocale("option_yes"));
                 }
 
-                OutpostRun.InNewStart(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.LanguageSecondStart), dataPath, usersFile);
+                Isolated.InFreshContext(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.LanguageSecondStart), dataPath, usersFile);
             }
             finally
             {
@@ -124,7 +124,7 @@ namespace Outpost.Tests.Services
                     run.Backend.Users.Save();
                 }
 
-                OutpostRun.InNewStart(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.VolumesSecondStart), dataPath, usersFile);
+                Isolated.InFreshContext(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.VolumesSecondStart), dataPath, usersFile);
             }
             finally
             {
@@ -189,7 +189,7 @@ namespace Outpost.Tests.Services
                 }
 
                 // The next start schedules them again and listens for the token
-                OutpostRun.InNewStart(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.NotificationsSecondStart), dataPath, usersFile);
+                Isolated.InFreshContext(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.NotificationsSecondStart), dataPath, usersFile);
             }
             finally
             {
@@ -256,7 +256,7 @@ namespace Outpost.Tests.Services
                     Directory.Delete(Path.Combine(serverData, "asset_bundles"), true);
                 }
 
-                OutpostRun.InNewStart(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.BundlesSecondStart), dataPath, usersFile, serverData);
+                Isolated.InFreshContext(typeof(ServicesSecondStarts), nameof(ServicesSecondStarts.BundlesSecondStart), dataPath, usersFile, serverData);
             }
             finally
             {
@@ -302,7 +302,7 @@ namespace Outpost.Tests.Services
         }
     }
 
-    // The second starts of the tests above, each in a fresh copy of the game (OutpostRun.InNewStart)
+    // The second starts of the tests above, each in a fresh copy of the game (Isolated.InFreshContext)
     public static class ServicesSecondStarts
     {
         public static void LanguageSecondStart(string dataPath, string usersFile)
