@@ -79,15 +79,5 @@ namespace TMPro
             isFocused = true;
         }
 
-        public void DeactivateInputField()
-        {
-            if (!isFocused)
-            {
-                return;
-            }
-            isFocused = false;
-            onEndEdit.Invoke(current);
-            onDeselect.Invoke(current);
-        }
     }
 }

@@ -141,7 +141,6 @@ namespace UnityEngine
     {
         private float alpha = 1f;
 
-        public float GetAlpha() => alpha;
         public void SetAlpha(float value) => alpha = value;
     }
 }

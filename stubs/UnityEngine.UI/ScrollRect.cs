@@ -45,12 +45,6 @@ namespace UnityEngine.UI
             set => SetNormalizedPosition(value, 0);
         }
 
-        public float verticalNormalizedPosition
-        {
-            get => normalized.y;
-            set => SetNormalizedPosition(value, 1);
-        }
-
         // The position is kept as given; when the content overflows the view on that axis the content is moved
         // so that 0 shows its left/bottom edge and 1 its right/top edge, as in Unity.
         protected virtual void SetNormalizedPosition(float value, int axis)

@@ -101,10 +101,6 @@ namespace UnityEngine
         public static void SetGlobalTexture(int id, Texture value) => globals.Set(id, value);
         public static void SetGlobalTexture(string name, Texture value) => globals.Set(PropertyToID(name), value);
 
-        public static float GetGlobalFloat(int id) => globals.Get(id, 0f);
-        public static Color GetGlobalColor(int id) => globals.Get(id, default(Color));
-        public static Vector4 GetGlobalVector(int id) => globals.Get(id, default(Vector4));
-        public static Texture GetGlobalTexture(int id) => globals.Get<Texture>(id, null);
     }
 
     public class Material : Object

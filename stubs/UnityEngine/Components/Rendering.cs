@@ -90,15 +90,6 @@ namespace UnityEngine
             }
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (block != null)
-            {
-                dest.Store.CopyFrom(block.Store);
-            }
-        }
-
         // World-space box: the mesh bounds carried through the transform, or a point at the transform.
         public Bounds bounds
         {

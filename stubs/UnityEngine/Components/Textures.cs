@@ -23,10 +23,6 @@ namespace UnityEngine
         }
 
         // The pixel buffer, row by row from the bottom; blank (transparent black) until set.
-        public Color32[] GetPixels32()
-        {
-            return pixels != null ? (Color32[])pixels.Clone() : new Color32[width * height];
-        }
 
         public void SetPixels32(Color32[] colors)
         {

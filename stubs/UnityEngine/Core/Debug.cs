@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         private static readonly object Gate = new object();
 
-        public static bool isDebugBuild => true;
 
         internal static event Action<LogType, string> logged;   // Host.Logged
 

@@ -17,8 +17,6 @@ namespace UnityEngine.Events
         private readonly List<Delegate> listeners = new List<Delegate>();
         private readonly List<(Object target, MethodInfo method)> persistent = new List<(Object, MethodInfo)>();
 
-        public int GetListenerCount() => listeners.Count;
-        public int GetPersistentEventCount() => persistent.Count;
         public void RemoveAllListeners() => listeners.Clear();
 
         internal IReadOnlyList<(Object target, MethodInfo method)> PersistentCalls => persistent;

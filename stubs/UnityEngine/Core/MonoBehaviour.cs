@@ -35,6 +35,5 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Engine.Loop.ScheduleInvoke(this, methodName, time);
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

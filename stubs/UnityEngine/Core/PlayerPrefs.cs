@@ -60,7 +60,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static bool HasKey(string key) { lock (Gate) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (Gate) Values.Remove(key); }
-        public static void DeleteAll() { lock (Gate) Values.Clear(); }
 
         /// <summary>Writes the values to disk (Unity also does this on quit).</summary>
         public static void Save()

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
-        public bool isLoaded => data != null && data.loaded;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data?.roots.Select(t => t.gameObject).ToArray() ?? Array.Empty<GameObject>();
 
@@ -33,7 +32,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => Engine.Scenes.Loaded.Count;
 
-        public static Scene GetActiveScene() => new Scene(Engine.Scenes.Active);
         public static bool SetActiveScene(Scene scene) => Engine.Scenes.SetActive(scene.data);
         public static Scene GetSceneAt(int index) => new Scene(Engine.Scenes.Loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(Engine.Scenes.Loaded.FirstOrDefault(s => s.name == name));

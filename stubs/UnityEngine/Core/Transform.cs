@@ -74,11 +74,6 @@ namespace UnityEngine
             return current;
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-        }
-
         private List<Transform> Siblings => parentTransform != null ? parentTransform.children : Engine.Scenes.RootTransforms(owner);
         public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
         public void SetAsFirstSibling() => SetSiblingIndex(0);

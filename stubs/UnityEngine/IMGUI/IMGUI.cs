@@ -32,7 +32,6 @@ namespace UnityEngine
     public class GUIStyle
     {
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset margin { get; set; } = new RectOffset();
     }
 
     public sealed class GUILayoutOption
