@@ -257,7 +257,7 @@ namespace OutpostServer
 
             TcpEndPoint = (IPEndPoint)listener.LocalEndpoint;
             UdpEndPoint = (IPEndPoint)udp.Client.LocalEndPoint;
-            Task.Run(AcceptLoopAsync);
+            Task.Run(() => HttpServer.AcceptLoopAsync(listener, stop.Token, ServeAsync));
             Task.Run(UdpLoopAsync);
         }
 
@@ -286,24 +286,6 @@ namespace OutpostServer
         }
 
         // WebSocket ///////////////////////////////////////////////////////////////////////////////////////////////////
-
-        private async Task AcceptLoopAsync()
-        {
-            while (!stop.IsCancellationRequested)
-            {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync(stop.Token).ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => ServeAsync(client));
-            }
-        }
 
         private async Task ServeAsync(TcpClient client)
         {

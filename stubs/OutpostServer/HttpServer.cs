@@ -76,7 +76,7 @@ namespace OutpostServer
             listener = new TcpListener(address, port);
             listener.Start();
             EndPoint = (IPEndPoint)listener.LocalEndpoint;
-            Task.Run(AcceptLoopAsync);
+            Task.Run(() => AcceptLoopAsync(listener, stop.Token, ServeAsync));
         }
 
         public IPEndPoint EndPoint { get; }
@@ -87,21 +87,22 @@ namespace OutpostServer
             listener.Stop();
         }
 
-        private async Task AcceptLoopAsync()
+        // Accepts connections until stopped, serving each on its own task (the game server's WebSocket port too)
+        internal static async Task AcceptLoopAsync(TcpListener listener, CancellationToken stop, Func<TcpClient, Task> serve)
         {
             while (!stop.IsCancellationRequested)
             {
                 TcpClient client;
                 try
                 {
-                    client = await listener.AcceptTcpClientAsync(stop.Token).ConfigureAwait(false);
+                    client = await listener.AcceptTcpClientAsync(stop).ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
                     return;
                 }
 
-                _ = Task.Run(() => ServeAsync(client));
+                _ = Task.Run(() => serve(client));
             }
         }
 

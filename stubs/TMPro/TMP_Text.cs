@@ -59,17 +59,7 @@ namespace TMPro
         // As TMP: the first read copies the shared font material into one this text owns.
         public Material fontMaterial
         {
-            get
-            {
-                Material current = fontSharedMaterial;
-                if (!AssetInstances.OwnedBy(current, this))
-                {
-                    current = new Material(current) { name = current.name + " (Instance)" };
-                    sharedFontMaterial = current;
-                    AssetInstances.Own(current, this);
-                }
-                return current;
-            }
+            get => sharedFontMaterial = AssetInstances.OwnCopy(fontSharedMaterial, this);
             set
             {
                 sharedFontMaterial = value;

@@ -33,6 +33,19 @@ namespace UnityEngine
             return !ReferenceEquals(asset, null) && owners.TryGetValue(asset, out object o) && ReferenceEquals(o, owner);
         }
 
+        // As Unity: an owner's first read of a shared material copies it into one that owner keeps.
+        public static Material OwnCopy(Material shared, object owner)
+        {
+            if (OwnedBy(shared, owner))
+            {
+                return shared;
+            }
+
+            var copy = new Material(shared) { name = shared.name + " (Instance)" };
+            Own(copy, owner);
+            return copy;
+        }
+
         public static void Own(Object asset, object owner)
         {
             if (!ReferenceEquals(asset, null))

@@ -63,17 +63,7 @@ namespace UnityEngine
         // Unity: the first read copies the shared material into one this renderer owns; assigning one makes it its own.
         public Material material
         {
-            get
-            {
-                Material current = sharedMaterial;
-                if (!AssetInstances.OwnedBy(current, this))
-                {
-                    current = new Material(current) { name = current.name + " (Instance)" };
-                    shared = current;
-                    AssetInstances.Own(current, this);
-                }
-                return current;
-            }
+            get => shared = AssetInstances.OwnCopy(sharedMaterial, this);
             set
             {
                 shared = value;
