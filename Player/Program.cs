@@ -1,6 +1,7 @@
 // The host's part (what Unity's player does when the app opens): builds the scenes' root objects, as the scene files
 // would hold them, and runs the engine stand-in's frames until Application.Quit(). Scenes are not written: each scene
-// is this builder's plain roots, whose serialized references the stand-in wires with blank children.
+// is this builder's plain roots, whose serialized references the stand-in wires with blank children. The device stand-in
+// (Device.cs) reads a user's actions from standard input.
 using System;
 using System.Runtime.InteropServices;
 using Pellabex.Outpost;
@@ -9,10 +10,12 @@ using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Pooling;
 using Pellabex.Parzival.Graphics;
 using Pellabex.Outpost.UI.View;
+using Pellabex.Outpost.UI.View.Rewards;
 using Pellabex.Parzival.Audio;
 using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
+using Pellabex.Parzival.UI.Components;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -21,6 +24,22 @@ namespace Player
 {
     public static class Program
     {
+        /// <summary>The serialized arrays that the code reads by a fixed count, with the blank elements their prefabs hold.</summary>
+        private static readonly (Type owner, string field, int count, string under)[] PrefabArrays =
+        {
+            (typeof(PopupView), "optionButtons", 2, null),   // two option locales at most (DefaultRewardView: cancel, accept)
+            (typeof(PopupView), "optionButtonText", 2, "optionButtons"),
+            (typeof(DefaultRewardPanelView), "rewardViewContainers", 4, null),   // "we only have 4 containers"
+            (typeof(DefaultRewardPanelView), "rewardViewContainerTexts", 4, "rewardViewContainers"),
+            (typeof(TutorialSplashPanelView), "tutorialInfoPanels", 3, null),   // survive, pick up, move and shoot
+        };
+
+        /// <summary>The wired parts their prefabs hold inactive, shown by their owners once set up.</summary>
+        private static readonly (Type owner, string field)[] InactivePrefabParts =
+        {
+            (typeof(DefaultRewardView), "unlockingRewardView"),
+        };
+
         public static void Main(string[] args)
         {
             // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
@@ -37,6 +56,7 @@ namespace Player
 
             RegisterScenes();
             Host.Start();
+            Device.Start(Console.In, Console.Out);
             Host.Run();
         }
 
@@ -45,6 +65,14 @@ namespace Player
         {
             Host.RegisterScene((int) OutpostScene.Main, "Main", BuildMainScene);
             Host.RegisterScene((int) OutpostScene.Game, "Game", BuildGameScene);
+            foreach ((Type owner, string field, int count, string under) in PrefabArrays)
+            {
+                Host.SetPrefabArray(owner, field, count, under);
+            }
+            foreach ((Type owner, string field) in InactivePrefabParts)
+            {
+                Host.SetPrefabPartInactive(owner, field);
+            }
         }
 
         private static void BuildMainScene(Scene scene)
@@ -53,7 +81,7 @@ namespace Player
             GameObject app = Root("OutpostApp", null, typeof(TimeManager), typeof(CoroutineManager), typeof(AudioManager),
                 typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(OutpostApp));
             // Its Global layer canvas (UIManager.GetCanvas(UILayer.Global)) lives with it across scenes.
-            AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject);
+            AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject, UILayer.Global);
             Transform canvases = BuildUIRoot();
             Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView));
         }
@@ -71,16 +99,17 @@ namespace Player
             GameObject ui = Root("[UI]", null);
             for (UILayer layer = UILayer.Backgroud; layer < UILayer.Global; layer++)
             {
-                AddCanvas(Root(layer.ToString(), ui.transform, typeof(RectTransform)));
+                AddCanvas(Root(layer.ToString(), ui.transform, typeof(RectTransform)), layer);
             }
             return ui.transform;
         }
 
-        /// <summary>What a UI canvas object carries: the canvas, its scaler (reference resolution as UIManager's) and its raycaster.</summary>
-        private static void AddCanvas(GameObject gameObject)
+        /// <summary>What a UI canvas object carries: the canvas (drawn in layer order), its scaler (reference resolution as UIManager's) and its raycaster.</summary>
+        private static void AddCanvas(GameObject gameObject, UILayer layer)
         {
             var canvas = gameObject.GetComponent<Canvas>() ?? gameObject.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+            canvas.sortingOrder = (int) layer;
             var scaler = gameObject.AddComponent<CanvasScaler>();
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(UIManager.ReferenceWidth, UIManager.ReferenceHeight);

@@ -100,7 +100,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IPointerDownHandler, IDragHandler
     {
         public class SliderEvent : UnityEvent<float>
         {
@@ -131,6 +131,21 @@ namespace UnityEngine.UI
                 current = next;
                 onValueChanged.Invoke(current);
             }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        // Unity: the pointer's place along the slider's rectangle, left to right, sets the value.
+        private void UpdateDrag(PointerEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable() || transform is not RectTransform rect
+                || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, null, out Vector2 local) || rect.rect.width <= 0f)
+            {
+                return;
+            }
+            value = Mathf.Lerp(minValue, maxValue, Mathf.Clamp01((local.x - rect.rect.xMin) / rect.rect.width));
         }
     }
 }

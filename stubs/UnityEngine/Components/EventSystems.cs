@@ -42,6 +42,51 @@ namespace UnityEngine.EventSystems
         void OnEndDrag(PointerEventData eventData);
     }
 
+    /// <summary>Sends an event to the handlers of one object, or of the first object up its hierarchy that has one, as the EventSystem does.</summary>
+    public static class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, e) => h.OnPointerDown((PointerEventData)e);
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, e) => h.OnPointerUp((PointerEventData)e);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, e) => h.OnPointerClick((PointerEventData)e);
+        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, e) => h.OnInitializePotentialDrag((PointerEventData)e);
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, e) => h.OnBeginDrag((PointerEventData)e);
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, e) => h.OnDrag((PointerEventData)e);
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, e) => h.OnEndDrag((PointerEventData)e);
+
+        // Every enabled handler of T on the object; exceptions are logged, as Unity does.
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            bool handled = false;
+            foreach (T handler in target != null && target.activeInHierarchy ? target.GetComponents<T>() : new T[0])
+            {
+                if (handler is Behaviour behaviour && !behaviour.isActiveAndEnabled) continue;
+                handled = true;
+                try { functor(handler, eventData); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
+            return handled;
+        }
+
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        {
+            GameObject handler = GetEventHandler<T>(root);
+            Execute(handler, eventData, callbackFunction);
+            return handler;
+        }
+
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+            {
+                foreach (T handler in t.gameObject.GetComponents<T>())
+                    if (handler is not Behaviour behaviour || behaviour.isActiveAndEnabled) return t.gameObject;
+            }
+            return null;
+        }
+    }
+
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake()

@@ -15,22 +15,23 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         private readonly List<Delegate> listeners = new List<Delegate>();
-        private readonly List<(Object target, MethodInfo method)> persistent = new List<(Object, MethodInfo)>();
+        private readonly List<(Object target, MethodInfo method, object[] fixedArgs)> persistent = new List<(Object, MethodInfo, object[])>();
 
         public void RemoveAllListeners() => listeners.Clear();
 
-        internal IReadOnlyList<(Object target, MethodInfo method)> PersistentCalls => persistent;
-        internal void AddPersistentCall(Object target, MethodInfo method) => persistent.Add((target, method));
+        internal IReadOnlyList<(Object target, MethodInfo method, object[] fixedArgs)> PersistentCalls => persistent;
+        // fixedArgs: the argument the inspector gives the call (an option button's index), in place of the event's own.
+        internal void AddPersistentCall(Object target, MethodInfo method, object[] fixedArgs = null) => persistent.Add((target, method, fixedArgs));
 
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) => listeners.Remove(d);
 
         protected void Fire(Action<Delegate> call, params object[] args)
         {
-            foreach ((Object target, MethodInfo method) in persistent.ToArray())
+            foreach ((Object target, MethodInfo method, object[] fixedArgs) in persistent.ToArray())
             {
                 if (target == null) continue;   // destroyed target: Unity skips the call
-                try { method.Invoke(target, method.GetParameters().Length == 0 ? null : args); }
+                try { method.Invoke(target, fixedArgs ?? (method.GetParameters().Length == 0 ? null : args)); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
             foreach (Delegate d in listeners.ToArray())

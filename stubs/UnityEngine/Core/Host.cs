@@ -42,6 +42,12 @@ namespace UnityEngine
                 if (c is not Transform) Engine.Placeholders.Wire(c);
         }
 
+        /// <summary>Gives a serialized array that the code reads by a fixed count the blank elements its prefab holds, each under an element of the array named by under (or under the owner).</summary>
+        public static void SetPrefabArray(Type owner, string field, int count, string under = null) => Engine.Placeholders.Arrays[(owner, field)] = (count, under);
+
+        /// <summary>Marks a wired part that the prefab holds inactive (its owner shows it when needed).</summary>
+        public static void SetPrefabPartInactive(Type owner, string field) => Engine.Placeholders.InactiveParts.Add((owner, field));
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

@@ -47,7 +47,10 @@ namespace Outpost.Tests.Bootstrap
             // The tutorial pages, then the name popup over the loading panel
             run.RunUntil(() => OutpostRun.Find<TutorialSplashPanelView>() != null, "the tutorial pages");
             TutorialSplashPanelView tutorial = OutpostRun.Find<TutorialSplashPanelView>();
-            Click(tutorial, "nextButton");
+            for (int page = 0; page < 3; page++)
+            {
+                Click(tutorial, "nextButton");
+            }
             run.RunUntil(() => OutpostRun.Find<UserNameSelectionPopupView>() != null, "the user name popup");
             Assert.NotNull(OutpostRun.Find<LoadingPanelView>());
             run.RunFor(0.1f);
@@ -129,6 +132,8 @@ namespace Outpost.Tests.Bootstrap
             Assert.Single(run.Backend.Users.All);
             Assert.Contains(run.Log, line => line.Contains("[BootstrapManager.AuthUserByIdUid] loging using Id and Uid"));
             Assert.DoesNotContain(run.Log, line => line.Contains("creating new user"));
+            Assert.DoesNotContain(run.Log, line => line.StartsWith("Exception"));
+            Assert.Contains(Firebase.Analytics.FirebaseAnalytics.LoggedEvents, e => e.Name == "BootstrapComplete");
 
             run.RunFor(0.1f);
             Assert.Null(OutpostRun.Find<SplashScreenPanelView>());

@@ -1,5 +1,6 @@
 // Stand-in for the game's art (Unity engine, not rebuilt): blank prefabs, sprites, clips... of the requested type, and the children a prefab would have wired.
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +15,13 @@ namespace UnityEngine.Engine
         private static readonly Dictionary<(string, Type), Object> cache = new();
         private static readonly ConcurrentDictionary<Type, Type> concreteCache = new();
         [ThreadStatic] private static List<Type> wiring;
+
+        /// <summary>Serialized arrays the code reads by a fixed count (set by the host): the declaring type and field, how many
+        /// blank elements the prefab holds, and the array under whose elements they sit (null: under the owner).</summary>
+        public static readonly Dictionary<(Type, string), (int count, string under)> Arrays = new();
+
+        /// <summary>Wired parts that the prefab holds inactive (set by the host): the declaring type and field.</summary>
+        public static readonly HashSet<(Type, string)> InactiveParts = new();
 
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
@@ -68,6 +76,11 @@ namespace UnityEngine.Engine
                 foreach (FieldInfo f in Serialized.Fields(type))
                 {
                     Type ft = f.FieldType;
+                    if (Arrays.TryGetValue((f.DeclaringType, f.Name), out (int count, string under) array) && (f.GetValue(component) as IList)?.Count is null or 0)
+                    {
+                        f.SetValue(component, ArrayValue(component, f, array.count, array.under));
+                        continue;
+                    }
                     if (!typeof(Object).IsAssignableFrom(ft) || f.GetValue(component) is Object existing && !ReferenceEquals(existing, null)) continue;
                     if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) f.SetValue(component, WiredValue(component, f.Name, ft));
                     else if (!Serialized.IsEngineType(ft)) f.SetValue(component, typeof(ScriptableObject).IsAssignableFrom(ft) ? DataAsset(ft) : null);
@@ -75,6 +88,36 @@ namespace UnityEngine.Engine
                 }
             }
             finally { wiring.RemoveAt(wiring.Count - 1); }
+        }
+
+        // The array's blank elements, named after the field and their index; each part's events call the owner's method
+        // named after the field's singular with the element's index (optionButtons[1].onClick -> OptionButtonClick(1)).
+        private static IList ArrayValue(Component owner, FieldInfo f, int count, string under)
+        {
+            Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+            IList parents = under == null ? null : Serialized.Fields(owner.GetType()).First(p => p.Name == under).GetValue(owner) as IList;
+            IList list = f.FieldType.IsArray ? Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < count; i++)
+            {
+                object parent = parents != null && i < parents.Count ? parents[i] : owner;
+                Transform at = parent is GameObject go ? go.transform : ((Component)parent).transform;
+                object value;
+                if (element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element))
+                {
+                    var child = new GameObject(f.Name + i, false, owner.transform is RectTransform) { wireOnAdd = true };
+                    child.transform.SetParent(at, false);
+                    Type concrete = element == typeof(GameObject) ? null : Concrete(element);
+                    Component part = concrete == null || typeof(Transform).IsAssignableFrom(concrete) ? null : child.AddComponent(concrete);
+                    BindEvents(owner, f.Name.EndsWith("s") ? f.Name.Substring(0, f.Name.Length - 1) : f.Name, part, i);
+                    value = element == typeof(GameObject) ? child : typeof(Transform).IsAssignableFrom(element) ? child.transform : part;
+                }
+                else
+                {
+                    value = Concrete(element) is Type asset ? BlankAsset(asset, f.Name + i) : null;
+                }
+                if (list is Array a) a.SetValue(value, i); else list.Add(value);
+            }
+            return list;
         }
 
         private static Object BlankAsset(Type type, string name)
@@ -100,6 +143,7 @@ namespace UnityEngine.Engine
             bool rect = owner.transform is RectTransform || concrete == typeof(RectTransform);
             var child = new GameObject(fieldName, false, rect) { isPlaceholder = true, wireOnAdd = true };
             child.transform.SetParent(owner.transform, false);
+            if (InactiveParts.Contains((owner.GetType(), fieldName))) child.SetActive(false);
             if (concrete == typeof(GameObject)) return child;
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
@@ -110,7 +154,7 @@ namespace UnityEngine.Engine
         /// <summary>The inspector wiring a prefab holds for a UI part: each UnityEvent of the part (onClick, onValueChanged,
         /// onSelect, onEndEdit...) calls the owner's public method named after the field and the event, as the project names
         /// them (acceptButton.onClick -> AcceptButtonClick, inputField.onSelect -> InputFieldSelected), when there is one.</summary>
-        private static void BindEvents(Component owner, string fieldName, Component part)
+        private static void BindEvents(Component owner, string fieldName, Component part, int index = -1)
         {
             if (part == null || string.IsNullOrEmpty(fieldName)) return;
             string field = char.ToUpperInvariant(fieldName[0]) + fieldName.Substring(1);
@@ -125,9 +169,9 @@ namespace UnityEngine.Engine
                 string ev = name.Substring(2);
                 Type[] args = EventArguments(type);
                 MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
-                    .Select(n => owner.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && Fits(m, args)))
+                    .Select(n => owner.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && (index < 0 ? Fits(m, args) : TakesIndex(m))))
                     .FirstOrDefault(m => m != null);
-                if (method != null && get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(owner, method);
+                if (method != null && get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(owner, method, index < 0 ? null : new object[] { index });
             }
         }
 
@@ -137,6 +181,8 @@ namespace UnityEngine.Engine
                 if (t.IsGenericType && t.Namespace == "UnityEngine.Events") return t.GetGenericArguments();
             return Type.EmptyTypes;
         }
+
+        private static bool TakesIndex(MethodInfo method) => method.GetParameters() is { Length: 1 } ps && ps[0].ParameterType == typeof(int);
 
         private static bool Fits(MethodInfo method, Type[] args)
         {

@@ -1,0 +1,241 @@
+// Stand-in for the phone (the device is not rebuilt): its touch screen, keyboard, back button and display, as Player's
+// standard input and output. It reads one action a line and applies it on the frame loop, sending the events the
+// EventSystem and the on-screen keyboard would send, so the views' own handlers run:
+//   tap NAME          pointer down, up and click on the active part named NAME (object name; "A/B": B under A)
+//   type NAME TEXT    TEXT typed into that input field (value changed, end edit)
+//   drag NAME DX DY   pointer down, begin drag, a few drag steps over DX DY pixels, end drag, pointer up
+//   back              the Android back button (KeyCode.Escape for one frame)
+//   wait SECONDS      that much time passes before the next line
+//   screen            each active view under the canvases: its name, the texts it shows, its tappable parts
+//   quit              closes the app as the OS would (OnApplicationQuit, PlayerPrefs saved)
+// An action it cannot apply prints one line saying so and changes nothing.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Pellabex.Parzival.UI.View;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Device
+    {
+        private const int DragSteps = 10;
+
+        /// <summary>Reads actions from input on a thread of its own until it ends; the app runs on after that.</summary>
+        public static void Start(TextReader input, TextWriter output)
+        {
+            new Thread(() => Read(input, output)) { IsBackground = true, Name = "Device" }.Start();
+        }
+
+        private static void Read(TextReader input, TextWriter output)
+        {
+            string line;
+            while ((line = input.ReadLine()) != null)
+            {
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                {
+                    continue;
+                }
+                switch (words[0])
+                {
+                    case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
+                        Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0f, seconds)));
+                        break;
+                    case "back" when words.Length == 1:
+                        OnLoop(() => Input.SimulateKey(KeyCode.Escape, true));
+                        OnLoop(() => Input.SimulateKey(KeyCode.Escape, false));
+                        break;
+                    case "quit" when words.Length == 1:
+                        OnLoop(Application.Quit);
+                        return;
+                    case "screen" when words.Length == 1:
+                        OnLoop(() => output.Write(Screen()));
+                        break;
+                    case "tap" when words.Length == 2:
+                        OnLoop(() => Tap(words[1], output));
+                        break;
+                    case "type" when words.Length >= 2:
+                        string text = line.Substring(line.IndexOf(words[1], line.IndexOf("type", StringComparison.Ordinal) + 4, StringComparison.Ordinal) + words[1].Length).Trim();
+                        OnLoop(() => Type(words[1], text, output));
+                        break;
+                    case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                                                       && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
+                        Drag(words[1], new Vector2(dx, dy), output);
+                        break;
+                    default:
+                        output.WriteLine($"[Device] cannot apply \"{line.Trim()}\": unknown action");
+                        break;
+                }
+                output.Flush();
+            }
+        }
+
+        // Runs the action at the start of the next frame and waits until it ran (each call is a frame of its own).
+        private static void OnLoop(Action action)
+        {
+            using var done = new ManualResetEventSlim();
+            Host.Post(() =>
+            {
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            done.Wait();
+        }
+
+        // Actions ////
+
+        private static void Tap(string name, TextWriter output)
+        {
+            GameObject part = Find(name, output);
+            if (part == null)
+            {
+                return;
+            }
+            PointerEventData pointer = Pointer(part);
+            ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerClickHandler);
+        }
+
+        private static void Type(string name, string text, TextWriter output)
+        {
+            GameObject part = Find(name, output);
+            if (part == null)
+            {
+                return;
+            }
+            TMP_InputField field = part.GetComponents<TMP_InputField>().FirstOrDefault();
+            if (field == null || !field.IsInteractable())
+            {
+                output.WriteLine($"[Device] cannot type into {name}: {(field == null ? "not an input field" : "not interactable")}");
+                return;
+            }
+            field.Select();
+            field.ActivateInputField();
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+        }
+
+        private static void Drag(string name, Vector2 delta, TextWriter output)
+        {
+            GameObject part = null;
+            PointerEventData pointer = null;
+            OnLoop(() =>
+            {
+                part = Find(name, output);
+                if (part == null)
+                {
+                    return;
+                }
+                pointer = Pointer(part);
+                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.initializePotentialDrag);
+                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.beginDragHandler);
+            });
+            if (pointer == null)
+            {
+                return;
+            }
+            for (int i = 1; i <= DragSteps; i++)
+            {
+                Thread.Sleep(50);
+                OnLoop(() =>
+                {
+                    Vector2 next = pointer.pressPosition + delta * ((float) i / DragSteps);
+                    pointer.delta = next - pointer.position;
+                    pointer.position = next;
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.dragHandler);
+                });
+            }
+            OnLoop(() =>
+            {
+                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.endDragHandler);
+                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
+            });
+        }
+
+        // A finger on the middle of the part's rectangle.
+        private static PointerEventData Pointer(GameObject part)
+        {
+            Vector2 position = Vector2.zero;
+            if (part.transform is RectTransform rect)
+            {
+                var corners = new Vector3[4];
+                rect.GetWorldCorners(corners);
+                position = (corners[0] + corners[2]) * 0.5f;
+            }
+            return new PointerEventData(EventSystem.current) { pointerId = 0, position = position, pressPosition = position };
+        }
+
+        // The active object named by the path's last name, under objects named by the ones before it; the topmost
+        // (latest in the hierarchy) when several are.
+        private static GameObject Find(string path, TextWriter output)
+        {
+            string[] names = path.Split('/');
+            GameObject found = UnityEngine.Object.FindObjectsOfType<Transform>()
+                .Where(t => t.name == names[names.Length - 1] && Under(t.parent, names, names.Length - 2))
+                .Select(t => t.gameObject).LastOrDefault();
+            if (found == null)
+            {
+                output.WriteLine($"[Device] cannot find {path}: no active part of that name");
+            }
+            return found;
+        }
+
+        private static bool Under(Transform t, string[] names, int index)
+        {
+            for (; index >= 0 && t != null; t = t.parent)
+            {
+                if (t.name == names[index])
+                {
+                    index--;
+                }
+            }
+            return index < 0;
+        }
+
+        // The display ////
+
+        private static string Screen()
+        {
+            var screen = new System.Text.StringBuilder();
+            IEnumerable<Canvas> canvases = UnityEngine.Object.FindObjectsOfType<Canvas>().Where(c => c.isRootCanvas).OrderBy(c => c.sortingOrder);
+            foreach (Canvas canvas in canvases)
+            {
+                foreach (BaseUIView view in canvas.GetComponentsInChildren<BaseUIView>().Where(v => !v.Hidden))
+                {
+                    screen.AppendLine(view.name);
+                    foreach (Transform part in view.GetComponentsInChildren<Transform>().Where(p => p.GetComponentInParent<BaseUIView>() == view))
+                    {
+                        // GetComponents: a blank part's GetComponent would add what its prefab would carry
+                        TMP_Text text = part.GetComponents<TMP_Text>().FirstOrDefault();
+                        if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
+                        {
+                            screen.AppendLine("  text: " + text.text);
+                        }
+                        if (part.GetComponents<IEventSystemHandler>().Any() || part.GetComponents<TMP_InputField>().Any())
+                        {
+                            Selectable selectable = part.GetComponents<Selectable>().FirstOrDefault();
+                            string typed = selectable is TMP_InputField field ? $" \"{field.text}\"" : "";
+                            screen.AppendLine("  part: " + part.name + typed + (selectable != null && !selectable.IsInteractable() ? " (not interactable)" : ""));
+                        }
+                    }
+                }
+            }
+            return screen.ToString();
+        }
+    }
+}
