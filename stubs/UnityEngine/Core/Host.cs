@@ -48,6 +48,15 @@ namespace UnityEngine
         /// <summary>Marks a wired part that the prefab holds inactive (its owner shows it when needed).</summary>
         public static void SetPrefabPartInactive(Type owner, string field) => Engine.Placeholders.InactiveParts.Add((owner, field));
 
+        /// <summary>Gives a serialized number of a wired script the value its prefab holds.</summary>
+        public static void SetPrefabValue(Type owner, string field, object value) => Engine.Placeholders.Values[(owner, field)] = value;
+
+        /// <summary>Makes a wired field hold the part that another script under the same root holds in its field.</summary>
+        public static void SetPrefabSharedPart(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.Shared[(owner, field)] = (holder, holderField);
+
+        /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
+        public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 
