@@ -611,6 +611,7 @@ namespace Pellabex.Outpost.Game {
             UserMercenary.Collider.Position = new Point(11f, 0f, 3f);
             UserMercenary.Grounded = true;
             Game.Server_SpawnMercenary(UserMercenary, UserMercenary.Collider.Position, UserMercenary.Speed, UserMercenary.Angle, UserMercenary.TargetLinearSpeed);
+            UserMercenary.UpdateAmmo(new Dictionary<int, int> { { UserMercenary.Weapon.CmWeapon.Calibre, UserMercenary.Weapon.CmWeapon.InitialAmmo } });
             gameUIView.Init(gameUIView.gameObject.name, null, GameMode);
 
             // Enable the game input

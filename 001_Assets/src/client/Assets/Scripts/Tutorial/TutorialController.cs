@@ -422,6 +422,7 @@ namespace Pellabex.Outpost.Tutorial
                 case TutorialState.SpecialWeapon1:
                 {
                     this.ShowHintMessage("tutorial_special_weapon_1", HintMessageType.AutoClose, HintMessagePosition.TopRight);
+                    this.userMercenary.SpecialWeapon.UpdateEnergy(1.0f);
                     
                     this.AddEnemy(4, "class_2", 200.0f, new Point(9.0f, 0.0f, 66.5f));
                     this.AddEnemy(5, "class_2", 200.0f, new Point(10.0f, 0.0f, 66.5f));
