@@ -6,7 +6,8 @@
 //   drag NAME DX DY   pointer down, begin drag, a few drag steps over DX DY pixels, end drag, pointer up
 //   back              the Android back button (KeyCode.Escape for one frame)
 //   wait SECONDS      that much time passes before the next line
-//   screen            each active view under the canvases: its name, the texts it shows, its tappable parts
+//   screen            each active view under the canvases: its name, the texts it shows, its tappable parts; in a
+//                     match, the user's mercenary (position, energy, ammo) and the entities GameView shows
 //   quit              closes the app as the OS would (OnApplicationQuit, PlayerPrefs saved)
 // An action it cannot apply prints one line saying so and changes nothing.
 using System;
@@ -15,7 +16,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using static System.FormattableString;
+using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.View;
 using Pellabex.Parzival.UI.View;
+using Pellabex.Senso.Model;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -235,6 +240,17 @@ namespace Player
                             screen.AppendLine("  part: " + part.name + typed + (selectable != null && !selectable.IsInteractable() ? " (not interactable)" : ""));
                         }
                     }
+                }
+            }
+            // The Game scene: the user's mercenary and the entities GameView shows
+            if (GameView.Instance != null && GameController.Instance != null && GameController.Instance.UserMercenary is Mercenary user)
+            {
+                int calibre = user.Weapon.CmWeapon.Calibre;
+                screen.AppendLine(Invariant($"mercenary {user.Name} at {user.Collider.Position.X:0.0} {user.Collider.Position.Z:0.0}: energy {user.Energy:0}/{user.MaxEnergy:0}, {user.Weapon.CmWeapon.Id} ammo {(calibre == 0 ? "-" : user.GetAmmo(calibre).ToString())}, special {user.SpecialWeapon.Energy:0%}"));
+                foreach (EntityView view in GameView.Instance.GetEntityViews<EntityView>().Where(v => v.Entity != null && v.Entity.Alive))
+                {
+                    string energy = view.Entity is Mercenary mercenary ? Invariant($" team {mercenary.TeamIndex} energy {mercenary.Energy:0}") : "";
+                    screen.AppendLine(Invariant($"  {view.Entity.Type} {view.Entity.Id} at {view.Entity.Collider.Position.X:0.0} {view.Entity.Collider.Position.Z:0.0}{energy}"));
                 }
             }
             return screen.ToString();

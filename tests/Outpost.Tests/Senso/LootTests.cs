@@ -51,7 +51,7 @@ namespace Outpost.Tests.Senso
 			if (Isolated.Run(this)) return;
 			using SensoModel model = SensoModel.Load();
 			ConfigModel configModel = SensoModel.ConfigModel;
-			Game game = SensoModel.Tutorial(MapReader.Deserialize(model.Download("maps/training.map")));
+			Game game = SensoModel.Tutorial(model.TrainingMap());
 
 			// The common crate: its ammo collection always (probability 1), its care collection about half the time
 			CMCrate common = configModel.Crates.Single(c => c.Type == 0);

@@ -23,7 +23,7 @@ namespace Outpost.Tests.Senso
 
 			foreach (string file in new[] { "training.map", "sandy_beach.map" })
 			{
-				Map map = MapReader.Deserialize(model.Download("maps/" + file));
+				Map map = file == "training.map" ? model.TrainingMap() : MapReader.Deserialize(model.Download("maps/" + file));
 				Map reread = MapReader.Deserialize(MapWriter.Serialize(map));
 				World world = new World(file, map, 2, false, 0);
 				World again = new World(file, reread, 2, false, 0);
@@ -42,7 +42,7 @@ namespace Outpost.Tests.Senso
 			}
 
 			// The tiles stand where the map draws them: the training map is 24 wide and 72 deep, its rocks run along z = 20
-			Map training = MapReader.Deserialize(MapWriter.Serialize(MapReader.Deserialize(model.Download("maps/training.map"))));
+			Map training = MapReader.Deserialize(MapWriter.Serialize(model.TrainingMap()));
 			Assert.Equal((24, 72), (training.Width, training.Height));
 			Assert.True(training.Tiles[4, 20].Breakable);
 			Assert.True(training.Tiles[20, 4].Walkable);

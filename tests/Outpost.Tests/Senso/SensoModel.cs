@@ -3,6 +3,7 @@ using OutpostServer;
 using Pellabex.Outpost.Model.Admin;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Tutorial;
+using Pellabex.Parzival.Reflection;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
@@ -34,6 +35,7 @@ namespace Outpost.Tests.Senso
 
 			Host.Call(ConfigManager.Initialize);
 			Assert.True(Host.RunUntil(() => ConfigManager.ConfigModel != null, 15f), "the config model did not arrive");
+			ConfigManager.Config.Prediction = false;   // the model as the server ticks it: no client's prediction
 			return new SensoModel(backend);
 		}
 
@@ -51,6 +53,9 @@ namespace Outpost.Tests.Senso
 			Assert.True(Host.RunUntil(() => done, 10f), $"{path} did not arrive");
 			return bytes;
 		}
+
+		// The tutorial's map, read as GameController reads it (SerializationUtils' format)
+		public Map TrainingMap() => SerializationUtils.DeserializeObject<Map>(new System.IO.MemoryStream(Download("maps/training.map")));
 
 		// The tutorial's game on a map, as GameController.TutorialOnGameMapLoaded builds it after reading the map
 		public static Game Tutorial(Map map)

@@ -16,7 +16,7 @@ namespace Outpost.Tests.Senso
 	{
 		private static Game TrainingGame(SensoModel model)
 		{
-			return SensoModel.Tutorial(MapReader.Deserialize(model.Download("maps/training.map")));
+			return SensoModel.Tutorial(model.TrainingMap());
 		}
 
 		// Ticks until the condition holds (at most the given ticks); every tick's records are kept
@@ -51,10 +51,11 @@ namespace Outpost.Tests.Senso
 			if (Isolated.Run(this)) return;
 			using SensoModel model = SensoModel.Load();
 			Game game = TrainingGame(model);
-			Mercenary user = SensoModel.User(game, new Point(11f, 0f, 3f));
+			Mercenary user = SensoModel.User(game, new Point(5f, 0f, 3f));
 			Mercenary friend = SensoModel.Bot(game, 20, TeamType.User, "class_1", 500f, new Point(6f, 0f, 3f));
 
-			// The friend walks its first leg to the tutorial's target; the user, steered north, stops at the rocks at z = 20
+			// The friend walks its first leg to the tutorial's target; the user, steered north beside it, stops at the rocks at
+			// z = 20 (the tutorial's own path goes through their gap at x = 11..14)
 			Point target = new Point(11f, 0f, 17f);
 			Steer(friend, target);
 			user.JoystickAngle = 90f;
