@@ -40,6 +40,12 @@ namespace Player
             (typeof(DefaultRewardView), "unlockingRewardView"),
         };
 
+        /// <summary>The wired parts whose handlers the prefab names after another spelling of the field.</summary>
+        private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
+        {
+            (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+        };
+
         public static void Main(string[] args)
         {
             // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
@@ -72,6 +78,10 @@ namespace Player
             foreach ((Type owner, string field) in InactivePrefabParts)
             {
                 Host.SetPrefabPartInactive(owner, field);
+            }
+            foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
+            {
+                Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
         }
 

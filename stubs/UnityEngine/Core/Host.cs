@@ -48,6 +48,9 @@ namespace UnityEngine
         /// <summary>Marks a wired part that the prefab holds inactive (its owner shows it when needed).</summary>
         public static void SetPrefabPartInactive(Type owner, string field) => Engine.Placeholders.InactiveParts.Add((owner, field));
 
+        /// <summary>The inspector joins that wired part's events to the owner's handlers named after handlerName (a field spelt otherwise).</summary>
+        public static void SetPrefabPartHandlerName(Type owner, string field, string handlerName) => Engine.Placeholders.HandlerNames[(owner, field)] = handlerName;
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

@@ -23,6 +23,9 @@ namespace UnityEngine.Engine
         /// <summary>Wired parts that the prefab holds inactive (set by the host): the declaring type and field.</summary>
         public static readonly HashSet<(Type, string)> InactiveParts = new();
 
+        /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
+        public static readonly Dictionary<(Type, string), string> HandlerNames = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -147,7 +150,7 @@ namespace UnityEngine.Engine
             if (concrete == typeof(GameObject)) return child;
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
-            BindEvents(owner, fieldName, wired);
+            BindEvents(owner, HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName) ? handlerName : fieldName, wired);
             return wired;
         }
 

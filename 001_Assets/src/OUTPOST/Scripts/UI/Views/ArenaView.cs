@@ -1,9 +1,12 @@
 using System.ComponentModel;
+using JetBrains.Annotations;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Localisation;
+using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
+using Pellabex.Parzival.UnityObject;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -21,6 +24,12 @@ namespace Pellabex.Outpost.UI.View
 
 		[SerializeField]
 		private TMPro.TMP_Text nameText;
+
+		[SerializeField]
+		private Button button;
+
+		[SerializeField]
+		private GameObject arenaProgressionPanelPrefabGameObject;
 
 		#endregion
 
@@ -67,6 +76,23 @@ namespace Pellabex.Outpost.UI.View
 			{
 				AppUser.Instance.PropertyChanged -= AppUserOnPropertyChanged;
 			}
+		}
+
+		#endregion
+
+		#region Input
+
+		// The arena widget opens the arena ladder, as the main menu's setting button opens its panel
+		[UsedImplicitly]
+		public void ButtonClick()
+		{
+			if (!Active)
+			{
+				return;
+			}
+
+			var panel = UnityObjectUtils.InstantiateGameObjectWithComponent<ArenaProgressionPanel>(arenaProgressionPanelPrefabGameObject, "ArenaProgressionPanel", UIManager.GetCanvas(UILayer.Foreground), false);
+			panel.Init(panel.gameObject.name, this);
 		}
 
 		#endregion

@@ -24,6 +24,7 @@ namespace Pellabex.Outpost.UI.View
         [SerializeField] private MainMenuPanelView mainMenuPanelView;
         [SerializeField] private SquadPanelView squadPanelView;
         [SerializeField] private ShopPanelView shopPanelView;
+        [SerializeField] private GuildPanelView guildPanelView;
         [SerializeField] private UserInfoPanelView userInfoPanelView;
         [SerializeField] private UserCurrencyPanelView userCurrencyPanelView;
         [SerializeField] private ArenaView arenaView;
@@ -94,6 +95,7 @@ namespace Pellabex.Outpost.UI.View
             InitChild(mainMenuPanelView);
             InitChild(squadPanelView);
             InitChild(shopPanelView);
+            InitChild(guildPanelView);
             InitChild(userInfoPanelView);
             InitChild(userCurrencyPanelView);
             InitChild(arenaView);
