@@ -22,6 +22,8 @@ namespace Outpost.Tests.Menu
             MetaMenu.Tap(soldier, "button");
             Assert.Equal("class_1", AppUser.Instance.SelectedMercenary.ClassId);
             Assert.Equal("class_1", PlayerPrefs.GetString("selected_user_mercenary_class_id"));
+            MetaMenu.Tap(OutpostRun.FindAll<MercenaryItemView>().Single(v => v.name == "MercenaryItemView:class_2"), "button");
+            Assert.Equal("class_1", AppUser.Instance.SelectedMercenary.ClassId);   // not owned yet
 
             MetaMenu.Tap(soldier, "infoButton");
             MercenaryInfoPopupView popup = OutpostRun.Find<MercenaryInfoPopupView>();
