@@ -74,6 +74,12 @@ namespace Player
             (typeof(ShrinkTargetAreaView), "arcLength", 1f),
         };
 
+        /// <summary>The wired parts whose handlers the prefab names after another spelling of the field.</summary>
+        private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
+        {
+            (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+        };
+
         public static void Main(string[] args)
         {
             // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
@@ -118,6 +124,10 @@ namespace Player
             foreach ((Type owner, string field, object value) in PrefabValues)
             {
                 Host.SetPrefabValue(owner, field, value);
+            }
+            foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
+            {
+                Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
             // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
             string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };

@@ -33,6 +33,9 @@ namespace UnityEngine.Engine
         /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
         public static readonly Dictionary<string, Type> Scripts = new();
 
+        /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
+        public static readonly Dictionary<(Type, string), string> HandlerNames = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -175,7 +178,7 @@ namespace UnityEngine.Engine
             if (concrete == typeof(GameObject)) return Carry(child);
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
-            BindEvents(owner, fieldName, wired);
+            BindEvents(owner, HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName) ? handlerName : fieldName, wired);
             return wired;
         }
 
