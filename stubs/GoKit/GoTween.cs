@@ -241,8 +241,8 @@ public class GoTween : AbstractGoTween
 
     protected override bool IsTargetAlive()
     {
-        // Unity's == answers true for a destroyed object
-        return !(target is Object unityObject) || unityObject != null;
+        // Unity's == answers true for a destroyed object; a tween given no target has nothing to move
+        return target != null && (!(target is Object unityObject) || unityObject != null);
     }
 
     internal override bool HasTarget(object target) => ReferenceEquals(this.target, target);
