@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Camera;
+using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Tutorial;
 using Pellabex.Outpost.UI.View;
+using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.UI.Components;
 using Pellabex.Senso.Math;
 using TMPro;
@@ -40,6 +43,11 @@ namespace Outpost.Tests.Tutorial
             using (run = StartNamed())
             {
                 run.RunUntil(() => Play() == TutorialState.UserName, "the tutorial's last state", 60f);
+                // The camera has followed the user to the last mark; GameView shows the user, the friend and the seven enemies
+                Point user = GameController.Instance.UserMercenary.Collider.Position;
+                Assert.True(Vector3.Distance(GameCamera.Instance.TargetPosition, user.ToVector3()) < 0.5f, $"camera at {GameCamera.Instance.TargetPosition}, user at {user}");
+                Assert.Equal(9, GameView.Instance.GetEntityViews<MercenaryView>().Count);
+
                 UserNameSelectionPopupView popup = OutpostRun.Find<UserNameSelectionPopupView>();
                 popup.transform.Find("inputField").GetComponent<TMP_InputField>().text = "Kestrel";
                 popup.transform.Find("acceptButton").GetComponent<Button>().onClick.Invoke();

@@ -561,6 +561,7 @@ namespace Pellabex.Outpost.Game {
         }
 
         private void TutorialOnSceneLoaded(GameView source) {
+            StartCoroutine(gameView.GatherBits());
             UnityObjectUtils.LoadWithBestHTTP($"{ConfigManager.Config.StaticBaseUri}/maps/training.map", TutorialOnGameMapLoaded);
         }
 
