@@ -44,6 +44,14 @@ namespace Player
         private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
         {
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+            (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
+        };
+
+        /// <summary>The wired parts their prefabs hold inside a container of their own, which the code shows and hides through the part's parent.</summary>
+        private static readonly (Type owner, string field, string container)[] PrefabPartContainers =
+        {
+            (typeof(CrateOverviewView), "timeAmountField", "timeContainer"),
+            (typeof(CrateOverviewView), "progressText", "progressContainer"),
         };
 
         public static void Main(string[] args)
@@ -82,6 +90,10 @@ namespace Player
             foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
             {
                 Host.SetPrefabPartHandlerName(owner, field, handlerName);
+            }
+            foreach ((Type owner, string field, string container) in PrefabPartContainers)
+            {
+                Host.SetPrefabPartContainer(owner, field, container);
             }
         }
 

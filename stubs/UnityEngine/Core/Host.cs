@@ -51,6 +51,9 @@ namespace UnityEngine
         /// <summary>The inspector joins that wired part's events to the owner's handlers named after handlerName (a field spelt otherwise).</summary>
         public static void SetPrefabPartHandlerName(Type owner, string field, string handlerName) => Engine.Placeholders.HandlerNames[(owner, field)] = handlerName;
 
+        /// <summary>A wired part that the prefab holds inside a container of its own (the code reaches the container through the part's parent).</summary>
+        public static void SetPrefabPartContainer(Type owner, string field, string container) => Engine.Placeholders.PartContainers[(owner, field)] = container;
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

@@ -6,6 +6,7 @@ using Pellabex.Outpost.Model.Net;
 using Pellabex.Outpost.Net;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Net;
+using Pellabex.Parzival.UI;
 using Pellabex.Senso;
 using Pellabex.Senso.Model.Net;
 
@@ -182,6 +183,8 @@ namespace Pellabex.Outpost.Rewards
 					Action<bool> callback = extraData as Action<bool>;
 					if( callback != null ) callback(true);
 
+					UIManager.ShowRewardOpenPanel(rewardForceResponse.RewardContentData, reward.CMReward);
+
 					EventManager.Dispatch(null, EventRewardForce, rewardForceResponse, reward);
 
 					if( RewardForce != null )
@@ -246,6 +249,8 @@ namespace Pellabex.Outpost.Rewards
 
 					Action<bool> callback = extraData as Action<bool>;
 					if( callback != null ) callback(true);
+
+					UIManager.ShowRewardOpenPanel(rewardOpenResponse.RewardContentData, reward.CMReward);
 
 					EventManager.Dispatch(null, EventRewardOpen, rewardOpenResponse, reward);
 

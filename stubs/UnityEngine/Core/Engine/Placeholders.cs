@@ -26,6 +26,10 @@ namespace UnityEngine.Engine
         /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
         public static readonly Dictionary<(Type, string), string> HandlerNames = new();
 
+        /// <summary>Wired parts that the prefab holds inside a container of their own (set by the host): the declaring
+        /// type and field, and the container's name (a blank child of the owner).</summary>
+        public static readonly Dictionary<(Type, string), string> PartContainers = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -145,7 +149,13 @@ namespace UnityEngine.Engine
             if (concrete == null) return null;
             bool rect = owner.transform is RectTransform || concrete == typeof(RectTransform);
             var child = new GameObject(fieldName, false, rect) { isPlaceholder = true, wireOnAdd = true };
-            child.transform.SetParent(owner.transform, false);
+            Transform at = owner.transform;
+            if (PartContainers.TryGetValue((owner.GetType(), fieldName), out string container))
+            {
+                at = at.Find(container) ?? new GameObject(container, false, rect) { wireOnAdd = true }.transform;
+                at.SetParent(owner.transform, false);
+            }
+            child.transform.SetParent(at, false);
             if (InactiveParts.Contains((owner.GetType(), fieldName))) child.SetActive(false);
             if (concrete == typeof(GameObject)) return child;
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
@@ -171,10 +181,16 @@ namespace UnityEngine.Engine
                 if (!typeof(Events.UnityEventBase).IsAssignableFrom(type) || name.Length < 3 || !name.StartsWith("on")) continue;
                 string ev = name.Substring(2);
                 Type[] args = EventArguments(type);
-                MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
-                    .Select(n => owner.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && (index < 0 ? Fits(m, args) : TakesIndex(m))))
-                    .FirstOrDefault(m => m != null);
-                if (method != null && get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(owner, method, index < 0 ? null : new object[] { index });
+                // the owner's method, else (a part of a sub-view the prefab wired to its parent view) the nearest script's up the tree
+                foreach (Component target in new[] { owner }.Concat(owner.owner.GetComponentsInParent<MonoBehaviour>(true).Where(c => c != owner && !Serialized.IsEngineType(c.GetType()))))
+                {
+                    MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
+                        .Select(n => target.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && (index < 0 ? Fits(m, args) : TakesIndex(m))))
+                        .FirstOrDefault(m => m != null);
+                    if (method == null) continue;
+                    if (get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(target, method, index < 0 ? null : new object[] { index });
+                    break;
+                }
             }
         }
 

@@ -4,7 +4,7 @@ using Pellabex.Senso.Model.Net;
 namespace Pellabex.Outpost.Model.Net
 {
 	/// <summary>
-	/// Answer of reward/force: the reward was opened for hard currency; the user's and mercenaries' updated values.
+	/// Answer of reward/force: the reward was opened for hard currency; what it held, the user's and mercenaries' updated values.
 	/// </summary>
 	[Serializable]
 	public class RewardForceResponse : WebServiceResponseData
@@ -13,5 +13,6 @@ namespace Pellabex.Outpost.Model.Net
 		public uint HardCurrencyCost;
 		public UserUpdateData UserUpdateData;
 		public MercenaryData[] MercenaryUpdateData;
+		public RewardContentData RewardContentData;
 	}
 }

@@ -5,7 +5,7 @@ namespace Pellabex.Outpost.Model.Net
 {
 	/// <summary>
 	/// Answer of reward/open: the reward was opened; the user's and mercenaries' updated values, and the next free reward
-	/// when opening a free one grants it.
+	/// when opening a free one grants it; what it held.
 	/// </summary>
 	[Serializable]
 	public class RewardOpenResponse : WebServiceResponseData
@@ -14,5 +14,6 @@ namespace Pellabex.Outpost.Model.Net
 		public UserUpdateData UserUpdateData;
 		public MercenaryData[] MercenaryUpdateData;
 		public RewardData FreeReward;
+		public RewardContentData RewardContentData;
 	}
 }
