@@ -18,29 +18,29 @@ namespace Outpost.Tests.Menu
         {
             if (Isolated.Run(this)) return;
 
-            using OutpostRun run = Menu.Start();
+            using OutpostRun run = MetaMenu.Start();
             DefaultRewardView slot = OutpostRun.Find<DefaultRewardView>();
-            Menu.Tap(slot, "idleRewardView/button");
+            MetaMenu.Tap(slot, "idleRewardView/button");
             CrateOverviewView overview = Overview(run);
-            Assert.False(Menu.Part<Transform>(overview, "buyButton").gameObject.activeSelf);
+            Assert.False(MetaMenu.Part<Transform>(overview, "buyButton").gameObject.activeSelf);
 
-            Menu.Tap(overview, "startButton");
+            MetaMenu.Tap(overview, "startButton");
             run.RunUntil(() => slot.Reward.State == RewardState.Unlocking, "the crate to unlock");
             Assert.True(Menu.User(run).Rewards.Single(r => r.Id == slot.Reward.Id).UnlockEndDate > DateTime.UtcNow);
             Assert.True(overview == null);
 
             // Buy now: the cost again, a confirmation, then reward/force spends hard currency and shows what the crate held
             uint hardCurrency = AppUser.Instance.HardCurrency;
-            Menu.Tap(slot, "unlockingRewardView/button");
-            Menu.Tap(Overview(run), "buyButton");
+            MetaMenu.Tap(slot, "unlockingRewardView/button");
+            MetaMenu.Tap(Overview(run), "buyButton");
             run.RunUntil(() => OutpostRun.Find<PopupView>() != null, "the force confirmation");
-            Menu.Tap(OutpostRun.Find<PopupView>(), "optionButtons1");
+            MetaMenu.Tap(OutpostRun.Find<PopupView>(), "optionButtons1");
             run.RunUntil(() => OutpostRun.Find<RewardOpenPanelView>() != null, "the crate's contents");
             Assert.True(AppUser.Instance.HardCurrency < hardCurrency);
             Assert.Equal(Menu.User(run).HardCurrency, AppUser.Instance.HardCurrency);
             Assert.Empty(AppUser.Instance.DefaultRewards);
             Assert.Empty(Menu.User(run).Rewards.Where(r => r.Type == "default"));
-            Menu.NoException(run);
+            MetaMenu.NoException(run);
         }
 
         [Fact]
@@ -48,17 +48,17 @@ namespace Outpost.Tests.Menu
         {
             if (Isolated.Run(this)) return;
 
-            using OutpostRun run = Menu.Start(user =>
+            using OutpostRun run = MetaMenu.Start(user =>
             {
                 user.HardCurrency = 0;
                 user.Rewards.Single(r => r.Type == "default").UnlockEndDate = DateTime.UtcNow.AddMinutes(10);
             });
             DefaultRewardView slot = OutpostRun.Find<DefaultRewardView>();
             Assert.Equal(RewardState.Unlocking, slot.Reward.State);
-            Menu.Tap(slot, "unlockingRewardView/button");
-            Menu.Tap(Overview(run), "buyButton");
+            MetaMenu.Tap(slot, "unlockingRewardView/button");
+            MetaMenu.Tap(Overview(run), "buyButton");
             run.RunUntil(() => OutpostRun.Find<PopupView>() != null, "the unaffordable popup");
-            Menu.Tap(OutpostRun.Find<PopupView>(), "optionButtons1");
+            MetaMenu.Tap(OutpostRun.Find<PopupView>(), "optionButtons1");
             run.RunUntil(() => OutpostView.Instance.CurrentRootPanel == RootPanel.Shop, "the shop page");
             Assert.Equal(RewardState.Unlocking, slot.Reward.State);
             Assert.Equal(0u, Menu.User(run).HardCurrency);
@@ -70,7 +70,7 @@ namespace Outpost.Tests.Menu
         {
             if (Isolated.Run(this)) return;
 
-            using OutpostRun run = Menu.Start(user =>
+            using OutpostRun run = MetaMenu.Start(user =>
             {
                 user.Rewards.Single(r => r.Type == "free").UnlockEndDate = DateTime.UtcNow.AddSeconds(2);
                 user.Rewards.Add(new UserReward { Id = user.NextRewardId++, RewardId = "reward_key", Type = "victory", UnlockEndDate = DateTime.UtcNow, UserLevel = 1 });
@@ -80,7 +80,7 @@ namespace Outpost.Tests.Menu
             Assert.False(Menu.Interactable(free, "button"));
             run.RunUntil(() => Menu.Interactable(free, "button"), "the free crate's countdown", 8f);
             uint freeId = AppUser.Instance.FreeReward.Id;
-            Menu.Tap(free, "button");
+            MetaMenu.Tap(free, "button");
             run.RunUntil(() => OutpostRun.Find<RewardOpenPanelView>() != null, "the free crate's contents");
             Assert.NotEqual(freeId, AppUser.Instance.FreeReward.Id);
             Assert.False(Menu.Interactable(free, "button"));
@@ -88,12 +88,12 @@ namespace Outpost.Tests.Menu
             run.RunFor(0.1f);
 
             VictoryRewardPanelView victory = OutpostRun.Find<VictoryRewardPanelView>();
-            Menu.Tap(victory, "button");
+            MetaMenu.Tap(victory, "button");
             run.RunUntil(() => OutpostRun.Find<RewardOpenPanelView>() != null, "the victory crate's contents");
             Assert.Null(AppUser.Instance.VictoryReward);
-            Assert.True(Menu.Part<Transform>(victory, "rewardCooldownContainer").gameObject.activeSelf);
-            Assert.Matches("^(1h|59m)", Menu.Part<TMPro.TMP_Text>(victory, "rewardCooldownTime").text.Trim());
-            Menu.NoException(run);
+            Assert.True(MetaMenu.Part<Transform>(victory, "rewardCooldownContainer").gameObject.activeSelf);
+            Assert.Matches("^(1h|59m)", MetaMenu.Part<TMPro.TMP_Text>(victory, "rewardCooldownTime").text.Trim());
+            MetaMenu.NoException(run);
         }
 
         private static CrateOverviewView Overview(OutpostRun run)
