@@ -38,6 +38,7 @@ namespace Player
         private static readonly (Type owner, string field)[] InactivePrefabParts =
         {
             (typeof(DefaultRewardView), "unlockingRewardView"),
+            (typeof(QuestItemView), "completeGameObject"),   // shown once the contract is finished
         };
 
         /// <summary>The wired parts whose handlers the prefab names after another spelling of the field.</summary>
@@ -45,6 +46,7 @@ namespace Player
         {
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
             (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
+            (typeof(QuestItemView), "claimButton", "claimQuestButton"),   // ClaimQuestButtonClick
         };
 
         /// <summary>The wired parts their prefabs hold inside a container of their own, which the code shows and hides through the part's parent.</summary>
@@ -52,6 +54,7 @@ namespace Player
         {
             (typeof(CrateOverviewView), "timeAmountField", "timeContainer"),
             (typeof(CrateOverviewView), "progressText", "progressContainer"),
+            (typeof(QuestItemView), "claimButton", "completeGameObject"),
         };
 
         public static void Main(string[] args)

@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using Pellabex.Outpost.Model;
+using Pellabex.Outpost.UI.View;
+using Pellabex.Outpost.UI.View.Rewards;
+using Pellabex.Parzival.UI.Components;
+using UnityEngine;
+using Xunit;
+
+namespace Outpost.Tests.Menu
+{
+    // Issue 10, J7: the contracts panel lists, claims and renews contracts; the contract crate opens.
+    public class ContractTests
+    {
+        [Fact]
+        public void AFinishedContractIsClaimedItsCrateOpenedAndAClaimedOneRenewed()
+        {
+            if (Isolated.Run(this)) return;
+
+            using OutpostRun run = MetaMenu.Start(user =>
+            {
+                user.Quests[0].Progression = user.Quests[0].Template.Goals;
+                user.QuestRewardPoints = 105 - user.Quests[0].Template.QuestPoints;   // the claim reaches the target (100)
+                user.Quests[2].CooldownEndDate = DateTime.UtcNow.AddSeconds(1);   // claimed, its cooldown ends in a second
+            });
+            OutpostServer.User stored = Menu.User(run);
+            uint renewedId = stored.Quests[2].QuestId;
+            run.RunUntil(() => stored.Quests.All(q => q.QuestId != renewedId), "quest/renew once the cooldown ends", 8f);
+            run.RunUntil(() => AppUser.Instance.Quests.All(q => q.QuestId != renewedId), "the renewed contract");
+
+            QuestItemView finished = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsFinished);
+            uint gold = AppUser.Instance.SoftCurrency;
+            MetaMenu.Tap(finished, "completeGameObject/claimButton");
+            // the contract crate (reward_quest, ShowReward false): its first mercenary revealed when new, else the crate opened
+            run.RunUntil(() => OutpostRun.Find<MercenaryRevealPanelView>() != null || OutpostRun.Find<RewardOpenPanelView>() != null, "the contract crate");
+            Assert.True(AppUser.Instance.HasMercenary("class_2"));
+            Assert.Equal(5u, AppUser.Instance.QuestPoints);   // less the 100 the crate took
+            Assert.True(AppUser.Instance.SoftCurrency > gold);
+            Assert.Equal(stored.SoftCurrency, AppUser.Instance.SoftCurrency);
+            QuestItemView claimed = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsClaimed);
+            Assert.True(MetaMenu.Part<Transform>(claimed, "cooldownStateGameObject").gameObject.activeSelf);
+            MetaMenu.NoException(run);
+        }
+
+        [Fact]
+        public void AContractNotFinishedCannotBeClaimed()
+        {
+            if (Isolated.Run(this)) return;
+
+            using OutpostRun run = MetaMenu.Start(user => user.Quests[0].Progression = user.Quests[0].Template.Goals);
+            QuestItemView unfinished = OutpostRun.FindAll<QuestItemView>().First(v => !v.Quest.IsFinished);
+            Assert.False(MetaMenu.Part<Transform>(unfinished, "completeGameObject").gameObject.activeSelf);
+
+            // Finished here, not on the backend (stale): quest/claim is refused, the error popup offers a retry
+            QuestItemView finished = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsFinished);
+            lock (run.Backend.Users.Lock)
+            {
+                Menu.User(run).Quests[0].Progression = 0;
+            }
+            uint gold = AppUser.Instance.SoftCurrency;
+            MetaMenu.Tap(finished, "completeGameObject/claimButton");
+            Assert.False(Menu.Interactable(finished, "completeGameObject/claimButton"));
+            run.RunUntil(() => OutpostRun.Find<PopupView>() != null, "the error popup");
+            Assert.Equal(gold, AppUser.Instance.SoftCurrency);
+            Assert.False(Menu.User(run).Quests[0].IsClaimed);
+            Assert.Null(OutpostRun.Find<MercenaryRevealPanelView>());
+        }
+    }
+}
