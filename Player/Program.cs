@@ -16,6 +16,7 @@ using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
+using Pellabex.Parzival.UI.Scroll;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -47,6 +48,8 @@ namespace Player
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
             (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
             (typeof(QuestItemView), "claimButton", "claimQuestButton"),   // ClaimQuestButtonClick
+            (typeof(UserLevelUpPanelView), "closeButtonGameObject", "closeButton"),   // a button: CloseButtonClick
+            (typeof(MercenaryRevealPanelView), "closeButtonGameObject", "closeButton"),
         };
 
         /// <summary>The wired parts their prefabs hold inside a container of their own, which the code shows and hides through the part's parent.</summary>
@@ -55,6 +58,13 @@ namespace Player
             (typeof(CrateOverviewView), "timeAmountField", "timeContainer"),
             (typeof(CrateOverviewView), "progressText", "progressContainer"),
             (typeof(QuestItemView), "claimButton", "completeGameObject"),
+        };
+
+        /// <summary>The references their prefabs point at a part wired elsewhere in the scene (the menu's own panels).</summary>
+        private static readonly (Type owner, string field)[] PrefabSharedParts =
+        {
+            (typeof(MainMenuAnimationsView), "userCurrencyPanelView"),
+            (typeof(MainMenuAnimationsView), "questPanelView"),
         };
 
         public static void Main(string[] args)
@@ -98,6 +108,10 @@ namespace Player
             {
                 Host.SetPrefabPartContainer(owner, field, container);
             }
+            foreach ((Type owner, string field) in PrefabSharedParts)
+            {
+                Host.SetPrefabSharedPart(owner, field);
+            }
         }
 
         private static void BuildMainScene(Scene scene)
@@ -108,7 +122,22 @@ namespace Player
             // Its Global layer canvas (UIManager.GetCanvas(UILayer.Global)) lives with it across scenes.
             AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject, UILayer.Global);
             Transform canvases = BuildUIRoot();
-            Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView));
+            LayOutPager(Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView)));
+        }
+
+        /// <summary>The menu's pager as its prefab lays it out: the view and its scroll over the screen, the scroll's content
+        /// one page per RootPanel it snaps to (SnapScrollRect's three), scrolled to the main menu's page.</summary>
+        private static void LayOutPager(GameObject outpostView)
+        {
+            var pager = outpostView.transform.Find("snapScrollRect").GetComponent<SnapScrollRect>();
+            foreach (RectTransform rect in new[] { (RectTransform) outpostView.transform, (RectTransform) pager.transform, pager.content })
+            {
+                rect.anchorMin = Vector2.zero;
+                rect.anchorMax = new Vector2(1f, 1f);
+                rect.sizeDelta = Vector2.zero;
+            }
+            pager.content.anchorMax = new Vector2(3f, 1f);
+            pager.horizontalNormalizedPosition = (int) RootPanel.Main * 0.5f;
         }
 
         private static void BuildGameScene(Scene scene)

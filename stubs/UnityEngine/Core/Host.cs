@@ -54,6 +54,9 @@ namespace UnityEngine
         /// <summary>A wired part that the prefab holds inside a container of its own (the code reaches the container through the part's parent).</summary>
         public static void SetPrefabPartContainer(Type owner, string field, string container) => Engine.Placeholders.PartContainers[(owner, field)] = container;
 
+        /// <summary>A serialized reference that the prefab points at the part of that type wired elsewhere under the same root.</summary>
+        public static void SetPrefabSharedPart(Type owner, string field) => Engine.Placeholders.SharedParts.Add((owner, field));
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

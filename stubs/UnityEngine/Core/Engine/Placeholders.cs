@@ -30,6 +30,10 @@ namespace UnityEngine.Engine
         /// type and field, and the container's name (a blank child of the owner).</summary>
         public static readonly Dictionary<(Type, string), string> PartContainers = new();
 
+        /// <summary>Serialized references that the prefab points at a part wired elsewhere under the same root (set by the
+        /// host): the declaring type and field. Once the root is wired they take the root's other part of that type.</summary>
+        public static readonly HashSet<(Type, string)> SharedParts = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -95,6 +99,31 @@ namespace UnityEngine.Engine
                 }
             }
             finally { wiring.RemoveAt(wiring.Count - 1); }
+            if (wiring.Count == 0) Share(component);
+        }
+
+        // The shared references under a root that has been wired: each takes the root's other part of its type, and the
+        // blank part wired for it goes.
+        private static void Share(Component root)
+        {
+            foreach ((Type owner, string field) in SharedParts)
+            {
+                foreach (Component c in root.owner.GetComponentsInChildren(owner, true))
+                {
+                    FieldInfo f = Serialized.Fields(c.GetType()).First(x => x.Name == field);
+                    if (f.GetValue(c) is not Component blank || !Host.IsPlaceholder(blank.gameObject)) continue;
+                    Component shared = root.owner.GetComponentsInChildren(f.FieldType, true).FirstOrDefault(o => !Under(o.transform, blank.transform));
+                    if (shared == null) continue;
+                    f.SetValue(c, shared);
+                    Object.Destroy(blank.gameObject);
+                }
+            }
+        }
+
+        private static bool Under(Transform t, Transform ancestor)
+        {
+            for (; t != null; t = t.parent) if (t == ancestor) return true;
+            return false;
         }
 
         // The array's blank elements, named after the field and their index; each part's events call the owner's method
@@ -157,10 +186,13 @@ namespace UnityEngine.Engine
             }
             child.transform.SetParent(at, false);
             if (InactiveParts.Contains((owner.GetType(), fieldName))) child.SetActive(false);
+            bool named = HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName);
+            // a button's game object the code shows and hides, whose handler the table names, carries its button
+            if (concrete == typeof(GameObject) && named) BindEvents(owner, handlerName, child.AddComponent<UI.Button>());
             if (concrete == typeof(GameObject)) return child;
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
-            BindEvents(owner, HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName) ? handlerName : fieldName, wired);
+            BindEvents(owner, named ? handlerName : fieldName, wired);
             return wired;
         }
 
