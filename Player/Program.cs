@@ -48,6 +48,8 @@ namespace Player
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
             (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
             (typeof(QuestItemView), "claimButton", "claimQuestButton"),   // ClaimQuestButtonClick
+            (typeof(UserCurrencyPanelView), "softCurrencButton", "softCurrencyButton"),   // SoftCurrencyButtonClick
+            (typeof(UserCurrencyPanelView), "hardCurrencButton", "hardCurrencyButton"),
             (typeof(UserLevelUpPanelView), "closeButtonGameObject", "closeButton"),   // a button: CloseButtonClick
             (typeof(MercenaryRevealPanelView), "closeButtonGameObject", "closeButton"),
         };

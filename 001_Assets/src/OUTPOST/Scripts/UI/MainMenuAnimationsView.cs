@@ -72,6 +72,7 @@ namespace Pellabex.Outpost.UI.View
                 questPointsSlider = questPanelView.RewardProgressImage;
 
                 AppUser.Initialized += AppUserOnInitialized;
+                if (AppUser.Instance != null) AppUserOnInitialized(AppUser.Instance);   // the menu is set up after the user came in
             }
 
             Parzival.Event.EventManager.Unregister("OutpostApp.SceneChange", OnAppSceneChange);
