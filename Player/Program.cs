@@ -18,6 +18,7 @@ using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
 using Pellabex.Parzival.UI.Scroll;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -69,6 +70,13 @@ namespace Player
             (typeof(MainMenuAnimationsView), "questPanelView"),
         };
 
+        /// <summary>The event triggers their prefabs put on a part (a wired field's, or a background of that name).</summary>
+        private static readonly (Type owner, string part, EventTriggerType id, string method)[] PrefabTriggers =
+        {
+            (typeof(RewardOpenPanelView), "background", EventTriggerType.PointerDown, nameof(RewardOpenPanelView.BackgroundPointerDown)),   // next card
+            (typeof(MainMenuMercenaryView), "mercenaryImage", EventTriggerType.PointerClick, nameof(MainMenuMercenaryView.OnClick)),   // tap animation
+        };
+
         public static void Main(string[] args)
         {
             // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
@@ -113,6 +121,10 @@ namespace Player
             foreach ((Type owner, string field) in PrefabSharedParts)
             {
                 Host.SetPrefabSharedPart(owner, field);
+            }
+            foreach ((Type owner, string part, EventTriggerType id, string method) in PrefabTriggers)
+            {
+                Host.SetPrefabTrigger(owner, part, id, method);
             }
         }
 

@@ -57,6 +57,9 @@ namespace UnityEngine
         /// <summary>A serialized reference that the prefab points at the part of that type wired elsewhere under the same root.</summary>
         public static void SetPrefabSharedPart(Type owner, string field) => Engine.Placeholders.SharedParts.Add((owner, field));
 
+        /// <summary>An event trigger the prefab puts on a part of the owner (a wired field's part, or a blank child of that name): the pointer event calls the owner's public method.</summary>
+        public static void SetPrefabTrigger(Type owner, string part, EventSystems.EventTriggerType id, string method) => Engine.Placeholders.Triggers.Add((owner, part, id, method));
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

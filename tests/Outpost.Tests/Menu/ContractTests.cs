@@ -37,6 +37,18 @@ namespace Outpost.Tests.Menu
             Assert.Equal(5u, AppUser.Instance.QuestPoints);   // less the 100 the crate took
             Assert.True(AppUser.Instance.SoftCurrency > gold);
             Assert.Equal(stored.SoftCurrency, AppUser.Instance.SoftCurrency);
+            MercenaryRevealPanelView reveal = OutpostRun.Find<MercenaryRevealPanelView>();
+            if (reveal != null)
+            {
+                run.RunUntil(() => MetaMenu.Part<Transform>(reveal, "closeButtonGameObject").gameObject.activeSelf, "the reveal's close button");
+                MetaMenu.Tap(reveal, "closeButtonGameObject");
+                run.RunFor(0.1f);
+                Assert.True(reveal == null);
+            }
+            else
+            {
+                Menu.TapThrough(run, OutpostRun.Find<RewardOpenPanelView>());
+            }
             QuestItemView claimed = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsClaimed);
             Assert.True(MetaMenu.Part<Transform>(claimed, "cooldownStateGameObject").gameObject.activeSelf);
             MetaMenu.NoException(run);

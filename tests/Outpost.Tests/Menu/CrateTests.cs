@@ -40,6 +40,7 @@ namespace Outpost.Tests.Menu
             Assert.Equal(Menu.User(run).HardCurrency, AppUser.Instance.HardCurrency);
             Assert.Empty(AppUser.Instance.DefaultRewards);
             Assert.Empty(Menu.User(run).Rewards.Where(r => r.Type == "default"));
+            Menu.TapThrough(run, OutpostRun.Find<RewardOpenPanelView>());
             MetaMenu.NoException(run);
         }
 

@@ -33,6 +33,7 @@ namespace Outpost.Tests.Menu
             Assert.Equal(new[] { "Arena 1", "Sandy Beach" }, new[] { Text(arena, "arenaText"), Text(arena, "nameText") });
             RawImage render = MetaMenu.Part<RawImage>(mercenary, "mercenaryImage");
             Assert.True(render.enabled && render.texture is RenderTexture);
+            MetaMenu.Tap(mercenary, "mercenaryImage");   // the render's tap animation
 
             // What a match's result or a purchase changes: each widget follows
             AppUser.Instance.ProcessUserUpdateData(new UserUpdateData

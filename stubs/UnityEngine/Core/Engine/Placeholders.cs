@@ -34,6 +34,10 @@ namespace UnityEngine.Engine
         /// host): the declaring type and field. Once the root is wired they take the root's other part of that type.</summary>
         public static readonly HashSet<(Type, string)> SharedParts = new();
 
+        /// <summary>Event triggers the prefab puts on a part (set by the host): the declaring type, the part (a wired field's
+        /// part, or a blank child of that name), the pointer event and the owner's public method it calls.</summary>
+        public static readonly List<(Type owner, string part, EventSystems.EventTriggerType id, string method)> Triggers = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -99,6 +103,14 @@ namespace UnityEngine.Engine
                 }
             }
             finally { wiring.RemoveAt(wiring.Count - 1); }
+            foreach ((Type owner, string part, EventSystems.EventTriggerType id, string method) in Triggers.Where(t => t.owner == type))
+            {
+                Transform at = component.transform.Find(part) ?? new GameObject(part, false, component.transform is RectTransform) { wireOnAdd = true }.transform;
+                at.SetParent(component.transform, false);
+                var entry = new EventSystems.EventTrigger.Entry { eventID = id };
+                entry.callback.AddPersistentCall(component, type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public));
+                (at.GetComponents<EventSystems.EventTrigger>().FirstOrDefault() ?? at.gameObject.AddComponent<EventSystems.EventTrigger>()).triggers.Add(entry);
+            }
             if (wiring.Count == 0) Share(component);
         }
 
