@@ -75,6 +75,7 @@ namespace Player
         {
             (typeof(RewardOpenPanelView), "background", EventTriggerType.PointerDown, nameof(RewardOpenPanelView.BackgroundPointerDown)),   // next card
             (typeof(MainMenuMercenaryView), "mercenaryImage", EventTriggerType.PointerClick, nameof(MainMenuMercenaryView.OnClick)),   // tap animation
+            (typeof(QuestItemView), "activeStateGameObject", EventTriggerType.PointerClick, nameof(QuestItemView.SkipQuestButtonClick)),   // skip popup
         };
 
         public static void Main(string[] args)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J7: the contracts panel lists, claims and renews contracts; the contract crate opens.
+    // Issue 10, J7: the contracts panel lists, claims, renews and skips contracts; the contract crate opens.
     public class ContractTests
     {
         [Fact]
@@ -52,6 +52,41 @@ namespace Outpost.Tests.Menu
             QuestItemView claimed = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsClaimed);
             Assert.True(MetaMenu.Part<Transform>(claimed, "cooldownStateGameObject").gameObject.activeSelf);
             MetaMenu.NoException(run);
+        }
+
+        [Fact]
+        public void TheSkipPopupSkipsAContractForHardCurrencyOrForNothingOnceItsTimeoutIsOver()
+        {
+            if (Isolated.Run(this)) return;
+
+            using OutpostRun run = MetaMenu.Start(user => user.Quests[1].SkipTimeoutEndDate = DateTime.UtcNow.AddMinutes(-1));
+            OutpostServer.User stored = Menu.User(run);
+            uint forcedId = stored.Quests[0].QuestId, freeId = stored.Quests[1].QuestId;
+            uint cost = AppUser.Instance.Quests.Single(q => q.QuestId == forcedId).ForceSkipCurrencyCost;
+            uint hardCurrency = AppUser.Instance.HardCurrency;
+
+            Skip(run, forcedId);
+            run.RunUntil(() => AppUser.Instance.Quests.All(q => q.QuestId != forcedId), "quest/skip/force");
+            Assert.Equal(hardCurrency - cost, AppUser.Instance.HardCurrency);
+            Assert.Equal(stored.HardCurrency, AppUser.Instance.HardCurrency);
+
+            Skip(run, freeId);
+            run.RunUntil(() => AppUser.Instance.Quests.All(q => q.QuestId != freeId), "quest/skip");
+            Assert.Equal(hardCurrency - cost, stored.HardCurrency);
+            Assert.Equal(3, OutpostRun.FindAll<QuestItemView>().Length);
+            Assert.Equal(stored.Quests.Select(q => q.QuestId).OrderBy(id => id), AppUser.Instance.Quests.Select(q => q.QuestId).OrderBy(id => id));
+            MetaMenu.NoException(run);
+        }
+
+        // A tap on the contract opens its skip popup, whose skip button skips it
+        private static void Skip(OutpostRun run, uint questId)
+        {
+            MetaMenu.Tap(OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.QuestId == questId), "activeStateGameObject");
+            QuestSkipView popup = OutpostRun.Find<QuestSkipView>();
+            Assert.True(Menu.Interactable(popup, "skipButton"));
+            MetaMenu.Tap(popup, "skipButton");
+            run.RunFor(0.1f);
+            Assert.True(popup == null);
         }
 
         [Fact]

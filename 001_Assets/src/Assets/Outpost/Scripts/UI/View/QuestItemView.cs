@@ -41,6 +41,8 @@ namespace Pellabex.Outpost.UI.View
         public event ClaimedEventHandler Claimed;
         public event CooldownEndedEventHandler CooldownEnded;
 
+        public event ClaimedEventHandler SkipSelected;
+
         public void Init(string id, BaseUIView parent, Quest quest)
         {
             base.Init(id, parent);
@@ -178,6 +180,20 @@ namespace Pellabex.Outpost.UI.View
             claimButton.interactable = false;
 
             Claimed?.Invoke(this);
+        }
+
+        [JetBrains.Annotations.UsedImplicitly]
+        public void SkipQuestButtonClick()
+        {
+            if (!Active)
+            {
+                return;
+            }
+
+            // Its prefab's skip popup: skipped now for hard currency, or for nothing once the skip timeout is over
+            var skipView = Pellabex.Parzival.UnityObject.UnityObjectUtils.InstantiateGameObjectWithComponent<QuestSkipView>(popupSkipQuestPrefabGameObject, "QuestSkipView", Pellabex.Parzival.UI.UIManager.GetCanvas(Pellabex.Parzival.UI.UILayer.Foreground), false);
+            skipView.Init(skipView.gameObject.name, null, AppUser.Instance.HardCurrency >= Quest.ForceSkipCurrencyCost, Quest);
+            skipView.SkipClick += () => SkipSelected?.Invoke(this);
         }
 
         protected override void OnDestroy()

@@ -161,6 +161,7 @@ namespace Pellabex.Outpost.UI.View
             questItemView.Claimed += QuestItemViewOnClaim;
             questItemView.HelpClicked += QuestItemViewOnHelpClicked;
             questItemView.CooldownEnded += QuestItemViewOnCooldownEnd;
+            questItemView.SkipSelected += QuestItemViewOnSkip;
             questItemView.Init(questItemView.gameObject.name, this, quest);
 
             return questItemView;
@@ -283,6 +284,21 @@ namespace Pellabex.Outpost.UI.View
             var questRequest = new QuestRequest(source.Quest.QuestId);
             OutpostWebServiceManager.RetriableRequest("quest/renew", questRequest,
                 OnRenewRequestComplete, OnRenewRetriableRequestError, extraData: source);
+        }
+
+        private void QuestItemViewOnSkip(QuestItemView source)
+        {
+            var questRequest = new QuestRequest(source.Quest.QuestId);
+            OutpostWebServiceManager.RetriableRequest(source.Quest.SkipRemainingTime > TimeSpan.Zero ? "quest/skip/force" : "quest/skip",
+                questRequest, OnSkipRequestComplete, extraData: source);
+        }
+
+        private void OnSkipRequestComplete(HTTPRequest request, object data, string stringData, object extraData)
+        {
+            var questForceSkipResponse = data as QuestForceSkipResponse;
+            appUser.ProcessUserUpdateData(questForceSkipResponse?.UserUpdateData, true);
+            ReplaceQuest(extraData as QuestItemView, questForceSkipResponse != null ? questForceSkipResponse.Quest : ((QuestResponse) data).Quest);
+            EventManager.Dispatch(null, questForceSkipResponse != null ? "Quests.ForceSkip" : "Quests.Skip", extraData);
         }
 
         private void OnRenewRetriableRequestError(HTTPRequest request, RequestError error, int statusCode,
