@@ -22,6 +22,8 @@ namespace Outpost.Tests.Menu
                 user.Quests[0].Progression = user.Quests[0].Template.Goals;
                 user.QuestRewardPoints = 105 - user.Quests[0].Template.QuestPoints;   // the claim reaches the target (100)
                 user.Quests[2].CooldownEndDate = DateTime.UtcNow.AddSeconds(1);   // claimed, its cooldown ends in a second
+                user.Mercenaries.RemoveAll(m => m.ClassId != "class_1");   // the crate's first card, a common one, is new
+                user.Mercenaries[0].ClassId = "class_2";
             });
             OutpostServer.User stored = Menu.User(run);
             uint renewedId = stored.Quests[2].QuestId;
@@ -31,24 +33,17 @@ namespace Outpost.Tests.Menu
             QuestItemView finished = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsFinished);
             uint gold = AppUser.Instance.SoftCurrency;
             MetaMenu.Tap(finished, "completeGameObject/claimButton");
-            // the contract crate (reward_quest, ShowReward false): its first mercenary revealed when new, else the crate opened
-            run.RunUntil(() => OutpostRun.Find<MercenaryRevealPanelView>() != null || OutpostRun.Find<RewardOpenPanelView>() != null, "the contract crate");
-            Assert.True(AppUser.Instance.HasMercenary("class_2"));
+            // the contract crate (reward_quest, ShowReward false) reveals its first mercenary, a new one
+            run.RunUntil(() => OutpostRun.Find<MercenaryRevealPanelView>() != null, "the contract crate's new mercenary");
+            Assert.True(AppUser.Instance.MercenaryClassMap.Count > 1);   // a common class joins class_2
             Assert.Equal(5u, AppUser.Instance.QuestPoints);   // less the 100 the crate took
             Assert.True(AppUser.Instance.SoftCurrency > gold);
             Assert.Equal(stored.SoftCurrency, AppUser.Instance.SoftCurrency);
             MercenaryRevealPanelView reveal = OutpostRun.Find<MercenaryRevealPanelView>();
-            if (reveal != null)
-            {
-                run.RunUntil(() => MetaMenu.Part<Transform>(reveal, "closeButtonGameObject").gameObject.activeSelf, "the reveal's close button");
-                MetaMenu.Tap(reveal, "closeButtonGameObject");
-                run.RunFor(0.1f);
-                Assert.True(reveal == null);
-            }
-            else
-            {
-                Menu.TapThrough(run, OutpostRun.Find<RewardOpenPanelView>());
-            }
+            run.RunUntil(() => MetaMenu.Part<Transform>(reveal, "closeButtonGameObject").gameObject.activeSelf, "the reveal's close button");
+            MetaMenu.Tap(reveal, "closeButtonGameObject");
+            run.RunFor(0.1f);
+            Assert.True(reveal == null);
             QuestItemView claimed = OutpostRun.FindAll<QuestItemView>().Single(v => v.Quest.IsClaimed);
             Assert.True(MetaMenu.Part<Transform>(claimed, "cooldownStateGameObject").gameObject.activeSelf);
             MetaMenu.NoException(run);
@@ -60,6 +55,7 @@ namespace Outpost.Tests.Menu
             if (Isolated.Run(this)) return;
 
             using OutpostRun run = MetaMenu.Start(user => user.Quests[1].SkipTimeoutEndDate = DateTime.UtcNow.AddMinutes(-1));
+            run.RunUntil(() => OutpostRun.FindAll<QuestItemView>().Length == 3, "the contracts");
             OutpostServer.User stored = Menu.User(run);
             uint forcedId = stored.Quests[0].QuestId, freeId = stored.Quests[1].QuestId;
             uint cost = AppUser.Instance.Quests.Single(q => q.QuestId == forcedId).ForceSkipCurrencyCost;
@@ -95,6 +91,7 @@ namespace Outpost.Tests.Menu
             if (Isolated.Run(this)) return;
 
             using OutpostRun run = MetaMenu.Start(user => user.Quests[0].Progression = user.Quests[0].Template.Goals);
+            run.RunUntil(() => OutpostRun.FindAll<QuestItemView>().Length == 3, "the contracts");
             QuestItemView unfinished = OutpostRun.FindAll<QuestItemView>().First(v => !v.Quest.IsFinished);
             Assert.False(MetaMenu.Part<Transform>(unfinished, "completeGameObject").gameObject.activeSelf);
 
