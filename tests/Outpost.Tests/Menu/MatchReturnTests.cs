@@ -10,7 +10,7 @@ using Xunit;
 namespace Outpost.Tests.Menu
 {
     // Issue 10, J6: back from a match, the menu bursts the xp gained into the bar; a level gained opens the level-up
-    // popup, whose close hands on to the contracts panel.
+    // popup, whose close hands on to the contracts panel, which bursts the contract points the level brought.
     public class MatchReturnTests
     {
         [Fact]
@@ -24,6 +24,11 @@ namespace Outpost.Tests.Menu
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Game, "the Game scene");
 
             // What the match's result brings (the match itself is issue 11's): level 2, then the game exits to the menu
+            lock (run.Backend.Users.Lock)
+            {
+                OutpostServer.User stored = Menu.User(run);
+                (stored.Xp, stored.Level, stored.QuestRewardPoints) = (120, 2, 10);   // level 2's contract points
+            }
             AppUser.Instance.ProcessUserUpdateData(new UserUpdateData { UpdateXp = true, Xp = 120, UpdateLevel = true, Level = 2 }, true);
             OutpostRun.Find<GameController>().Exit();
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main, "the menu");
@@ -38,6 +43,9 @@ namespace Outpost.Tests.Menu
             Assert.Equal("2", MetaMenu.Part<TMPro.TMP_Text>(popup, "userLevelText").text);
             MetaMenu.Tap(popup, "closeButtonGameObject");
             run.RunUntil(() => questRequests > 0, "the contracts panel to refresh");
+            QuestPanelView quests = OutpostRun.Find<QuestPanelView>();
+            run.RunUntil(() => MetaMenu.Part<TMPro.TMP_Text>(quests, "progressText").text == "10/100", "the contract points' burst");
+            Assert.Equal(10u, AppUser.Instance.QuestPoints);
             Assert.True(popup == null);
             Assert.Equal("20/150", MetaMenu.Part<TMPro.TMP_Text>(OutpostRun.Find<UserCurrencyPanelView>(), "xPText").text);
         }
