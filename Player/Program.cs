@@ -21,7 +21,9 @@ using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
+using Pellabex.Parzival.UI.Scroll;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -48,6 +50,7 @@ namespace Player
             (typeof(GameView), "shrinkTargetAreaView"),
             (typeof(SurvivalScoreView), "shrinkCompassTransform"),   // shown by ShowShrinkCompass
             (typeof(GrassManager), "shakeParticlesPrefab"),   // a prefab, not a part of the scene
+            (typeof(QuestItemView), "completeGameObject"),   // shown once the contract is finished
         };
 
         /// <summary>The script a prefab carries, by the start of its name: what the VFX, weapon and scenery pools ask it for.</summary>
@@ -60,8 +63,8 @@ namespace Player
             ("shakeParticlesPrefab", typeof(ParticleView)),   // GrassManager's
         };
 
-        /// <summary>Wired parts that are another script's part of the same prefab: the input manager listens to the HUD's joysticks.</summary>
-        private static readonly (Type owner, string field, Type holder, string holderField)[] SharedPrefabParts =
+        /// <summary>Wired parts that are a given part of another script of the same prefab: the input manager listens to the HUD's joysticks.</summary>
+        private static readonly (Type owner, string field, Type holder, string holderField)[] PrefabPartsOfOthers =
         {
             (typeof(GameInputManager), "joystick", typeof(ControlView), "joystick"),
             (typeof(GameInputManager), "secondaryJoystick", typeof(ControlView), "secondaryJoystick"),
@@ -78,6 +81,35 @@ namespace Player
         private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
         {
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+            (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
+            (typeof(QuestItemView), "claimButton", "claimQuestButton"),   // ClaimQuestButtonClick
+            (typeof(UserCurrencyPanelView), "softCurrencButton", "softCurrencyButton"),   // SoftCurrencyButtonClick
+            (typeof(UserCurrencyPanelView), "hardCurrencButton", "hardCurrencyButton"),
+            (typeof(UserLevelUpPanelView), "closeButtonGameObject", "closeButton"),   // a button: CloseButtonClick
+            (typeof(MercenaryRevealPanelView), "closeButtonGameObject", "closeButton"),
+        };
+
+        /// <summary>The wired parts their prefabs hold inside a container of their own, which the code shows and hides through the part's parent.</summary>
+        private static readonly (Type owner, string field, string container)[] PrefabPartContainers =
+        {
+            (typeof(CrateOverviewView), "timeAmountField", "timeContainer"),
+            (typeof(CrateOverviewView), "progressText", "progressContainer"),
+            (typeof(QuestItemView), "claimButton", "completeGameObject"),
+        };
+
+        /// <summary>The references their prefabs point at a part wired elsewhere in the scene (the menu's own panels).</summary>
+        private static readonly (Type owner, string field)[] PrefabSharedParts =
+        {
+            (typeof(MainMenuAnimationsView), "userCurrencyPanelView"),
+            (typeof(MainMenuAnimationsView), "questPanelView"),
+        };
+
+        /// <summary>The event triggers their prefabs put on a part (a wired field's, or a background of that name).</summary>
+        private static readonly (Type owner, string part, EventTriggerType id, string method)[] PrefabTriggers =
+        {
+            (typeof(RewardOpenPanelView), "background", EventTriggerType.PointerDown, nameof(RewardOpenPanelView.BackgroundPointerDown)),   // next card
+            (typeof(MainMenuMercenaryView), "mercenaryImage", EventTriggerType.PointerClick, nameof(MainMenuMercenaryView.OnClick)),   // tap animation
+            (typeof(QuestItemView), "activeStateGameObject", EventTriggerType.PointerClick, nameof(QuestItemView.SkipQuestButtonClick)),   // skip popup
         };
 
         public static void Main(string[] args)
@@ -113,9 +145,9 @@ namespace Player
             {
                 Host.SetPrefabPartInactive(owner, field);
             }
-            foreach ((Type owner, string field, Type holder, string holderField) in SharedPrefabParts)
+            foreach ((Type owner, string field, Type holder, string holderField) in PrefabPartsOfOthers)
             {
-                Host.SetPrefabSharedPart(owner, field, holder, holderField);
+                Host.SetPrefabPartOf(owner, field, holder, holderField);
             }
             foreach ((string prefix, Type script) in PrefabScripts)
             {
@@ -135,6 +167,18 @@ namespace Player
             {
                 Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
             }
+            foreach ((Type owner, string field, string container) in PrefabPartContainers)
+            {
+                Host.SetPrefabPartContainer(owner, field, container);
+            }
+            foreach ((Type owner, string field) in PrefabSharedParts)
+            {
+                Host.SetPrefabSharedPart(owner, field);
+            }
+            foreach ((Type owner, string part, EventTriggerType id, string method) in PrefabTriggers)
+            {
+                Host.SetPrefabTrigger(owner, part, id, method);
+            }
         }
 
         private static void BuildMainScene(Scene scene)
@@ -145,7 +189,22 @@ namespace Player
             // Its Global layer canvas (UIManager.GetCanvas(UILayer.Global)) lives with it across scenes.
             AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject, UILayer.Global);
             Transform canvases = BuildUIRoot();
-            Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView));
+            LayOutPager(Root("OutpostView", canvases.GetChild((int) UILayer.Backgroud), typeof(RectTransform), typeof(OutpostView)));
+        }
+
+        /// <summary>The menu's pager as its prefab lays it out: the view and its scroll over the screen, the scroll's content
+        /// one page per RootPanel it snaps to (SnapScrollRect's three), scrolled to the main menu's page.</summary>
+        private static void LayOutPager(GameObject outpostView)
+        {
+            var pager = outpostView.transform.Find("snapScrollRect").GetComponent<SnapScrollRect>();
+            foreach (RectTransform rect in new[] { (RectTransform) outpostView.transform, (RectTransform) pager.transform, pager.content })
+            {
+                rect.anchorMin = Vector2.zero;
+                rect.anchorMax = new Vector2(1f, 1f);
+                rect.sizeDelta = Vector2.zero;
+            }
+            pager.content.anchorMax = new Vector2(3f, 1f);
+            pager.horizontalNormalizedPosition = (int) RootPanel.Main * 0.5f;
         }
 
         private static void BuildGameScene(Scene scene)

@@ -52,13 +52,22 @@ namespace UnityEngine
         public static void SetPrefabValue(Type owner, string field, object value) => Engine.Placeholders.Values[(owner, field)] = value;
 
         /// <summary>Makes a wired field hold the part that another script under the same root holds in its field.</summary>
-        public static void SetPrefabSharedPart(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.Shared[(owner, field)] = (holder, holderField);
+        public static void SetPrefabPartOf(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.PartsOf[(owner, field)] = (holder, holderField);
 
         /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
         public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;
 
         /// <summary>The inspector joins that wired part's events to the owner's handlers named after handlerName (a field spelt otherwise).</summary>
         public static void SetPrefabPartHandlerName(Type owner, string field, string handlerName) => Engine.Placeholders.HandlerNames[(owner, field)] = handlerName;
+
+        /// <summary>A wired part that the prefab holds inside a container of its own (the code reaches the container through the part's parent).</summary>
+        public static void SetPrefabPartContainer(Type owner, string field, string container) => Engine.Placeholders.PartContainers[(owner, field)] = container;
+
+        /// <summary>A serialized reference that the prefab points at the part of that type wired elsewhere under the same root.</summary>
+        public static void SetPrefabSharedPart(Type owner, string field) => Engine.Placeholders.SharedParts.Add((owner, field));
+
+        /// <summary>An event trigger the prefab puts on a part of the owner (a wired field's part, or a blank child of that name): the pointer event calls the owner's public method.</summary>
+        public static void SetPrefabTrigger(Type owner, string part, EventSystems.EventTriggerType id, string method) => Engine.Placeholders.Triggers.Add((owner, part, id, method));
 
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;

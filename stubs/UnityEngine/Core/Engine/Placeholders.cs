@@ -28,13 +28,25 @@ namespace UnityEngine.Engine
 
         /// <summary>Wired fields holding a part that another script of the same prefab holds (set by the host): the declaring
         /// type and field, and that script's type and field (found under the same root, wired before).</summary>
-        public static readonly Dictionary<(Type, string), (Type, string)> Shared = new();
+        public static readonly Dictionary<(Type, string), (Type, string)> PartsOf = new();
 
         /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
         public static readonly Dictionary<string, Type> Scripts = new();
 
         /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
         public static readonly Dictionary<(Type, string), string> HandlerNames = new();
+
+        /// <summary>Wired parts that the prefab holds inside a container of their own (set by the host): the declaring
+        /// type and field, and the container's name (a blank child of the owner).</summary>
+        public static readonly Dictionary<(Type, string), string> PartContainers = new();
+
+        /// <summary>Serialized references that the prefab points at a part wired elsewhere under the same root (set by the
+        /// host): the declaring type and field. Once the root is wired they take the root's other part of that type.</summary>
+        public static readonly HashSet<(Type, string)> SharedParts = new();
+
+        /// <summary>Event triggers the prefab puts on a part (set by the host): the declaring type, the part (a wired field's
+        /// part, or a blank child of that name), the pointer event and the owner's public method it calls.</summary>
+        public static readonly List<(Type owner, string part, EventSystems.EventTriggerType id, string method)> Triggers = new();
 
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
@@ -101,7 +113,7 @@ namespace UnityEngine.Engine
                         f.SetValue(component, ArrayValue(component, f, array.count, array.under));
                         continue;
                     }
-                    if (Shared.TryGetValue((f.DeclaringType, f.Name), out (Type type, string field) shared)
+                    if (PartsOf.TryGetValue((f.DeclaringType, f.Name), out (Type type, string field) shared)
                         && component.transform.root.gameObject.GetComponentInChildren(shared.type, true) is Component holder)
                     {
                         f.SetValue(component, Serialized.Fields(holder.GetType()).First(h => h.Name == shared.field).GetValue(holder));
@@ -119,6 +131,39 @@ namespace UnityEngine.Engine
                 }
             }
             finally { wiring.RemoveAt(wiring.Count - 1); }
+            foreach ((Type owner, string part, EventSystems.EventTriggerType id, string method) in Triggers.Where(t => t.owner == type))
+            {
+                Transform at = component.transform.Find(part) ?? new GameObject(part, false, component.transform is RectTransform) { wireOnAdd = true }.transform;
+                at.SetParent(component.transform, false);
+                var entry = new EventSystems.EventTrigger.Entry { eventID = id };
+                entry.callback.AddPersistentCall(component, type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public));
+                (at.GetComponents<EventSystems.EventTrigger>().FirstOrDefault() ?? at.gameObject.AddComponent<EventSystems.EventTrigger>()).triggers.Add(entry);
+            }
+            if (wiring.Count == 0) Share(component);
+        }
+
+        // The shared references under a root that has been wired: each takes the root's other part of its type, and the
+        // blank part wired for it goes.
+        private static void Share(Component root)
+        {
+            foreach ((Type owner, string field) in SharedParts)
+            {
+                foreach (Component c in root.owner.GetComponentsInChildren(owner, true))
+                {
+                    FieldInfo f = Serialized.Fields(c.GetType()).First(x => x.Name == field);
+                    if (f.GetValue(c) is not Component blank || !Host.IsPlaceholder(blank.gameObject)) continue;
+                    Component shared = root.owner.GetComponentsInChildren(f.FieldType, true).FirstOrDefault(o => !Under(o.transform, blank.transform));
+                    if (shared == null) continue;
+                    f.SetValue(c, shared);
+                    Object.Destroy(blank.gameObject);
+                }
+            }
+        }
+
+        private static bool Under(Transform t, Transform ancestor)
+        {
+            for (; t != null; t = t.parent) if (t == ancestor) return true;
+            return false;
         }
 
         // The array's blank elements, named after the field and their index; each part's events call the owner's method
@@ -173,12 +218,21 @@ namespace UnityEngine.Engine
             if (concrete == null) return null;
             bool rect = owner.transform is RectTransform || concrete == typeof(RectTransform);
             var child = new GameObject(fieldName, false, rect) { isPlaceholder = true, wireOnAdd = true };
-            child.transform.SetParent(owner.transform, false);
+            Transform at = owner.transform;
+            if (PartContainers.TryGetValue((owner.GetType(), fieldName), out string container))
+            {
+                at = at.Find(container) ?? new GameObject(container, false, rect) { wireOnAdd = true }.transform;
+                at.SetParent(owner.transform, false);
+            }
+            child.transform.SetParent(at, false);
             if (InactiveParts.Contains((owner.GetType(), fieldName))) child.SetActive(false);
+            bool named = HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName);
+            // a button's game object the code shows and hides, whose handler the table names, carries its button
+            if (concrete == typeof(GameObject) && named) BindEvents(owner, handlerName, child.AddComponent<UI.Button>());
             if (concrete == typeof(GameObject)) return Carry(child);
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
-            BindEvents(owner, HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName) ? handlerName : fieldName, wired);
+            BindEvents(owner, named ? handlerName : fieldName, wired);
             return wired;
         }
 
@@ -199,10 +253,16 @@ namespace UnityEngine.Engine
                 if (!typeof(Events.UnityEventBase).IsAssignableFrom(type) || name.Length < 3 || !name.StartsWith("on")) continue;
                 string ev = name.Substring(2);
                 Type[] args = EventArguments(type);
-                MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
-                    .Select(n => owner.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && (index < 0 ? Fits(m, args) : TakesIndex(m))))
-                    .FirstOrDefault(m => m != null);
-                if (method != null && get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(owner, method, index < 0 ? null : new object[] { index });
+                // the owner's method, else (a part of a sub-view the prefab wired to its parent view) the nearest script's up the tree
+                foreach (Component target in new[] { owner }.Concat(owner.owner.GetComponentsInParent<MonoBehaviour>(true).Where(c => c != owner && !Serialized.IsEngineType(c.GetType()))))
+                {
+                    MethodInfo method = new[] { field + ev, field + ev + "ed", field + ev + "d", "On" + field + ev }
+                        .Select(n => target.GetType().GetMethods(Public).FirstOrDefault(m => m.Name == n && m.ReturnType == typeof(void) && (index < 0 ? Fits(m, args) : TakesIndex(m))))
+                        .FirstOrDefault(m => m != null);
+                    if (method == null) continue;
+                    if (get() is Events.UnityEventBase unityEvent) unityEvent.AddPersistentCall(target, method, index < 0 ? null : new object[] { index });
+                    break;
+                }
             }
         }
 
