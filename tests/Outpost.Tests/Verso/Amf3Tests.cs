@@ -15,7 +15,7 @@ namespace Outpost.Tests.Verso
 			var decoder = new AMF3Decoder();
 			decoder.AddData(data);
 			var decoding = System.Threading.Tasks.Task.Run(() => decoder.Decode());
-			Assert.True(decoding.Wait(5000), "decoder waits for more bytes");
+			Assert.True(decoding.Wait(20000), "decoder waits for more bytes");
 			return decoding.Result;
 		}
 

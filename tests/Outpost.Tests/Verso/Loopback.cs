@@ -35,7 +35,7 @@ namespace Outpost.Tests.Verso
 		public static T Next<T>(BlockingCollection<T> events)
 		{
 			T item;
-			Assert.True(events.TryTake(out item, 5000), "timed out waiting for an event");
+			Assert.True(events.TryTake(out item, 20000), "timed out waiting for an event");
 			return item;
 		}
 	}

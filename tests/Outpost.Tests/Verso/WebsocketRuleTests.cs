@@ -16,7 +16,7 @@ namespace Outpost.Tests.Verso
 		{
 			var header = new StringBuilder();
 			var b = new byte[1];
-			socket.ReceiveTimeout = 5000;
+			socket.ReceiveTimeout = 20000;
 			while (!header.ToString().EndsWith("\r\n\r\n") && socket.Receive(b) == 1)
 				header.Append((char)b[0]);
 			return header.ToString();

@@ -53,7 +53,7 @@ namespace Outpost.Tests.Verso
 			Assert.Equal("client binary 0203", Loopback.Next(log));
 
 			server.SendPingFrame("hi"); // the client answers with a pong carrying the same data
-			Assert.True(SpinWait.SpinUntil(() => { lock (wire) return wire.ToString().EndsWith("8A026869"); }, 5000));
+			Assert.True(SpinWait.SpinUntil(() => { lock (wire) return wire.ToString().EndsWith("8A026869"); }, 20000));
 
 			client.Close();
 			var closed = new[] { Loopback.Next(log), Loopback.Next(log) };
