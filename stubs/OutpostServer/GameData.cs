@@ -237,8 +237,9 @@ namespace OutpostServer
 
     public class MatchRules
     {
-        public int SurvivalBots, SupplyTeamSize, Duration, Countdown, HandshakeTimeout;
-        public float DropHeight, FallSpeed, BotDamageFactor, BotFireRange, SpecialChargeTime, SpecialRadius, SpecialDamage, HitRadius;
+        // the match's settings (GameConfig and the SurvivalGame / SupplyDropGame arguments), seconds where timed
+        public int Duration, Countdown, HandshakeTimeout, BeginCountdown, TileRegeneration, CrateEnergy, SupplyDropInterval, RespawnTime;
+        public float DropHeight, FallSpeed, SpawnInvulnerability, ShrinkDamage, ShrinkWarningTime, ShrinkDamageInterval, EventWarningTime;
         public string[] BotNames = Array.Empty<string>();
         public uint SoftCurrencyPerKill;
         public uint[] SoftCurrencyByRank = Array.Empty<uint>();
@@ -284,6 +285,7 @@ namespace OutpostServer
     public sealed class GameData
     {
         private readonly string configText;
+        private readonly Lazy<Pellabex.Senso.Model.Config.ConfigModel> configModel;
 
         public GameData(string folder)
         {
@@ -295,6 +297,12 @@ namespace OutpostServer
             model["Locales"] = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "locales.json")));
             ModelJson = model.ToJsonString(Json.Options);
             Model = Json.Read<GameModel>(ModelJson);
+            configModel = new Lazy<Pellabex.Senso.Model.Config.ConfigModel>(() =>
+            {
+                var model = (Pellabex.Senso.Model.Config.ConfigModel)Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(typeof(Pellabex.Senso.Model.Config.ConfigModel), ModelJson);
+                model.PostProcess();
+                return model;
+            });
 
             Rules = Json.Read<ServerRules>(File.ReadAllText(Path.Combine(Folder, "server.json")));
 
@@ -309,6 +317,9 @@ namespace OutpostServer
         public ConfigValues Config { get; }
         public GameModel Model { get; }
         public string ModelJson { get; }
+
+        // The same model as the project's own ConfigModel, read and post-processed as the client's ConfigManager does, for the match
+        public Pellabex.Senso.Model.Config.ConfigModel ConfigModel => configModel.Value;
         public ServerRules Rules { get; }
         public Dictionary<string, GameMap> Maps { get; }
 

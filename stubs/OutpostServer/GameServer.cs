@@ -30,10 +30,19 @@ namespace OutpostServer
     {
         HandshakeToken = 1, HandshakeResult = 2, AuthResult = 3, TCPFallback = 4, Ping = 5, Pong = 6,
         Cancel = 10, LevelInfo = 11, GameInfo = 12, MatchmakingComplete = 13, GameStart = 14, GameResume = 15,
-        GameResult = 16, GameEnd = 17, QuestEvent = 27,
-        MercenaryIn = 40, MercenaryOut = 41, MercenaryUpdate = 42, MercenaryDead = 43, MercenaryEffect = 44,
-        DeploymentPosition = 50, MercenaryGrounded = 52, UserMercenaryInfo = 55,
-        WeaponFire = 80
+        GameResult = 16, GameEnd = 17, BetResult = 18, InitialItemsDeployed = 19, SupplyTeamItemCountUpdate = 20,
+        SupplyVictoryTimerStart = 21, SupplyVictoryTimerStop = 22, EventStart = 23, EventEnd = 24, EventWarning = 25, QuestEvent = 27,
+        TileDestroyed = 30, TileRegenerated = 31, ShrinkWarning = 32, Shrink = 33, ShrinkImpact = 34,
+        MercenaryIn = 40, MercenaryOut = 41, MercenaryUpdate = 42, MercenaryDead = 43, MercenaryEffect = 44, MercenaryRespawn = 46,
+        StartGuidingProjectile = 47, StopGuidingProjectile = 48, MercenaryFlareStatusChange = 49, DeploymentPosition = 50,
+        MercenaryGrounded = 52, MercenaryEquipWeapon = 53, MercenaryItemCountUpdate = 54, UserMercenaryInfo = 55,
+        ProjectileIn = 60, ProjectileOut = 61, ProjectileUpdate = 62, ProjectileImpact = 63, ProjectileSetTarget = 64,
+        ItemIn = 70, ItemOut = 71, ItemUpdate = 72,
+        WeaponFire = 80, WeaponIn = 81, WeaponOut = 82, WeaponUpdate = 83, WeaponSetTarget = 84, WeaponStartFiring = 85, WeaponStopFiring = 86,
+        EntityVisibility = 90, EntityInteractionStart = 91, EntityInteractionStop = 92, ExplosionIn = 93, ExplosionImpact = 94,
+        CrateIn = 110, CrateOut = 111, CrateUpdate = 112, CrateEnergyUpdate = 113, DropAlertIn = 114, DropAlertOut = 115,
+        Chat = 120, TeamBet = 121, ActivateDeathBet = 122, DeathBet = 123, DeathBetResult = 124, ObserverCount = 125,
+        EventVoteStart = 126, EventVoteEnd = 127, EventVoteCount = 128
     }
 
     internal enum ClientCode : ushort
@@ -62,6 +71,7 @@ namespace OutpostServer
         public Message Bool(bool v) { Writer.Write(v); return this; }
         public Message Int(int v) { Writer.Write(v); return this; }
         public Message UInt(uint v) { Writer.Write(v); return this; }
+        public Message Long(long v) { Writer.Write(v); return this; }
         public Message Float(float v) { Writer.Write(v); return this; }
         public Message Str(string v) { Writer.Write(v ?? string.Empty); return this; }
         public Message Point(float x, float y, float z) { Writer.Write(x); Writer.Write(y); Writer.Write(z); return this; }

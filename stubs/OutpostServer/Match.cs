@@ -1,21 +1,26 @@
-// Stand-in for the Outpost backend (game server not rebuilt): one plain match for one client, against bots, at the
-// config's ServerUpdateFrequency. Flow (one message per batch):
+// Stand-in for the Outpost backend (game server not rebuilt): one match for one client, against bots, played on the
+// project's own shared model (Pellabex.Senso.Model: SurvivalGame or SupplyDropGame, its Server_* calls, ServerUpdate each
+// tick at the config's ServerUpdateFrequency, CheckGameEndCondition). Each GameUpdate the model returns is sent as the
+// message the client's processor reads (MatchMessages). The stand-in's own parts are only: matchmaking (the arena's team
+// count and size filled with bots), the bots' choices, the observer's chat, bets and votes, and the result written to
+// the stored user. Flow (one message per batch):
 //   MatchmakingRequest(u8 GameMode, u8 GameUserMode, str classId) -> LevelInfo(str arenaId, str mapFile); the client
-//   loads the map from /static/maps and sends Ready -> GameInfo(u8 teams, u8 mercenaries, i32 user mercenary id or -1),
-//   MercenaryIn x N, UserMercenaryInfo, MatchmakingComplete(bool false, u8 countdown); during the countdown a Survival
-//   player may send DeploymentPosition (echoed) -> GameStart(u8 0, N x (i32 id, Point, f32 angle)), in Survival
-//   MercenaryGrounded(false) for all (they drop by parachute), GameResume -> each tick MercenaryUpdate per mercenary
-//   (unreliable), UserMercenaryInfo twice a second; joystick updates move the user's mercenary, fire commands hit the
-//   enemy at the target (MercenaryEffect "damage", WeaponFire, MercenaryDead, QuestEvent); bots wander and shoot the
-//   nearest enemy in range -> the match ends when one mercenary (Survival) or one team (Supply) is left, when the user's
-//   mercenary dies, or at the time limit: the results are applied to the user (xp, gold, medals, arena, victory points,
-//   a crate for a win, quest progress) and sent as GameResult (Survival player) and GameEnd, then the socket is closed.
+//   loads the map from /static/maps and sends Ready -> GameInfo(u8 teams, u8 mercenaries per team, i32 user mercenary id
+//   or -1), MercenaryIn x N, UserMercenaryInfo, MatchmakingComplete(bool false, u8 countdown); during the countdown a
+//   Survival player may send DeploymentPosition (echoed) -> when the model starts the game, GameStart(u8 0, N x (i32 id,
+//   Point, f32 angle)), then the model's updates (GameResume, MercenaryUpdate, items, crates, shrink, events...) each
+//   tick; UserMercenaryInfo twice a second -> when CheckGameEndCondition ends the game (or the time limit passes), the
+//   results are applied to the user and sent as GameResult (Survival player) and GameEnd, then the socket is closed.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Pellabex.Senso.Math;
+using Pellabex.Senso.Model;
+using Pellabex.Senso.Model.Config;
+using Pellabex.Senso.Utils;
 
 namespace OutpostServer
 {
@@ -24,26 +29,8 @@ namespace OutpostServer
         private enum Phase
         {
             WaitingMap,
-            Countdown,
-            Playing,
+            Running,
             Ended
-        }
-
-        private sealed class Merc
-        {
-            public int Id, DeathOrder, Kills, Specials;
-            public string ClassId, Name;
-            public uint Level;
-            public byte Team;
-            public bool IsUser, Alive = true, Grounded = true, Moving, FastFall;
-            public float X, Y, Z, Angle, MoveAngle, Speed, Energy, MaxEnergy;
-            public float FireCooldown, SpecialCharge, BotTurnTimer;
-            public int Ammo, MaxAmmo;
-            public ModelClass Class;
-            public ModelWeapon Weapon, SpecialWeapon;
-            public readonly Dictionary<string, int> WeaponKills = new Dictionary<string, int>();
-            public int WeaponEntityId => 1000 + Id * 2;
-            public int SpecialWeaponEntityId => 1001 + Id * 2;
         }
 
         private readonly object gate = new object();
@@ -56,16 +43,18 @@ namespace OutpostServer
         private readonly bool observer;
         private readonly string requestedClassId;
         private readonly ModelArena arena;
+        private readonly string mapFile;
         private readonly GameMap map;
         private readonly int frequency;
         private readonly Random random = new Random();
-        private readonly List<Merc> mercs = new List<Merc>();
         private readonly CancellationTokenSource stop = new CancellationTokenSource();
+        private readonly Dictionary<int, int> botTurns = new Dictionary<int, int>();
 
         private Phase phase = Phase.WaitingMap;
-        private Merc user;
-        private int teamCount, ticks, deaths;
-        private (float X, float Z)? deployPoint;
+        private Game game;
+        private Mercenary user;
+        private int ticks;
+        private int deathBetId = -1;
 
         public Match(GameServer server, Connection player, GameModeCode mode, GameUserModeCode userMode, string classId)
         {
@@ -84,7 +73,7 @@ namespace OutpostServer
                 arena = data.Model.ArenaByIndex(player.User.ArenaIndex);
             }
 
-            string mapFile = mode == GameModeCode.Supply ? arena.SupplyMapPath : arena.SurvivalMapPath;
+            mapFile = mode == GameModeCode.Supply ? arena.SupplyMapPath : arena.SurvivalMapPath;
             if (!data.Maps.TryGetValue(mapFile, out map))
             {
                 mapFile = data.Maps.Keys.First(k => k != "training.map");
@@ -161,8 +150,8 @@ namespace OutpostServer
                         if (user != null && control == 4)
                         {
                             // as the client turns its joystick byte into a movement angle (degrees; x = cos, z = sin)
-                            user.Moving = value > 0 && state != 2;
-                            user.MoveAngle = Normalise((64 - angle) * 360f / 255f);
+                            user.JoystickIntensity = value > 0 && state != 2 ? 1f : 0f;
+                            user.JoystickAngle = Normalise((64 - angle) * 360f / 255f);
                         }
 
                         return;
@@ -172,7 +161,7 @@ namespace OutpostServer
                         byte control = reader.ReadByte(), state = reader.ReadByte();
                         if (user != null && control == 7)
                         {
-                            user.FastFall = state == 1;
+                            user.FallSpeedUpHeld = state == 1;
                         }
 
                         return;
@@ -180,40 +169,65 @@ namespace OutpostServer
                     case ClientCode.UserInputFire:
                     {
                         bool special = reader.ReadBoolean(), autoaim = reader.ReadBoolean();
-                        float x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle();
-                        if (phase == Phase.Playing && user != null && user.Alive && user.Grounded)
+                        Point target = ReadPoint(reader);
+                        if (user != null && user.Alive && game.State == GameState.Playing)
                         {
-                            Fire(user, special, autoaim, x, z);
+                            user.RequestFire(special, autoaim, target.X, target.Z);
                         }
 
                         return;
                     }
                     case ClientCode.UserInputFireUpdate:
                     {
-                        reader.ReadBoolean();
-                        float x = reader.ReadSingle();
-                        reader.ReadSingle();
-                        float z = reader.ReadSingle();
-                        if (phase == Phase.Playing && user != null && user.Alive && !user.Moving)
-                        {
-                            user.Angle = AngleTo(user, x, z);
-                        }
-
+                        bool special = reader.ReadBoolean();
+                        Point target = ReadPoint(reader);
+                        user?.RequestAim(special, target.X, target.Z);
                         return;
                     }
                     case ClientCode.DeploymentPosition:
                     {
-                        float x = reader.ReadSingle(), y = reader.ReadSingle(), z = reader.ReadSingle();
-                        if (phase == Phase.Countdown && mode == GameModeCode.Survival && user != null)
+                        Point target = ReadPoint(reader);
+                        if (game != null && game.State == GameState.Countdown && mode == GameModeCode.Survival && user != null)
                         {
-                            deployPoint = map.NearestWalkable(x, z);
-                            Broadcast(new Message(ServerCode.DeploymentPosition).Int(user.Id).Point(deployPoint.Value.X, 0, deployPoint.Value.Z));
+                            user.SurvivalDeploymentPoint = game.World.GetNearestWalkable(target, false, false, 0, game.World.Width - 1, 0, game.World.Height - 1);
+                            Send(new Message(ServerCode.DeploymentPosition).Int(user.Id).Point(user.SurvivalDeploymentPoint));
+                        }
+
+                        return;
+                    }
+                    case ClientCode.DeathBet:
+                    {
+                        // the observer bets that this mercenary is the next to die: the bet is announced, then settled
+                        int id = reader.ReadInt32();
+                        Mercenary mercenary = game?.GetMercenary(id);
+                        if (observer && deathBetId == -1 && mercenary != null && mercenary.Alive)
+                        {
+                            deathBetId = id;
+                            Send(new Message(ServerCode.DeathBet).Str(UserName).Int(id).Byte(mercenary.TeamIndex));
+                        }
+
+                        return;
+                    }
+                    case ClientCode.EventVote:
+                    {
+                        // a vote for one of the two mercenaries of the model's running vote
+                        int id = reader.ReadInt32();
+                        if (game != null && game.eventVoteCounter > 0)
+                        {
+                            if (game.eventVoteMercenary0?.Id == id)
+                            {
+                                game.eventVoteMercenary0PendingVotes++;
+                            }
+                            else if (game.eventVoteMercenary1?.Id == id)
+                            {
+                                game.eventVoteMercenary1PendingVotes++;
+                            }
                         }
 
                         return;
                     }
                     default:
-                        // camera, observer bets, votes and event triggers change nothing in this match
+                        // the camera, the observed mercenary and event triggers change nothing in this match
                         GameServer.SkipPayload(code, reader);
                         return;
                 }
@@ -222,55 +236,98 @@ namespace OutpostServer
 
         // Set-up //////////////////////////////////////////////////////////////////////////////////////////////////////
 
+        private string UserName
+        {
+            get
+            {
+                lock (backend.Users.Lock)
+                {
+                    return string.IsNullOrEmpty(player.User.Name) ? "Player" : player.User.Name;
+                }
+            }
+        }
+
         private void SetUp()
         {
-            User account = player.User;
-            List<ModelClass> botClasses = data.Model.Classes.Where(c => c.MinArenaIndex <= arena.Index && !c.IsMystery).ToList();
-            string[] names = rules.BotNames.OrderBy(_ => random.Next()).ToArray();
-            uint userLevel = 1;
+            ConfigModel model = data.ConfigModel;
+            CMArena cmArena = model.GetArenaById(arena.Id);
+            Map senso = MapReader.Deserialize(map.Bytes);
+            World.InitializeSearch(Math.Max(senso.Width, senso.Height));
 
+            bool supply = mode == GameModeCode.Supply;
+            int teamCount = supply ? cmArena.SupplyTeamCount : cmArena.SurvivalTeamCount;
+            int teamSize = supply ? cmArena.SupplyTeamSize : cmArena.SurvivalTeamSize;
+            var config = new GameConfig
+            {
+                TeamCount = teamCount,
+                MercenaryCount = teamSize,
+                World = new World(mapFile, senso, teamCount, false, rules.TileRegeneration),
+                ConfigModel = model,
+                GameMode = supply ? GameMode.Supply : GameMode.Survival,
+                MaxItemsPerEntity = -1,
+                BeginCountdown = rules.BeginCountdown * frequency,
+                ServerUpdateFrequency = frequency,
+                SpawnInvulnerabilityTicks = (int)(rules.SpawnInvulnerability * frequency),
+                CrateEnergy = rules.CrateEnergy,
+                SpecialCrateEnergy = rules.CrateEnergy,
+                MinMercenaryBatteryLoot = 1,
+                ParachuteDeploymentHeight = rules.DropHeight,
+                ParachuteGroundHeight = 0.5f,
+                ParachuteFallSpeed = rules.FallSpeed,
+                ParachuteFallSpeedFast = rules.FallSpeed * 2f,
+                ParachuteHorizontalSpeed = rules.FallSpeed,
+                SpawnTime = cmArena.SpawnTime,
+                SurvivalMaxGameTime = rules.Duration,
+                SupplyMaxGameTime = rules.Duration,
+                ItemChanceOnDeath = 100
+            };
+            game = supply
+                ? new SupplyDropGame(config, rules.SupplyDropInterval * frequency, rules.RespawnTime * frequency, cmArena)
+                : new SurvivalGame(config, 2 * frequency, cmArena, rules.ShrinkDamage, rules.ShrinkWarningTime, rules.ShrinkDamageInterval, rules.EventWarningTime);
+
+            // The user's mercenary (a player), then bots of the classes open in the arena, at about the user's level
+            uint userLevel = 1;
             if (!observer)
             {
                 lock (backend.Users.Lock)
                 {
-                    UserMercenary chosen = account.MercenaryByClass(requestedClassId) ?? account.Mercenaries.First();
+                    UserMercenary chosen = player.User.MercenaryByClass(requestedClassId) ?? player.User.Mercenaries.First();
                     userLevel = chosen.Level;
-                    user = NewMerc(chosen.ClassId, chosen.Level, string.IsNullOrEmpty(account.Name) ? "Player" : account.Name);
-                    user.IsUser = true;
+                    user = AddMercenary(chosen.ClassId, chosen.Level, UserName);
                 }
             }
 
-            int bots;
-            if (mode == GameModeCode.Supply)
+            List<ModelClass> botClasses = data.Model.Classes.Where(c => c.MinArenaIndex <= arena.Index && !c.IsMystery).ToList();
+            string[] names = rules.BotNames.OrderBy(_ => random.Next()).ToArray();
+            for (int i = game.Mercenaries.Count; i < teamCount * teamSize; i++)
             {
-                teamCount = 2;
-                int size = Math.Max(1, rules.SupplyTeamSize);
-                bots = 2 * size - (user != null ? 1 : 0);
+                ModelClass botClass = botClasses[random.Next(botClasses.Count)];
+                AddMercenary(botClass.Id, (uint)Math.Max(1, (int)userLevel + random.Next(-1, 2)), names.Length > 0 ? names[i % names.Length] : "Bot " + i);
+            }
+
+            // Teams: the model's own balancing where it applies (Survival, Supply of three a side), else taken in turn
+            if (supply && game.Mercenaries.Count != 6)
+            {
+                int index = 0;
+                foreach (Mercenary mercenary in game.Mercenaries.Values)
+                {
+                    mercenary.SetTeam((byte)(index++ % teamCount));
+                }
             }
             else
             {
-                bots = rules.SurvivalBots + (user != null ? 0 : 1);
-                teamCount = bots + (user != null ? 1 : 0);
+                game.AssignTeams(teamSize);
             }
 
-            for (int i = 0; i < bots; i++)
+            foreach (Mercenary mercenary in game.Mercenaries.Values)
             {
-                ModelClass cmClass = botClasses[random.Next(botClasses.Count)];
-                NewMerc(cmClass.Id, (uint)Math.Max(1, (int)userLevel + random.Next(-1, 2)), names.Length > 0 ? names[i % names.Length] : "Bot " + (i + 1));
+                mercenary.SurvivalDeploymentPoint = RandomWalkable();
             }
 
-            for (int i = 0; i < mercs.Count; i++)
+            Send(new Message(ServerCode.GameInfo).Byte((byte)teamCount).Byte((byte)teamSize).Int(user?.Id ?? -1));
+            foreach (Mercenary mercenary in game.Mercenaries.Values)
             {
-                Merc m = mercs[i];
-                m.Team = mode == GameModeCode.Supply ? (byte)(i % 2) : (byte)i;
-                (m.X, m.Z) = SpawnPoint(m.Team);
-                m.Angle = random.Next(360);
-            }
-
-            player.Send(new Message(ServerCode.GameInfo).Byte((byte)teamCount).Byte((byte)mercs.Count).Int(user?.Id ?? -1));
-            foreach (Merc m in mercs)
-            {
-                player.Send(MercenaryIn(m));
+                Send(MatchMessages.MercenaryIn(mercenary));
             }
 
             if (user != null)
@@ -278,82 +335,31 @@ namespace OutpostServer
                 SendUserInfo();
             }
 
-            player.Send(new Message(ServerCode.MatchmakingComplete).Bool(false).Byte((byte)rules.Countdown));
-            phase = Phase.Countdown;
+            Send(new Message(ServerCode.MatchmakingComplete).Bool(false).Byte((byte)rules.Countdown));
+            game.ProcessMatchmakingComplete(mapFile, false, rules.Countdown);
+            if (observer)
+            {
+                Send(new Message(ServerCode.ObserverCount).Int(1));
+                Send(new Message(ServerCode.Chat).Str(names.FirstOrDefault() ?? "Bot").Str("glhf"));
+            }
+
+            phase = Phase.Running;
             ticks = 0;
         }
 
-        private Merc NewMerc(string classId, uint level, string name)
+        private Mercenary AddMercenary(string classId, uint level, string name)
         {
-            ModelClass cmClass = data.Model.Class(classId);
-            var m = new Merc
-            {
-                Id = mercs.Count + 1,
-                ClassId = classId,
-                Level = level,
-                Name = name,
-                Class = cmClass,
-                Weapon = data.Model.Weapon(cmClass.WeaponId) ?? data.Model.Weapon("punch"),
-                SpecialWeapon = data.Model.Weapon(cmClass.SpecialWeaponId)
-            };
-            m.MaxEnergy = m.Energy = data.Model.LevelValue("Classes", classId, "Energy", level, cmClass.Energy);
-            m.MaxAmmo = m.Ammo = Math.Max(0, m.Weapon.InitialAmmo);
-            mercs.Add(m);
-            return m;
+            CMClass cmClass = data.ConfigModel.GetClassById(classId, level);
+            var mercenary = new Mercenary(Entity.GetNewId(), level, cmClass, game, name, (byte)game.Mercenaries.Count, -1);
+            game.Server_SpawnMercenary(mercenary, RandomWalkable(), new Point(), 0f, 0f);
+            return mercenary;
         }
 
-        private (float, float) SpawnPoint(byte team)
+        private Point RandomWalkable()
         {
-            MapArea area = map.SpawnAreas.FirstOrDefault(a => a.TeamIndex == team);
-            if (mode == GameModeCode.Supply && area != null)
-            {
-                for (int attempt = 0; attempt < 50; attempt++)
-                {
-                    float x = area.Position[0] + (float)random.NextDouble() * area.Size[0];
-                    float z = area.Position[2] + (float)random.NextDouble() * area.Size[2];
-                    if (map.IsWalkable(x, z))
-                    {
-                        return (x, z);
-                    }
-                }
-            }
-
             List<(float X, float Z)> open = map.WalkableCentres();
-            return open[random.Next(open.Count)];
-        }
-
-        private void Start()
-        {
-            if (user != null && deployPoint != null)
-            {
-                (user.X, user.Z) = deployPoint.Value;
-            }
-
-            Message start = new Message(ServerCode.GameStart).Byte(0);
-            foreach (Merc m in mercs)
-            {
-                if (mode == GameModeCode.Survival)
-                {
-                    m.Y = rules.DropHeight;
-                    m.Grounded = false;
-                }
-
-                start.Int(m.Id).Point(m.X, m.Y, m.Z).Float(m.Angle);
-            }
-
-            player.Send(start);
-            if (mode == GameModeCode.Survival)
-            {
-                foreach (Merc m in mercs)
-                {
-                    player.Send(new Message(ServerCode.MercenaryGrounded).Int(m.Id).Bool(false));
-                }
-            }
-
-            player.Send(new Message(ServerCode.GameResume));
-            phase = Phase.Playing;
-            ticks = 0;
-            server.Log($"match started with {mercs.Count} mercenaries");
+            (float x, float z) = open[random.Next(open.Count)];
+            return new Point(x, 0f, z);
         }
 
         // Simulation //////////////////////////////////////////////////////////////////////////////////////////////////
@@ -361,243 +367,146 @@ namespace OutpostServer
         private void Tick()
         {
             ticks++;
-            float dt = 1f / frequency;
             switch (phase)
             {
                 case Phase.WaitingMap:
                     if (ticks > 60 * frequency)
                     {
-                        player.Send(new Message(ServerCode.Cancel));
+                        Send(new Message(ServerCode.Cancel));
                         Finish();
-                    }
-
-                    return;
-                case Phase.Countdown:
-                    if (ticks >= rules.Countdown * frequency)
-                    {
-                        Start();
                     }
 
                     return;
                 case Phase.Ended:
-                    if (ticks > 3 * frequency)
-                    {
-                        Finish();
-                    }
-
                     return;
             }
 
-            foreach (Merc m in mercs.Where(m => m.Alive))
+            ChooseForBots();
+            GameState before = game.State;
+            List<GameUpdate> updates = game.ServerUpdate();
+            if (before == GameState.Countdown && game.State != GameState.Countdown)
             {
-                if (!m.Grounded)
-                {
-                    m.Y -= (m.FastFall ? 2f : 1f) * rules.FallSpeed * dt;
-                    if (m.Y <= 0)
-                    {
-                        m.Y = 0;
-                        m.Grounded = true;
-                        Broadcast(new Message(ServerCode.MercenaryGrounded).Int(m.Id).Bool(true));
-                    }
-                }
+                SendGameStart();
+            }
 
-                if (!m.IsUser)
-                {
-                    Think(m, dt);
-                }
+            foreach (GameUpdate update in updates)
+            {
+                Send(update);
+            }
 
-                float fromX = m.X, fromZ = m.Z;
-                if (m.Moving)
+            if (game.State == GameState.Playing)
+            {
+                GameEndState end = game.CheckGameEndCondition();
+                if (end == GameEndState.CountdownStarted)
                 {
-                    m.Angle = m.MoveAngle;
-                    Step(m, m.Class.ForwardSpeed * dt);
+                    Send(new Message(ServerCode.SupplyVictoryTimerStart).Byte(game.GetWinner()).Float(10f));
                 }
-
-                m.Speed = (float)Math.Sqrt((m.X - fromX) * (m.X - fromX) + (m.Z - fromZ) * (m.Z - fromZ));
-                m.FireCooldown = Math.Max(0, m.FireCooldown - dt);
-                if (m.FireCooldown <= 0 && m.MaxAmmo > 0 && m.Ammo == 0)
+                else if (end == GameEndState.CountdownStopped)
                 {
-                    m.Ammo = m.MaxAmmo;   // reloaded
+                    Send(new Message(ServerCode.SupplyVictoryTimerStop));
                 }
-
-                m.SpecialCharge = Math.Min(1f, m.SpecialCharge + dt / Math.Max(1f, rules.SpecialChargeTime));
-                Message update = new Message(ServerCode.MercenaryUpdate).Int(m.Id);
-                EntityInfo(update, m, m.X - fromX, m.Z - fromZ).Float(0f);
-                player.SendUnreliable(update);
+                else if (end == GameEndState.GameEnded || (user != null && !user.Alive && mode == GameModeCode.Survival))
+                {
+                    End();
+                    return;
+                }
             }
 
             if (user != null && ticks % Math.Max(1, frequency / 2) == 0)
             {
                 SendUserInfo();
             }
-
-            CheckEnd();
         }
 
-        // A bot walks about, heads for the nearest enemy it sees and shoots it when in range
-        private void Think(Merc bot, float dt)
+        private void SendGameStart()
         {
-            Merc target = mercs.Where(o => o.Alive && o.Team != bot.Team && o.Grounded)
-                .OrderBy(o => Distance(bot, o.X, o.Z)).FirstOrDefault();
-            float distance = target == null ? float.MaxValue : Distance(bot, target.X, target.Z);
-            bot.BotTurnTimer -= dt;
-
-            if (target != null && distance <= rules.BotFireRange && bot.Grounded)
+            Message start = new Message(ServerCode.GameStart).Byte(0);
+            foreach (Mercenary mercenary in game.Mercenaries.Values)
             {
-                bot.Moving = false;
-                bot.Angle = AngleTo(bot, target.X, target.Z);
-                if (bot.FireCooldown <= 0)
-                {
-                    Fire(bot, false, true, target.X, target.Z);
-                    bot.FireCooldown += bot.Weapon.FiringDuration * 3f;   // bots shoot slower than players
-                }
-
-                return;
+                start.Int(mercenary.Id).Point(mercenary.Collider.Position).Float(mercenary.Angle);
             }
 
-            bot.Moving = true;
-            if (target != null && distance < 12f)
-            {
-                bot.MoveAngle = AngleTo(bot, target.X, target.Z);
-            }
-            else if (bot.BotTurnTimer <= 0)
-            {
-                bot.MoveAngle = random.Next(360);
-                bot.BotTurnTimer = 2f + (float)random.NextDouble() * 2f;
-            }
+            Send(start);
+            server.Log($"match started with {game.Mercenaries.Count} mercenaries");
         }
 
-        // Moves along the angle; against a wall it slides along one axis, or stops (and a bot turns)
-        private void Step(Merc m, float distance)
+        private void Send(GameUpdate update)
         {
-            double radians = m.Angle * Math.PI / 180.0;
-            float dx = (float)(Math.Cos(radians) * distance), dz = (float)(Math.Sin(radians) * distance);
-            if (map.IsWalkable(m.X + dx, m.Z + dz))
-            {
-                m.X += dx;
-                m.Z += dz;
-            }
-            else if (map.IsWalkable(m.X + dx, m.Z))
-            {
-                m.X += dx;
-            }
-            else if (map.IsWalkable(m.X, m.Z + dz))
-            {
-                m.Z += dz;
-            }
-            else if (!m.IsUser)
-            {
-                m.BotTurnTimer = 0;
-            }
-        }
-
-        private void Fire(Merc shooter, bool special, bool autoaim, float x, float z)
-        {
-            ModelWeapon weapon = special ? shooter.SpecialWeapon : shooter.Weapon;
-            if (weapon == null)
+            // A quest event goes to the user whose mercenary made it; a death settles the observer's death bet
+            if (update is GameUpdate_QuestEvent quest && (quest.Mercenary != user || user == null))
             {
                 return;
             }
 
-            if (special)
+            if (update is GameUpdate_MercenaryDead dead && dead.Mercenary != null && deathBetId != -1)
             {
-                if (shooter.SpecialCharge < 1f)
-                {
-                    return;
-                }
+                Send(MatchMessages.Write(update));
+                Send(new Message(ServerCode.DeathBetResult).Str(UserName).Int(deathBetId).Bool(dead.Mercenary.Id == deathBetId));
+                deathBetId = -1;
+                return;
+            }
 
-                shooter.SpecialCharge = 0;
-                shooter.Specials++;
+            Message message = MatchMessages.Write(update);
+            if (message == null)
+            {
+                return;
+            }
+
+            if (update is GameUpdate_MercenaryUpdate || update is GameUpdate_ItemUpdate || update is GameUpdate_ProjectileUpdate ||
+                update is GameUpdate_WeaponUpdate || update is GameUpdate_CrateUpdate)
+            {
+                player.SendUnreliable(message);
             }
             else
             {
-                if (shooter.FireCooldown > 0 || (shooter.MaxAmmo > 0 && shooter.Ammo <= 0))
-                {
-                    return;
-                }
-
-                shooter.FireCooldown = Math.Max(0.1f, weapon.FiringDuration);
-                if (shooter.MaxAmmo > 0 && --shooter.Ammo == 0)
-                {
-                    shooter.FireCooldown += weapon.ReloadDuration;
-                }
-            }
-
-            shooter.Angle = AngleTo(shooter, x, z);
-            Broadcast(new Message(ServerCode.WeaponFire).Int(shooter.Id).Int(special ? shooter.SpecialWeaponEntityId : shooter.WeaponEntityId)
-                .Bool(false).Float(0f).Bool(true));
-            float damage = data.Model.WeaponDamage(weapon.Id, shooter.Level) * (shooter.IsUser ? 1f : rules.BotDamageFactor);
-
-            if (special)
-            {
-                if (shooter.IsUser)
-                {
-                    player.Send(new Message(ServerCode.QuestEvent).Byte(3).Str(weapon.Id));
-                }
-
-                float blast = damage > 0 ? damage : rules.SpecialDamage;
-                foreach (Merc hit in mercs.Where(o => o.Alive && o.Team != shooter.Team && Distance(o, x, z) <= rules.SpecialRadius).ToList())
-                {
-                    Hit(hit, blast, shooter, weapon.Id, true);
-                }
-
-                return;
-            }
-
-            // a shot reaches its projectile's range (a melee weapon its reach)
-            ModelProjectile projectile = string.IsNullOrEmpty(weapon.ProjectileId) ? null : data.Model.Projectile(weapon.ProjectileId);
-            float range = projectile != null && projectile.Range > 0 ? projectile.Range : weapon.MaxRadius > 0 ? weapon.MaxRadius : 8f;
-            float aimRadius = autoaim ? Math.Max(rules.HitRadius, weapon.AutoaimRadius) : rules.HitRadius;
-            Merc target = mercs.Where(o => o.Alive && o.Team != shooter.Team && Distance(o, x, z) <= aimRadius && Distance(shooter, o.X, o.Z) <= range)
-                .OrderBy(o => Distance(o, x, z)).FirstOrDefault();
-            if (target != null)
-            {
-                Hit(target, damage, shooter, weapon.Id, false);
+                player.Send(message);
             }
         }
 
-        private void Hit(Merc target, float damage, Merc shooter, string weaponId, bool special)
+        private void Send(Message message) => player.Send(message);
+
+        // The bots' choices: fire at an enemy the weapon reaches (the model's own autoaim), the special when charged,
+        // else walk towards the nearest enemy, turning aside a while after running into something
+        private void ChooseForBots()
         {
-            if (damage <= 0 || !target.Alive)
+            if (game.State != GameState.Playing)
             {
                 return;
             }
 
-            target.Energy = Math.Max(0, target.Energy - damage);
-            shooter.SpecialCharge = Math.Min(1f, shooter.SpecialCharge + 0.1f);
-            Broadcast(new Message(ServerCode.MercenaryEffect).Int(target.Id).Str("damage").Int((int)Math.Round(damage)));
-            if (target.Energy > 0)
+            foreach (Mercenary bot in game.Mercenaries.Values)
             {
-                return;
-            }
+                if (bot == user || !bot.Alive || !bot.Grounded)
+                {
+                    continue;
+                }
 
-            target.Alive = false;
-            target.Moving = false;
-            target.DeathOrder = ++deaths;
-            shooter.Kills++;
-            shooter.WeaponKills[weaponId] = shooter.WeaponKills.TryGetValue(weaponId, out int kills) ? kills + 1 : 1;
-            Broadcast(new Message(ServerCode.MercenaryDead).Int(target.Id).Int(shooter.Id).Float(0f).Point(target.X, target.Y, target.Z));
-            if (shooter.IsUser)
-            {
-                player.Send(new Message(ServerCode.QuestEvent).Byte(0).Str(weaponId).Bool(special));
-            }
+                bool special = bot.SpecialWeapon.Energy >= 1f && bot.CanFireWeapon(true);
+                if (bot.CanFireWeapon(special) && bot.RequestFire(special, true, 0f, 0f))
+                {
+                    bot.JoystickIntensity = 0f;
+                    continue;
+                }
 
-            if (target.IsUser)
-            {
-                SendUserInfo();
-            }
+                botTurns.TryGetValue(bot.Id, out int turn);
+                if (turn > 0)
+                {
+                    botTurns[bot.Id] = turn - 1;
+                }
+                else if (bot.LastCollisionResult.Any)
+                {
+                    bot.JoystickAngle = Normalise(bot.JoystickAngle + 90f + random.Next(180));
+                    botTurns[bot.Id] = frequency;
+                }
+                else
+                {
+                    Mercenary enemy = game.Mercenaries.Values.Where(m => m.Alive && m.TeamIndex != bot.TeamIndex)
+                        .OrderBy(m => Point.DistanceXZ(m.Collider.Position, bot.Collider.Position)).FirstOrDefault();
+                    Point towards = enemy != null ? enemy.Collider.Position : new Point(game.World.Width / 2f, 0f, game.World.Height / 2f);
+                    bot.JoystickAngle = (towards - bot.Collider.Position).Angle();
+                }
 
-            server.Log($"{target.Name} killed by {shooter.Name}");
-        }
-
-        private void CheckEnd()
-        {
-            List<Merc> alive = mercs.Where(m => m.Alive).ToList();
-            bool timeUp = ticks >= rules.Duration * frequency;
-            bool over = mode == GameModeCode.Supply ? alive.Select(m => m.Team).Distinct().Count() <= 1 : alive.Count <= 1;
-            if (over || timeUp || (user != null && !user.Alive))
-            {
-                End();
+                bot.JoystickIntensity = 1f;
             }
         }
 
@@ -606,54 +515,49 @@ namespace OutpostServer
         private void End()
         {
             phase = Phase.Ended;
-            float duration = ticks / (float)frequency;
-            ticks = 0;
-
-            // Survival: the ones alive first (most kills, most energy), then the dead, last to fall first
-            List<Merc> ranking = mercs.OrderByDescending(m => m.Alive).ThenByDescending(m => m.Alive ? m.Kills : m.DeathOrder)
-                .ThenByDescending(m => m.Energy).ToList();
-            byte winner;
-            if (mode == GameModeCode.Supply)
+            float duration = game.GetDuration();
+            List<Mercenary> mercenaries = game.Mercenaries.Values.ToList();
+            byte winner = game.GetWinner();
+            if (mode == GameModeCode.Survival && winner == 255)
             {
-                var teams = Enumerable.Range(0, teamCount).Select(t => (Team: (byte)t,
-                    Alive: mercs.Count(m => m.Team == t && m.Alive), Kills: mercs.Where(m => m.Team == t).Sum(m => m.Kills))).ToList();
-                var best = teams.OrderByDescending(t => t.Alive).ThenByDescending(t => t.Kills).ToList();
-                winner = best[0].Alive == best[1].Alive && best[0].Kills == best[1].Kills ? (byte)255 : best[0].Team;
-            }
-            else
-            {
-                winner = ranking[0].Team;
+                // the time ran out: the one alive with the most kills and energy wins
+                winner = mercenaries.Where(m => m.Alive).OrderByDescending(m => m.Kills).ThenByDescending(m => m.Energy).Select(m => m.TeamIndex)
+                    .DefaultIfEmpty((byte)255).First();
             }
 
+            // The model ranks the fallen in Survival (last place first); the ones alive come first
+            List<Mercenary> ranking = mercenaries.OrderBy(m => m.TeamIndex == winner ? 0 : 1).ThenBy(m => m.Alive ? 0 : 1)
+                .ThenBy(m => m.Alive ? -m.Kills : m.GameRank >= 0 ? -m.GameRank : 0).ToList();
             var results = new List<UserGameResultResponseData>();
-            foreach (Merc m in mercs)
+            foreach (Mercenary m in mercenaries)
             {
                 int rank = ranking.IndexOf(m) + 1;
-                int teamRank = mode == GameModeCode.Supply ? (winner == 255 || m.Team == winner ? 1 : 2) : rank;
-                int outcome = winner == 255 ? 0 : m.Team == winner ? 1 : -1;
-                UserGameResultResponseData result = m.IsUser
+                int teamRank = mode == GameModeCode.Supply ? (winner == 255 || m.TeamIndex == winner ? 1 : 2) : rank;
+                int outcome = winner == 255 ? 0 : m.TeamIndex == winner ? 1 : -1;
+                UserGameResultResponseData result = m == user
                     ? ApplyResult(m, rank, teamRank, outcome)
                     : new UserGameResultResponseData { UserName = m.Name, UserLevel = m.Level, MercenaryLevel = m.Level };
-                result.ClassId = m.ClassId;
+                result.ClassId = m.CmClass.Id;
                 result.GameResult = outcome;
-                result.Score = (uint)m.Kills;
+                result.Score = (uint)(mode == GameModeCode.Supply ? m.Supplies : m.Kills);
                 result.MVP = rank == 1;
-                result.TeamIndex = m.Team;
-                result.MercenaryIndex = (byte)(m.Id - 1);
+                result.TeamIndex = m.TeamIndex;
+                result.MercenaryIndex = (byte)mercenaries.IndexOf(m);
                 result.TeamRank = teamRank;
                 result.MercenaryRank = rank;
                 results.Add(result);
             }
 
             string json = Json.Write(new GameResultResponse { Results = results.ToArray() });
+            string bets = observer ? Json.Write(new { Success = true }) : string.Empty;
             if (mode == GameModeCode.Survival && user != null)
             {
-                player.Send(new Message(ServerCode.GameResult).Bool(true).Str(json).Bool(false).Float(duration));
-                player.Send(new Message(ServerCode.GameEnd).Bool(true).Str(string.Empty).Str(string.Empty).Byte(winner).Float(duration));
+                Send(new Message(ServerCode.GameResult).Bool(true).Str(json).Bool(false).Float(duration));
+                Send(new Message(ServerCode.GameEnd).Bool(true).Str(string.Empty).Str(string.Empty).Byte(winner).Float(duration));
             }
             else
             {
-                player.Send(new Message(ServerCode.GameEnd).Bool(true).Str(json).Str(string.Empty).Byte(winner).Float(duration));
+                Send(new Message(ServerCode.GameEnd).Bool(true).Str(json).Str(bets).Byte(winner).Float(duration));
             }
 
             server.Log($"match over after {duration:0.0}s, winner team {winner}");
@@ -661,7 +565,7 @@ namespace OutpostServer
 
         // The user's gains: xp by rank and kills (the formula the result panel shows), gold, medals (and arena),
         // victory points and a crate for a win, quest progress
-        private UserGameResultResponseData ApplyResult(Merc m, int rank, int teamRank, int outcome)
+        private UserGameResultResponseData ApplyResult(Mercenary m, int rank, int teamRank, int outcome)
         {
             lock (backend.Users.Lock)
             {
@@ -686,7 +590,7 @@ namespace OutpostServer
                 uint oldMedals = account.Medals;
                 economy.AddMedals(account, medals);
                 int medalChange = (int)account.Medals - (int)oldMedals;
-                UserMercenary mercenary = account.MercenaryByClass(m.ClassId);
+                UserMercenary mercenary = account.MercenaryByClass(m.CmClass.Id);
                 if (mercenary != null)
                 {
                     mercenary.Medals = (uint)Math.Max(0, (int)mercenary.Medals + medals);
@@ -717,7 +621,7 @@ namespace OutpostServer
                 int finished = economy.ProgressQuests(account, "PLAY", 1)
                                + economy.ProgressQuests(account, "WIN", won ? 1u : 0u)
                                + economy.ProgressQuests(account, "TOP", position <= 3 ? 1u : 0u)
-                               + economy.ProgressQuests(account, "KILL", (uint)m.Kills, q => q.Template.RequiredClassIds.Length == 0 || q.Template.RequiredClassIds.Contains(m.ClassId))
+                               + economy.ProgressQuests(account, "KILL", (uint)m.Kills, q => q.Template.RequiredClassIds.Length == 0 || q.Template.RequiredClassIds.Contains(m.CmClass.Id))
                                + economy.ProgressQuests(account, "SPECIAL", (uint)m.Specials)
                                + economy.ProgressQuests(account, "MEDAL", (uint)Math.Max(0, medalChange));
                 foreach (UserQuest quest in account.Quests.Where(q => q.Template.Type == "WEAPON_KILL").ToList())
@@ -759,39 +663,19 @@ namespace OutpostServer
 
         // Messages ////////////////////////////////////////////////////////////////////////////////////////////////////
 
-        private Message MercenaryIn(Merc m)
-        {
-            Message message = new Message(ServerCode.MercenaryIn).Int(m.Id).UInt(m.Level).Byte(m.Team).Str(m.ClassId).Str(m.Name);
-            return EntityInfo(message, m, 0, 0).Int(m.WeaponEntityId).Int(m.SpecialWeaponEntityId).Bool(true);
-        }
-
-        // Angle, position, target position (where it will be next tick), maximum speed, current linear speed; speeds per
-        // tick, as the client's model keeps them (the class's ForwardSpeed is per second)
-        private Message EntityInfo(Message message, Merc m, float dx, float dz) =>
-            message.Float(m.Angle).Point(m.X, m.Y, m.Z).Point(m.X + dx, m.Y, m.Z + dz).Float(m.Class.ForwardSpeed / frequency).Float(m.Speed);
-
         private void SendUserInfo()
         {
-            float weaponCharge = user.FireCooldown <= 0 ? 1f : 1f - Math.Min(1f, user.FireCooldown / Math.Max(0.1f, user.Weapon.FiringDuration + user.Weapon.ReloadDuration));
-            Message info = new Message(ServerCode.UserMercenaryInfo)
-                .Float(user.Energy).Float(user.MaxEnergy).Float(0f).Float(100f).Float(weaponCharge).Float(user.SpecialCharge);
-            if (user.MaxAmmo > 0)
+            Message info = new Message(ServerCode.UserMercenaryInfo).Float(user.Energy).Float(user.MaxEnergy).Float(user.Armor).Float(user.MaxArmor)
+                .Float(user.Weapon.Energy).Float(user.SpecialWeapon.Energy).Int(user.CurrentAmmoAmount.Count);
+            foreach (KeyValuePair<int, int> ammo in user.CurrentAmmoAmount)
             {
-                info.Int(1).Int(user.Weapon.Calibre).Int(user.Ammo);
-            }
-            else
-            {
-                info.Int(0);
+                info.Int(ammo.Key).Int(ammo.Value);
             }
 
             player.SendUnreliable(info);
         }
 
-        private void Broadcast(Message message) => player.Send(message);
-
-        private static float Distance(Merc m, float x, float z) => (float)Math.Sqrt((m.X - x) * (m.X - x) + (m.Z - z) * (m.Z - z));
-
-        private static float AngleTo(Merc m, float x, float z) => Normalise((float)(Math.Atan2(z - m.Z, x - m.X) * 180.0 / Math.PI));
+        private static Point ReadPoint(BinaryReader reader) => new Point(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 
         private static float Normalise(float angle) => ((angle % 360f) + 360f) % 360f;
     }
