@@ -6,6 +6,7 @@ using System;
 using System.Runtime.InteropServices;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Pooling;
 using Pellabex.Parzival.Graphics;
@@ -83,6 +84,12 @@ namespace Player
             {
                 Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
+            // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
+            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
+            for (int i = 0; i < levels.Length; i++)
+            {
+                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
+            }
         }
 
         private static void BuildMainScene(Scene scene)
@@ -101,6 +108,13 @@ namespace Player
             BuildUIRoot();
             Root("Main Camera", null, typeof(Camera)).tag = "MainCamera";
             Root("GameController", null, typeof(GameController));
+        }
+
+        /// <summary>A level scene: what GameView.ShowGameScene looks up in it (the tile manager, the lightmap data, the sun).</summary>
+        private static void BuildLevelScene(Scene scene)
+        {
+            Root("Level", null, typeof(RuntimeTileManager), typeof(RuntimeLightmapManager));
+            Root("Directional Light", null, typeof(Light));
         }
 
         /// <summary>The [UI] root: one canvas per UILayer below Global, in order (UIManager.InitCanvases maps child i to layer i).</summary>

@@ -3,11 +3,15 @@
 // format the client's MapReader reads (little-endian: i32 Width, i32 Height, Width x Height tiles with x outer and z inner,
 // each Walkable, Cover, Breakable (bools), Regeneration, Height, Type, Subtype, Extra (bytes); i32 count + spawn areas
 // (bool Initial, u8 TeamIndex, u8 Type, Point Position, Point Size); i32 count + drop targets (u8 Type, Point, Point);
-// the border tile). The match simulation asks it which tiles can be walked.
+// the border tile). The tutorial's map (training.map) is read by the client's SerializationUtils instead: it is served as
+// the model's Map (read back from those bytes by the model's MapReader) written by BinaryFormatter. The match simulation
+// asks it which tiles can be walked.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using Pellabex.Senso.Utils;
 
 namespace OutpostServer
 {
@@ -42,6 +46,16 @@ namespace OutpostServer
         public MapArea[] DropTargets { get; private set; }
         public MapTile BorderTile { get; private set; }
         public byte[] Bytes { get; private set; }
+
+        // The map in SerializationUtils' format (BinaryFormatter over the model's Map), as GameController reads training.map
+        public byte[] FormattedBytes()
+        {
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, MapReader.Deserialize(Bytes));
+                return stream.ToArray();
+            }
+        }
 
         public static GameMap FromJson(string json)
         {

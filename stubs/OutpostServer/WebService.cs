@@ -584,7 +584,7 @@ namespace OutpostServer
             // maps/{name}.map; asset_bundles/{platform}/{id}: the bundles the model lists, the same for every platform
             if (parts.Length == 3 && parts[1] == "maps" && data.Maps.TryGetValue(parts[2], out GameMap map))
             {
-                return HttpResponse.Bytes(map.Bytes);
+                return HttpResponse.Bytes(parts[2] == "training.map" ? map.FormattedBytes() : map.Bytes);
             }
 
             if (parts.Length == 4 && parts[1] == "asset_bundles" && data.AssetBundle(parts[3]) is byte[] bundle)

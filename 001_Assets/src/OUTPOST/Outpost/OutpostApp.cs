@@ -238,7 +238,7 @@ namespace Pellabex.Outpost
 				// Tutorial not complete, load game
 				if (!AppUser.Instance.TutorialComplete)
 				{
-					SwitchScene(OutpostScene.Game, new GameSceneData(Senso.Model.GameMode.Survival, Senso.Model.GameUserMode.Player));
+					SwitchScene(OutpostScene.Game, new GameSceneData(Senso.Model.GameMode.Tutorial, Senso.Model.GameUserMode.Player));
 					return;
 				}
 
@@ -274,7 +274,7 @@ namespace Pellabex.Outpost
 			// Tutorial not complete, load game
 			if (!AppUser.Instance.TutorialComplete)
 			{
-				SwitchScene(OutpostScene.Game, new GameSceneData(Senso.Model.GameMode.Survival, Senso.Model.GameUserMode.Player));
+				SwitchScene(OutpostScene.Game, new GameSceneData(Senso.Model.GameMode.Tutorial, Senso.Model.GameUserMode.Player));
 			}
 			else
 			{

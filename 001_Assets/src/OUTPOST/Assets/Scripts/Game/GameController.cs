@@ -594,7 +594,7 @@ namespace Pellabex.Outpost.Game {
                 ParachuteGroundHeight = 0.5f
             };
 
-            CMArena = ConfigManager.ConfigModel.GetArenaById("sand_beach");
+            CMArena = ConfigManager.ConfigModel.GetArenaById("sandy_beach");
             Game = new Pellabex.Senso.Model.Game(config, CMArena);
 
             // Simulate the back-end matchmaking response
