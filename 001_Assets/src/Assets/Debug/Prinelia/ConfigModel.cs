@@ -583,6 +583,7 @@ namespace Pellabex.Senso.Model.Config
 
         public CMShrink GetShrinkById(string shrinkId)
         {
+            if (ShrinkMap.ContainsKey(shrinkId)) return ShrinkMap[shrinkId];
             return null;
         }
 
