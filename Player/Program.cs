@@ -6,6 +6,7 @@ using System;
 using System.Runtime.InteropServices;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Pooling;
@@ -106,7 +107,9 @@ namespace Player
         private static void BuildGameScene(Scene scene)
         {
             BuildUIRoot();
-            Root("Main Camera", null, typeof(Camera)).tag = "MainCamera";
+            GameObject camera = Root("Main Camera", null, typeof(Camera), typeof(GameCamera));
+            camera.tag = "MainCamera";
+            Root("Shake", camera.transform, typeof(ShakeModifier));
             Root("GameController", null, typeof(GameController));
         }
 

@@ -238,10 +238,10 @@ namespace OutpostServer
     public class MatchRules
     {
         // the match's settings (GameConfig and the SurvivalGame / SupplyDropGame arguments), seconds where timed
-        public int Duration, Countdown, HandshakeTimeout, BeginCountdown, TileRegeneration, CrateEnergy, SupplyDropInterval, RespawnTime;
+        public int Duration, Countdown, HandshakeTimeout, BeginCountdown, TileRegeneration, CrateEnergy, SupplyDropInterval, RespawnTime, EventVoteTime;
         public float DropHeight, FallSpeed, SpawnInvulnerability, ShrinkDamage, ShrinkWarningTime, ShrinkDamageInterval, EventWarningTime;
         public string[] BotNames = Array.Empty<string>();
-        public uint SoftCurrencyPerKill;
+        public uint SoftCurrencyPerKill, DeathBetSoftCurrency;
         public uint[] SoftCurrencyByRank = Array.Empty<uint>();
         public int MedalsWin, MedalsLoss;
     }

@@ -31,7 +31,7 @@ namespace OutpostServer
         HandshakeToken = 1, HandshakeResult = 2, AuthResult = 3, TCPFallback = 4, Ping = 5, Pong = 6,
         Cancel = 10, LevelInfo = 11, GameInfo = 12, MatchmakingComplete = 13, GameStart = 14, GameResume = 15,
         GameResult = 16, GameEnd = 17, BetResult = 18, InitialItemsDeployed = 19, SupplyTeamItemCountUpdate = 20,
-        SupplyVictoryTimerStart = 21, SupplyVictoryTimerStop = 22, EventStart = 23, EventEnd = 24, EventWarning = 25, QuestEvent = 27,
+        SupplyVictoryTimerStart = 21, SupplyVictoryTimerStop = 22, EventStart = 23, EventEnd = 24, EventWarning = 25, ActivateEvents = 26, QuestEvent = 27,
         TileDestroyed = 30, TileRegenerated = 31, ShrinkWarning = 32, Shrink = 33, ShrinkImpact = 34,
         MercenaryIn = 40, MercenaryOut = 41, MercenaryUpdate = 42, MercenaryDead = 43, MercenaryEffect = 44, MercenaryRespawn = 46,
         StartGuidingProjectile = 47, StopGuidingProjectile = 48, MercenaryFlareStatusChange = 49, DeploymentPosition = 50,

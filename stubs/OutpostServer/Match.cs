@@ -55,6 +55,7 @@ namespace OutpostServer
         private Mercenary user;
         private int ticks;
         private int deathBetId = -1;
+        private uint deathBets, deathBetsWon;
 
         public Match(GameServer server, Connection player, GameModeCode mode, GameUserModeCode userMode, string classId)
         {
@@ -203,6 +204,7 @@ namespace OutpostServer
                         if (observer && deathBetId == -1 && mercenary != null && mercenary.Alive)
                         {
                             deathBetId = id;
+                            deathBets++;
                             Send(new Message(ServerCode.DeathBet).Str(UserName).Int(id).Byte(mercenary.TeamIndex));
                         }
 
@@ -226,8 +228,20 @@ namespace OutpostServer
 
                         return;
                     }
+                    case ClientCode.EventTrigger:
+                    {
+                        // the observer's event: its weapon (the meteor) falls where the observer pointed
+                        Point target = ReadPoint(reader);
+                        CMEvent cmEvent = data.ConfigModel.Events.FirstOrDefault();
+                        if (observer && cmEvent != null && game != null && game.State == GameState.Playing)
+                        {
+                            game.Server_CreateStandaloneWeapon(cmEvent.ObserverEventWeaponId, target, 0f);
+                        }
+
+                        return;
+                    }
                     default:
-                        // the camera, the observed mercenary and event triggers change nothing in this match
+                        // the camera and the observed mercenary change nothing in this match
                         GameServer.SkipPayload(code, reader);
                         return;
                 }
@@ -242,7 +256,7 @@ namespace OutpostServer
             {
                 lock (backend.Users.Lock)
                 {
-                    return string.IsNullOrEmpty(player.User.Name) ? "Player" : player.User.Name;
+                    return player.User.Name ?? string.Empty;
                 }
             }
         }
@@ -339,8 +353,8 @@ namespace OutpostServer
             game.ProcessMatchmakingComplete(mapFile, false, rules.Countdown);
             if (observer)
             {
-                Send(new Message(ServerCode.ObserverCount).Int(1));
-                Send(new Message(ServerCode.Chat).Str(names.FirstOrDefault() ?? "Bot").Str("glhf"));
+                // one vote for the observers, run by the model's own action (EventVoteStart, counts, EventVoteEnd)
+                game.Server_ProcessSpecialAction(null, $"trigger_goat_vote:1:{rules.EventVoteTime}:{rules.EventVoteTime}");
             }
 
             phase = Phase.Running;
@@ -428,6 +442,20 @@ namespace OutpostServer
 
             Send(start);
             server.Log($"match started with {game.Mercenaries.Count} mercenaries");
+            if (observer)
+            {
+                // the observers' room: the crowd greets and bets on a team; the death bet and the event trigger open
+                string crowd = rules.BotNames.Length > 0 ? rules.BotNames[random.Next(rules.BotNames.Length)] : "Observer";
+                Mercenary favourite = game.Mercenaries.Values.ElementAt(random.Next(game.Mercenaries.Count));
+                Send(new Message(ServerCode.ObserverCount).Int(2));
+                Send(new Message(ServerCode.Chat).Str(crowd).Str("glhf"));
+                Send(new Message(ServerCode.TeamBet).UInt(favourite.TeamIndex).Str(crowd).Byte((byte)Math.Max(0, data.ConfigModel.Classes.ToList().IndexOf(favourite.CmClass))).Byte(1));
+                Send(new Message(ServerCode.ActivateDeathBet));
+                if (data.ConfigModel.Events.Length > 0)
+                {
+                    Send(new Message(ServerCode.ActivateEvents).Str(data.ConfigModel.Events[0].Id));
+                }
+            }
         }
 
         private void Send(GameUpdate update)
@@ -442,6 +470,7 @@ namespace OutpostServer
             {
                 Send(MatchMessages.Write(update));
                 Send(new Message(ServerCode.DeathBetResult).Str(UserName).Int(deathBetId).Bool(dead.Mercenary.Id == deathBetId));
+                deathBetsWon += dead.Mercenary.Id == deathBetId ? 1u : 0u;
                 deathBetId = -1;
                 return;
             }
@@ -482,9 +511,19 @@ namespace OutpostServer
                 }
 
                 bool special = bot.SpecialWeapon.Energy >= 1f && bot.CanFireWeapon(true);
-                if (bot.CanFireWeapon(special) && bot.RequestFire(special, true, 0f, 0f))
+                Weapon weapon = special ? bot.SpecialWeapon : bot.Weapon;
+                float range = weapon.CmWeapon.Projectile != null ? weapon.CmWeapon.Projectile.Range : weapon.CmWeapon.MeleeRange;
+                Entity target = game.GetNearestMercenary(bot.Collider.Position, bot.TeamIndex, range, !weapon.IsParabolic());
+                if (target != null)
                 {
                     bot.JoystickIntensity = 0f;
+                    bot.RequestAim(special, target.Collider.Position.X, target.Collider.Position.Z);
+                    if (bot.CanFireWeapon(special))
+                    {
+                        Point aim = bot.AutoaimTo(target, special);
+                        bot.RequestFire(special, false, aim.X, aim.Z);
+                    }
+
                     continue;
                 }
 
@@ -549,7 +588,14 @@ namespace OutpostServer
             }
 
             string json = Json.Write(new GameResultResponse { Results = results.ToArray() });
-            string bets = observer ? Json.Write(new { Success = true }) : string.Empty;
+            if (deathBetId != -1)
+            {
+                // a bet on a mercenary still standing at the end is lost
+                Send(new Message(ServerCode.DeathBetResult).Str(UserName).Int(deathBetId).Bool(false));
+                deathBetId = -1;
+            }
+
+            string bets = observer ? Json.Write(ApplyBets()) : string.Empty;
             if (mode == GameModeCode.Survival && user != null)
             {
                 Send(new Message(ServerCode.GameResult).Bool(true).Str(json).Bool(false).Float(duration));
@@ -648,6 +694,31 @@ namespace OutpostServer
                     Mercenaries = mercenary == null ? Array.Empty<MercenaryMedalData>()
                         : new[] { new MercenaryMedalData { ClassId = mercenary.ClassId, Medals = mercenary.Medals, MedalChange = medals } },
                     Rewards = rewards.Where(r => r != null).Select(RewardData.From).ToArray(),
+                    UserUpdateData = before.Diff(account)
+                };
+            }
+        }
+
+        // The observer's gains: soft currency for each death bet won
+        private object ApplyBets()
+        {
+            lock (backend.Users.Lock)
+            {
+                User account = player.User;
+                var before = new UserSnapshot(account);
+                uint soft = rules.DeathBetSoftCurrency * deathBetsWon;
+                account.SoftCurrency += soft;
+                backend.Users.Save();
+                return new
+                {
+                    UserId = account.Id,
+                    UserName = account.Name,
+                    TeamBet = false,
+                    TotalTeamBets = 0u,
+                    DeathBets = deathBets,
+                    DeathBetsWin = deathBetsWon,
+                    SoftCurrencyIncrement = soft,
+                    QuestCompleteCount = 0,
                     UserUpdateData = before.Diff(account)
                 };
             }

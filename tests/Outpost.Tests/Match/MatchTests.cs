@@ -4,7 +4,11 @@ using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model;
+using Pellabex.Outpost.Model.Net;
 using Pellabex.Outpost.Model.Persistence;
+using Pellabex.Outpost.Game.Message;
+using Pellabex.Parzival.Event;
+using Pellabex.Parzival.UI.Components;
 using Pellabex.Senso.Model;
 using UnityEngine;
 using Xunit;
@@ -21,8 +25,68 @@ namespace Outpost.Tests.Match
             run.RunUntilBootstrapped();
             run.Backend.Data.Rules.Match.Countdown = 1;
             run.Backend.Data.Rules.Match.Duration = duration;
+            run.Backend.Data.Rules.Match.DropHeight = 1f;
             Host.Call(() => OutpostApp.Instance.SwitchScene(OutpostScene.Game, new GameSceneData(mode, userMode)));
             return run;
+        }
+
+        [Fact]
+        public void MatchmakingCompletesWithTheArenaMapAndTeams()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
+            bool started = false;
+            EventManager.On(MatchmakingManager.EventMatchmakingStarted, (source, data0, data1) => started = true);
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State >= GameControllerState.Matched, "the matchmaking", 30f);
+
+            // game/server, connect, handshake and auth, request, arena and map, ready, team info: the game is set up with them
+            GameController controller = GameController.Instance;
+            Assert.True(started);
+            Assert.Equal("sandy_beach", controller.CMArena.Id);
+            Assert.Equal((32, 32), (controller.GameMap.Width, controller.GameMap.Height));
+            Assert.Equal("sandy_beach.map", controller.Game.World.MapName);
+            Assert.Equal((2, 2), (controller.Game.TeamCount, controller.Game.MercenaryCount));
+            run.RunUntil(() => controller.Game.Mercenaries.Count == 4 && controller.HasUserMercenary, "the mercenaries");
+            Assert.Equal(2, controller.Game.Mercenaries.Values.Count(m => m.TeamIndex == controller.UserMercenary.TeamIndex));
+        }
+
+        [Fact]
+        public void MatchmakingRefusedAuthenticationGoesBackToMainWithTheErrorPopup()
+        {
+            if (Isolated.Run(this)) return;
+            OutpostRun run = OutpostRun.Start();
+            using (run)
+            {
+                run.RunUntilBootstrapped();
+                run.Backend.Users.Get(AppUser.Instance.Id).Token = "stale";
+                Host.Call(() => OutpostApp.Instance.SwitchScene(OutpostScene.Game, new GameSceneData(GameMode.Survival, GameUserMode.Player)));
+                run.RunUntil(() => GameController.Instance != null, "the Game scene");
+                run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 30f);
+                Assert.Equal(GameControllerExitMode.Network, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);
+                run.RunUntil(() => OutpostRun.Find<PopupView>() != null, "the error popup");
+            }
+        }
+
+        [Fact]
+        public void ObserverDeathBetIsAnnouncedSettledAndPaid()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Observer, 3);
+            run.Backend.Data.Rules.Match.EventVoteTime = 60;
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            GameController controller = GameController.Instance;
+            Assert.False(controller.HasUserMercenary);
+            object betResult = null;
+            EventManager.On(ObserverMessageProcessor.EventDeathBetResult, (source, data0, data1) => betResult = data0);
+
+            // The observer bets on the weakest mercenary, as a tap on it in death bet mode sends
+            Mercenary target = controller.Game.Mercenaries.Values.OrderBy(m => m.Energy).First();
+            Host.Call(() => controller.TatamiClient.SendReliable(TatamiMessage.GetDeathBetMessage(target.Id)));
+            run.RunUntil(() => OutpostRun.Find<Pellabex.Outpost.Game.View.GameView>().GetMercenaryView(target.Id).HasDeathBet, "the bet's marker");
+            uint soft = AppUser.Instance.SoftCurrency;
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
+            bool won = (bool) betResult;
+            Assert.Equal(soft + (won ? run.Backend.Data.Rules.Match.DeathBetSoftCurrency : 0u), AppUser.Instance.SoftCurrency);
         }
 
         [Fact]

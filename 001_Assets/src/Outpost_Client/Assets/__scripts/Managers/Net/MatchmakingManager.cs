@@ -217,8 +217,6 @@ namespace Pellabex.Outpost.Game
                 return;
             }
 
-            gameMapName = string.Empty;
-
             byte[] bytes = data as byte[];
             gameMap = MapReader.Deserialize(bytes);
             HackMapSpawnAreaTeamIndices(gameMap);
