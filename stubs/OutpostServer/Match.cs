@@ -570,8 +570,9 @@ namespace OutpostServer
             var results = new List<UserGameResultResponseData>();
             foreach (Mercenary m in mercenaries)
             {
-                int rank = ranking.IndexOf(m) + 1;
-                int teamRank = mode == GameModeCode.Supply ? (winner == 255 || m.TeamIndex == winner ? 1 : 2) : rank;
+                // ranks count from 0 (the model's GameRank, the result panel's Rank + 1, the TOP quest's rank 0)
+                int rank = ranking.IndexOf(m);
+                int teamRank = mode == GameModeCode.Supply ? (winner == 255 || m.TeamIndex == winner ? 0 : 1) : rank;
                 int outcome = winner == 255 ? 0 : m.TeamIndex == winner ? 1 : -1;
                 UserGameResultResponseData result = m == user
                     ? ApplyResult(m, rank, teamRank, outcome)
@@ -579,7 +580,7 @@ namespace OutpostServer
                 result.ClassId = m.CmClass.Id;
                 result.GameResult = outcome;
                 result.Score = (uint)(mode == GameModeCode.Supply ? m.Supplies : m.Kills);
-                result.MVP = rank == 1;
+                result.MVP = rank == 0;
                 result.TeamIndex = m.TeamIndex;
                 result.MercenaryIndex = (byte)mercenaries.IndexOf(m);
                 result.TeamRank = teamRank;
@@ -622,7 +623,7 @@ namespace OutpostServer
                 var before = new UserSnapshot(account);
                 uint oldLevel = account.Level;
                 bool won = outcome == 1;
-                int position = mode == GameModeCode.Supply ? teamRank : rank;
+                int position = (mode == GameModeCode.Supply ? teamRank : rank) + 1;
 
                 int positionXp = config.PositionXp.Length == 0 ? 0 : config.PositionXp[Math.Min(position - 1, config.PositionXp.Length - 1)];
                 uint xp = (uint)Math.Max(0, positionXp + config.CompleteGameXp + m.Kills * config.KillXp);

@@ -103,8 +103,11 @@ namespace Outpost.Tests.Match
                 Assert.NotEmpty(controller.Game.GetItems());
 
                 run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
+
+                // The result is the stored user's: the game counted, the contracts' progress as the client's QuestManager counts it
                 OutpostServer.User stored = run.Backend.Users.Get(AppUser.Instance.Id);
                 Assert.Equal(1u, stored.Games);
+                Assert.Equal(stored.Quests.Select(q => q.Progression), AppUser.Instance.Quests.Select(q => q.Progression));
                 Host.Call(OutpostRun.Find<NewSurvivalGameResultPanelView>().CloseButtonClick);
                 run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
                 Assert.Equal(GameControllerExitMode.Default, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);

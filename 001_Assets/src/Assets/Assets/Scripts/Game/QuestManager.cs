@@ -291,7 +291,7 @@ namespace Pellabex.Outpost.Game
             }
         }
 
-        private void ProcessGameResultEvent(QuestEventData questEventData, List<Quest> quests, GameMode gameMode, string classId)
+        public void ProcessGameResultEvent(QuestEventData questEventData, List<Quest> quests, GameMode gameMode, string classId)
         {
             UserGameResultResponseData gameResult = (questEventData as QuestGameResultEventData).UserGameResultResponseData;
 

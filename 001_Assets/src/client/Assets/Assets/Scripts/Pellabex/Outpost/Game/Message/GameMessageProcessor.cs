@@ -279,6 +279,7 @@ namespace Pellabex.Outpost.Game.Message
 
                             // Update user data
                             appUser.ProcessUserUpdateData(userGameResultResponseData.UserUpdateData, true);
+                            QuestManager.Instance.ProcessGameResultEvent(new QuestGameResultEventData(userGameResultResponseData), appUser.Quests, gameController.GameMode, userGameResultResponseData.ClassId);
 
                             // Process rewards
                             if (userGameResultResponseData.HasRewards)
@@ -456,6 +457,7 @@ namespace Pellabex.Outpost.Game.Message
 
                             // Update user data
                             appUser.ProcessUserUpdateData(userGameResultResponseData.UserUpdateData, true);
+                            QuestManager.Instance.ProcessGameResultEvent(new QuestGameResultEventData(userGameResultResponseData), appUser.Quests, gameController.GameMode, userGameResultResponseData.ClassId);
 
                             // Process rewards
                             if (userGameResultResponseData.HasRewards)
