@@ -667,7 +667,7 @@ namespace OutpostServer
 
                 int finished = economy.ProgressQuests(account, "PLAY", 1)
                                + economy.ProgressQuests(account, "WIN", won ? 1u : 0u)
-                               + economy.ProgressQuests(account, "TOP", position <= 3 ? 1u : 0u)
+                               + economy.ProgressQuests(account, "TOP", rank == 0 ? 1u : 0u)
                                + economy.ProgressQuests(account, "KILL", (uint)m.Kills, q => q.Template.RequiredClassIds.Length == 0 || q.Template.RequiredClassIds.Contains(m.CmClass.Id))
                                + economy.ProgressQuests(account, "SPECIAL", (uint)m.Specials)
                                + economy.ProgressQuests(account, "MEDAL", (uint)Math.Max(0, medalChange));
