@@ -301,6 +301,15 @@ namespace OutpostServer
             {
                 var model = (Pellabex.Senso.Model.Config.ConfigModel)Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(typeof(Pellabex.Senso.Model.Config.ConfigModel), ModelJson);
                 model.PostProcess();
+
+                // The model's entities read the client's Config (Entity: ConfigManager.Config.Prediction): a server on its own
+                // gives them the config it serves
+                if (Pellabex.Outpost.Model.Config.ConfigManager.Config == null)
+                {
+                    typeof(Pellabex.Outpost.Model.Config.ConfigManager).GetProperty(nameof(Pellabex.Outpost.Model.Config.ConfigManager.Config)).SetValue(null,
+                        Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(typeof(Pellabex.Outpost.Model.Config.Config), ConfigJson(string.Empty, DateTime.UtcNow)));
+                }
+
                 return model;
             });
 
