@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Camera;
+using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Pooling;
@@ -46,6 +47,7 @@ namespace Player
         private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
         {
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+            (typeof(NewSurvivalGameResultPanelView), "menuButton", "closeButton"),   // CloseButtonClick, back to the menu
         };
 
         public static void Main(string[] args)

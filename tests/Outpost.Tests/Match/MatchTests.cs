@@ -108,7 +108,7 @@ namespace Outpost.Tests.Match
                 OutpostServer.User stored = run.Backend.Users.Get(AppUser.Instance.Id);
                 Assert.Equal(1u, stored.Games);
                 Assert.Equal(stored.Quests.Select(q => q.Progression), AppUser.Instance.Quests.Select(q => q.Progression));
-                Host.Call(OutpostRun.Find<NewSurvivalGameResultPanelView>().CloseButtonClick);
+                Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("menuButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
                 run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
                 Assert.Equal(GameControllerExitMode.Default, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);
             }
