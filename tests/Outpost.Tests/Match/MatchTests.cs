@@ -117,5 +117,23 @@ namespace Outpost.Tests.Match
                 Console.WriteLine(run.Tail(60));
             }
         }
+        [Fact]
+        public void SupplyMatchEndsInItsResultsThenRewardsThenMain()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
+            run.RunUntil(() => OutpostRun.Find<GameResultPanelView>() != null, "the result", 30f);
+            GameResultPanelView panel = OutpostRun.Find<GameResultPanelView>();
+            Transform rewards = panel.transform.Find("rewardGameObject");
+            Assert.False(rewards.gameObject.activeSelf);
+            run.RunUntil(() => panel.Active, "the results shown");
+
+            // Continue shows the rewards, continue again leaves for the menu
+            Host.Call(() => panel.transform.Find("acceptButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            Assert.True(rewards.gameObject.activeSelf);
+            Host.Call(() => panel.transform.Find("acceptButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
+            Assert.Equal(1u, run.Backend.Users.Get(AppUser.Instance.Id).Games);
+        }
     }
 }
