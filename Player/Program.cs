@@ -7,6 +7,8 @@ using System.Runtime.InteropServices;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Camera;
+using Pellabex.Outpost.Game.Input;
+using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model.Persistence;
@@ -41,6 +43,34 @@ namespace Player
         private static readonly (Type owner, string field)[] InactivePrefabParts =
         {
             (typeof(DefaultRewardView), "unlockingRewardView"),
+            (typeof(GameView), "gameStormView"),   // GameView.WarmUpShrinkAreas shows them for a frame
+            (typeof(GameView), "shrinkTargetAreaView"),
+            (typeof(SurvivalScoreView), "shrinkCompassTransform"),   // shown by ShowShrinkCompass
+            (typeof(GrassManager), "shakeParticlesPrefab"),   // a prefab, not a part of the scene
+        };
+
+        /// <summary>The script a prefab carries, by the start of its name: what the VFX, weapon and scenery pools ask it for.</summary>
+        private static readonly (string prefix, Type script)[] PrefabScripts =
+        {
+            ("projectile_", typeof(ProjectileView)),
+            ("explosion_", typeof(ExplosionView)),
+            ("effect_", typeof(ParticleView)),
+            ("muzzle_flash", typeof(MuzzleFlashView)),
+            ("shakeParticlesPrefab", typeof(ParticleView)),   // GrassManager's
+        };
+
+        /// <summary>Wired parts that are another script's part of the same prefab: the input manager listens to the HUD's joysticks.</summary>
+        private static readonly (Type owner, string field, Type holder, string holderField)[] SharedPrefabParts =
+        {
+            (typeof(GameInputManager), "joystick", typeof(ControlView), "joystick"),
+            (typeof(GameInputManager), "secondaryJoystick", typeof(ControlView), "secondaryJoystick"),
+        };
+
+        /// <summary>The serialized numbers the code computes with, as their prefabs hold them.</summary>
+        private static readonly (Type owner, string field, object value)[] PrefabValues =
+        {
+            (typeof(GameStormView), "arcLength", 1f),   // [Range(0.01, 3)]: the storm's mesh holds 70 segments at most
+            (typeof(ShrinkTargetAreaView), "arcLength", 1f),
         };
 
         /// <summary>The wired parts whose handlers the prefab names after another spelling of the field.</summary>
@@ -87,6 +117,18 @@ namespace Player
             {
                 Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
+            foreach ((Type owner, string field, Type holder, string holderField) in SharedPrefabParts)
+            {
+                Host.SetPrefabSharedPart(owner, field, holder, holderField);
+            }
+            foreach ((string prefix, Type script) in PrefabScripts)
+            {
+                Host.SetPrefabScript(prefix, script);
+            }
+            foreach ((Type owner, string field, object value) in PrefabValues)
+            {
+                Host.SetPrefabValue(owner, field, value);
+            }
             // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
             string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
             for (int i = 0; i < levels.Length; i++)
@@ -99,7 +141,7 @@ namespace Player
         {
             // The app object is the scene's first root, so it starts (and hears BootstrapComplete) before the menu.
             GameObject app = Root("OutpostApp", null, typeof(TimeManager), typeof(CoroutineManager), typeof(AudioManager),
-                typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(OutpostApp));
+                typeof(OutpostGameObjectPoolManager), typeof(GraphicLevelManager), typeof(AudioListener), typeof(OutpostApp));
             // Its Global layer canvas (UIManager.GetCanvas(UILayer.Global)) lives with it across scenes.
             AddCanvas(app.GetComponent<OutpostApp>().GlobalCanvasRectTransform.gameObject, UILayer.Global);
             Transform canvases = BuildUIRoot();
@@ -112,7 +154,11 @@ namespace Player
             GameObject camera = Root("Main Camera", null, typeof(Camera), typeof(GameCamera));
             camera.tag = "MainCamera";
             Root("Shake", camera.transform, typeof(ShakeModifier));
-            Root("GameController", null, typeof(GameController));
+            Root("VfxPoolContainer", null, typeof(VfxPoolContainer));
+            GameController controller = Root("GameController", null, typeof(GameController)).GetComponent<GameController>();
+            // The special weapon button's pointer-up trigger (its prefab's EventTrigger) calls the input manager
+            Button special = controller.GetComponentInChildren<SpecialWeaponButtonView>(true).GetComponentInChildren<Button>(true);
+            special.onClick.AddListener(controller.GameInputManager.UISpecialFireButtonUp);
         }
 
         /// <summary>A level scene: what GameView.ShowGameScene looks up in it (the tile manager, the lightmap data, the sun).</summary>

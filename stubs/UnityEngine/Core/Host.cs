@@ -51,6 +51,15 @@ namespace UnityEngine
         /// <summary>The inspector joins that wired part's events to the owner's handlers named after handlerName (a field spelt otherwise).</summary>
         public static void SetPrefabPartHandlerName(Type owner, string field, string handlerName) => Engine.Placeholders.HandlerNames[(owner, field)] = handlerName;
 
+        /// <summary>Gives a serialized number of a wired script the value its prefab holds.</summary>
+        public static void SetPrefabValue(Type owner, string field, object value) => Engine.Placeholders.Values[(owner, field)] = value;
+
+        /// <summary>Makes a wired field hold the part that another script under the same root holds in its field.</summary>
+        public static void SetPrefabSharedPart(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.Shared[(owner, field)] = (holder, holderField);
+
+        /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
+        public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;
+
         /// <summary>True for blank objects that stand for art (loaded prefabs, wired children, their clones).</summary>
         public static bool IsPlaceholder(GameObject go) => go != null && go.isPlaceholder;
 

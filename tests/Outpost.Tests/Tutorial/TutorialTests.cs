@@ -23,7 +23,7 @@ namespace Outpost.Tests.Tutorial
             using OutpostRun run = OutpostRun.Start();
             run.RunUntilBootstrapped();
             run.RunUntil(() => OutpostRun.Find<TutorialSplashPanelView>() != null, "the tutorial pages");
-            OutpostRun.Find<TutorialSplashPanelView>().transform.Find("nextButton").GetComponent<Button>().onClick.Invoke();
+            for (int page = 0; page < 3; page++) OutpostRun.Find<TutorialSplashPanelView>().transform.Find("nextButton").GetComponent<Button>().onClick.Invoke();
             run.RunUntil(() => OutpostRun.Find<UserNameSelectionPopupView>() != null, "the user name popup");
             UserNameSelectionPopupView popup = OutpostRun.Find<UserNameSelectionPopupView>();
             popup.transform.Find("inputField").GetComponent<TMP_InputField>().text = "Kestrel";

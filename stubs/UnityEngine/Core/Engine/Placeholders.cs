@@ -26,6 +26,16 @@ namespace UnityEngine.Engine
         /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
         public static readonly Dictionary<(Type, string), string> HandlerNames = new();
 
+        /// <summary>Serialized numbers the code computes with, as the prefab holds them (set by the host): the declaring type and field.</summary>
+        public static readonly Dictionary<(Type, string), object> Values = new();
+
+        /// <summary>Wired fields holding a part that another script of the same prefab holds (set by the host): the declaring
+        /// type and field, and that script's type and field (found under the same root, wired before).</summary>
+        public static readonly Dictionary<(Type, string), (Type, string)> Shared = new();
+
+        /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
+        public static readonly Dictionary<string, Type> Scripts = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
@@ -48,7 +58,14 @@ namespace UnityEngine.Engine
         public static Object Cached(string path, Type type) => cache.TryGetValue((path, type), out Object o) && o ? o : null;
         public static Object Remember(string path, Type type, Object asset) => cache[(path, type)] = asset;
 
-        public static GameObject Template(string name) => new GameObject(name, false, false) { isPlaceholder = true, wireOnAdd = true };
+        public static GameObject Template(string name) => Carry(new GameObject(name, false, false) { isPlaceholder = true, wireOnAdd = true });
+
+        private static GameObject Carry(GameObject prefab)
+        {
+            foreach (KeyValuePair<string, Type> script in Scripts)
+                if (prefab.name.StartsWith(script.Key, StringComparison.Ordinal)) prefab.AddComponent(script.Value);
+            return prefab;
+        }
 
         public static void Reset() => cache.Clear();
 
@@ -82,6 +99,17 @@ namespace UnityEngine.Engine
                     if (Arrays.TryGetValue((f.DeclaringType, f.Name), out (int count, string under) array) && (f.GetValue(component) as IList)?.Count is null or 0)
                     {
                         f.SetValue(component, ArrayValue(component, f, array.count, array.under));
+                        continue;
+                    }
+                    if (Shared.TryGetValue((f.DeclaringType, f.Name), out (Type type, string field) shared)
+                        && component.transform.root.gameObject.GetComponentInChildren(shared.type, true) is Component holder)
+                    {
+                        f.SetValue(component, Serialized.Fields(holder.GetType()).First(h => h.Name == shared.field).GetValue(holder));
+                        continue;
+                    }
+                    if (Values.TryGetValue((f.DeclaringType, f.Name), out object value))
+                    {
+                        f.SetValue(component, value);
                         continue;
                     }
                     if (!typeof(Object).IsAssignableFrom(ft) || f.GetValue(component) is Object existing && !ReferenceEquals(existing, null)) continue;
@@ -147,7 +175,7 @@ namespace UnityEngine.Engine
             var child = new GameObject(fieldName, false, rect) { isPlaceholder = true, wireOnAdd = true };
             child.transform.SetParent(owner.transform, false);
             if (InactiveParts.Contains((owner.GetType(), fieldName))) child.SetActive(false);
-            if (concrete == typeof(GameObject)) return child;
+            if (concrete == typeof(GameObject)) return Carry(child);
             if (typeof(Transform).IsAssignableFrom(concrete)) return child.transform;
             Component wired = child.AddComponent(concrete);
             BindEvents(owner, HandlerNames.TryGetValue((owner.GetType(), fieldName), out string handlerName) ? handlerName : fieldName, wired);

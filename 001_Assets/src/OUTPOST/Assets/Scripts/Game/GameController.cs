@@ -603,7 +603,6 @@ namespace Pellabex.Outpost.Game {
 
             UserMercenaryId = 0;
             gameView.Init(Game);
-            gameUIView.Init(gameUIView.gameObject.name, null, GameMode);
 
             // Create the user's mercenary
             CMClass cmClass = ConfigManager.ConfigModel.GetClassById("class_0", 1u);
@@ -612,6 +611,7 @@ namespace Pellabex.Outpost.Game {
             UserMercenary.Collider.Position = new Point(11f, 0f, 3f);
             UserMercenary.Grounded = true;
             Game.Server_SpawnMercenary(UserMercenary, UserMercenary.Collider.Position, UserMercenary.Speed, UserMercenary.Angle, UserMercenary.TargetLinearSpeed);
+            gameUIView.Init(gameUIView.gameObject.name, null, GameMode);
 
             // Enable the game input
             GameInputManager.Enable();
