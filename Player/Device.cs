@@ -60,6 +60,7 @@ namespace Player
                         break;
                     case "tap" when words.Length == 2:
                         OnLoop(() => Tap(words[1], output));
+                        OnLoop(() => Input.SimulateMouseButton(0, false));
                         break;
                     case "type" when words.Length >= 2:
                         string text = line.Substring(line.IndexOf(words[1], line.IndexOf("type", StringComparison.Ordinal) + 4, StringComparison.Ordinal) + words[1].Length).Trim();
@@ -105,6 +106,7 @@ namespace Player
                 return;
             }
             PointerEventData pointer = Pointer(part);
+            Input.SimulateMouseButton(0, true);   // a touch is also the mouse's first button, as Unity's player makes it
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerClickHandler);

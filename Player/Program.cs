@@ -37,6 +37,7 @@ namespace Player
             (typeof(DefaultRewardPanelView), "rewardViewContainers", 4, null),   // "we only have 4 containers"
             (typeof(DefaultRewardPanelView), "rewardViewContainerTexts", 4, "rewardViewContainers"),
             (typeof(TutorialSplashPanelView), "tutorialInfoPanels", 3, null),   // survive, pick up, move and shoot
+            (typeof(AmountPickUpIndicatorView), "iconSprites", 3, null),   // by calibre 1..3; health 1, armour 2
         };
 
         /// <summary>The wired parts their prefabs hold inactive, shown by their owners once set up.</summary>

@@ -582,7 +582,7 @@ namespace Pellabex.Outpost.Game {
                 MercenaryCount = 1,
                 World = new World("tutorial", GameMap, 2, false, 0),
                 ConfigModel = ConfigManager.ConfigModel,
-                GameMode = GameMode.Survival,
+                GameMode = GameMode.Tutorial,
                 MaxItemsPerEntity = -1,
                 BeginCountdown = 0,
                 ServerUpdateFrequency = ServerUpdateFrequency,
