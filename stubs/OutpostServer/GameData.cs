@@ -303,11 +303,13 @@ namespace OutpostServer
                 model.PostProcess();
 
                 // The model's entities read the client's Config (Entity: ConfigManager.Config.Prediction): a server on its own
-                // gives them the config it serves
+                // gives them the config it serves, less the client's prediction of its user's mercenary
                 if (Pellabex.Outpost.Model.Config.ConfigManager.Config == null)
                 {
-                    typeof(Pellabex.Outpost.Model.Config.ConfigManager).GetProperty(nameof(Pellabex.Outpost.Model.Config.ConfigManager.Config)).SetValue(null,
-                        Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(typeof(Pellabex.Outpost.Model.Config.Config), ConfigJson(string.Empty, DateTime.UtcNow)));
+                    var config = (Pellabex.Outpost.Model.Config.Config)Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(
+                        typeof(Pellabex.Outpost.Model.Config.Config), ConfigJson(string.Empty, DateTime.UtcNow));
+                    config.Prediction = false;
+                    typeof(Pellabex.Outpost.Model.Config.ConfigManager).GetProperty(nameof(Pellabex.Outpost.Model.Config.ConfigManager.Config)).SetValue(null, config);
                 }
 
                 return model;
