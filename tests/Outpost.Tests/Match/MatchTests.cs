@@ -9,8 +9,10 @@ using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Game.Message;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.UI.Components;
+using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Outpost.Tests.Match
@@ -134,6 +136,37 @@ namespace Outpost.Tests.Match
             Host.Call(() => panel.transform.Find("acceptButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
             Assert.Equal(1u, run.Backend.Users.Get(AppUser.Instance.Id).Games);
+        }
+        [Fact]
+        public void TheJoysticksPushIsTheServersMove()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            Mercenary user = GameController.Instance.UserMercenary;
+            Point start = user.Collider.Position;
+
+            // The thumb pushes the joystick towards open ground and holds it: the client sends it, the server's model moves
+            // the user that way (on screen right is +X and up +Z; the other way round when the Supply map shows mirrored)
+            Map map = GameController.Instance.GameMap;
+            bool Open(Vector2 d) => Enumerable.Range(1, 3).All(k =>
+            {
+                int x = Mathf.RoundToInt(start.X + d.x * k), z = Mathf.RoundToInt(start.Z + d.y * k);
+                return x >= 0 && z >= 0 && x < map.Width && z < map.Height && map.Tiles[x, z].Walkable;
+            });
+            Vector2 way = new[] { new Vector2(1f, 0f), new Vector2(-1f, 0f), new Vector2(0f, 1f), new Vector2(0f, -1f) }.First(Open);
+            float mirror = GameController.Instance.IsMirrored ? -1f : 1f;
+            com.just.joystick.Joystick joystick = OutpostRun.Find<GameUIView>().ControlView.Joystick;
+            var corners = new Vector3[4];
+            (joystick.transform as RectTransform)?.GetWorldCorners(corners);
+            Vector2 centre = (corners[0] + corners[2]) * 0.5f;
+            var finger = new PointerEventData(EventSystem.current) { pointerId = 0, pressPosition = centre, position = centre + way * mirror * 200f };
+            Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.pointerDownHandler));
+            Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.dragHandler));
+            run.RunUntil(() => (user.Collider.Position.X - start.X) * way.x + (user.Collider.Position.Z - start.Z) * way.y > 1f || !user.Alive, "the user's move", 10f);
+            Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.pointerUpHandler));
+            Assert.True(user.Alive);
+            Assert.True(System.Math.Abs((user.Collider.Position.X - start.X) * way.y - (user.Collider.Position.Z - start.Z) * way.x) < 0.5f, $"from {start} to {user.Collider.Position}");
         }
     }
 }
