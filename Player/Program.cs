@@ -114,10 +114,6 @@ namespace Player
             {
                 Host.SetPrefabPartInactive(owner, field);
             }
-            foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
-            {
-                Host.SetPrefabPartHandlerName(owner, field, handlerName);
-            }
             foreach ((Type owner, string field, Type holder, string holderField) in SharedPrefabParts)
             {
                 Host.SetPrefabSharedPart(owner, field, holder, holderField);
@@ -129,6 +125,10 @@ namespace Player
             foreach ((Type owner, string field, object value) in PrefabValues)
             {
                 Host.SetPrefabValue(owner, field, value);
+            }
+            foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
+            {
+                Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
             // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
             string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };

@@ -23,9 +23,6 @@ namespace UnityEngine.Engine
         /// <summary>Wired parts that the prefab holds inactive (set by the host): the declaring type and field.</summary>
         public static readonly HashSet<(Type, string)> InactiveParts = new();
 
-        /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
-        public static readonly Dictionary<(Type, string), string> HandlerNames = new();
-
         /// <summary>Serialized numbers the code computes with, as the prefab holds them (set by the host): the declaring type and field.</summary>
         public static readonly Dictionary<(Type, string), object> Values = new();
 
@@ -35,6 +32,9 @@ namespace UnityEngine.Engine
 
         /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
         public static readonly Dictionary<string, Type> Scripts = new();
+
+        /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
+        public static readonly Dictionary<(Type, string), string> HandlerNames = new();
 
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
