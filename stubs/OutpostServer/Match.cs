@@ -353,6 +353,13 @@ namespace OutpostServer
             game.ProcessMatchmakingComplete(mapFile, false, rules.Countdown);
             if (observer)
             {
+                // the observers' room before the start: the crowd greets and bets on a team
+                string crowd = rules.BotNames.Length > 0 ? rules.BotNames[random.Next(rules.BotNames.Length)] : "Observer";
+                Mercenary favourite = game.Mercenaries.Values.ElementAt(random.Next(game.Mercenaries.Count));
+                Send(new Message(ServerCode.ObserverCount).Int(2));
+                Send(new Message(ServerCode.Chat).Str(crowd).Str("glhf"));
+                Send(new Message(ServerCode.TeamBet).UInt(favourite.TeamIndex).Str(crowd).Byte((byte)Math.Max(0, data.ConfigModel.Classes.ToList().IndexOf(favourite.CmClass))).Byte(1));
+
                 // one vote for the observers, run by the model's own action (EventVoteStart, counts, EventVoteEnd)
                 game.Server_ProcessSpecialAction(null, $"trigger_goat_vote:1:{rules.EventVoteTime}:{rules.EventVoteTime}");
             }
@@ -444,12 +451,7 @@ namespace OutpostServer
             server.Log($"match started with {game.Mercenaries.Count} mercenaries");
             if (observer)
             {
-                // the observers' room: the crowd greets and bets on a team; the death bet and the event trigger open
-                string crowd = rules.BotNames.Length > 0 ? rules.BotNames[random.Next(rules.BotNames.Length)] : "Observer";
-                Mercenary favourite = game.Mercenaries.Values.ElementAt(random.Next(game.Mercenaries.Count));
-                Send(new Message(ServerCode.ObserverCount).Int(2));
-                Send(new Message(ServerCode.Chat).Str(crowd).Str("glhf"));
-                Send(new Message(ServerCode.TeamBet).UInt(favourite.TeamIndex).Str(crowd).Byte((byte)Math.Max(0, data.ConfigModel.Classes.ToList().IndexOf(favourite.CmClass))).Byte(1));
+                // the match is on: the death bet and the event trigger open
                 Send(new Message(ServerCode.ActivateDeathBet));
                 if (data.ConfigModel.Events.Length > 0)
                 {

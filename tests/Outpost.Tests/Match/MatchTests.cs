@@ -70,16 +70,24 @@ namespace Outpost.Tests.Match
         }
 
         [Fact]
-        public void ObserverDeathBetIsAnnouncedSettledAndPaid()
+        public void ObserverVotesAndBetsOnDeathsAndIsPaid()
         {
             if (Isolated.Run(this)) return;
-            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Observer, 3);
-            run.Backend.Data.Rules.Match.EventVoteTime = 60;
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Observer, 4);
+            run.Backend.Data.Rules.Match.EventVoteTime = 2;
             run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
             GameController controller = GameController.Instance;
             Assert.False(controller.HasUserMercenary);
             object betResult = null;
             EventManager.On(ObserverMessageProcessor.EventDeathBetResult, (source, data0, data1) => betResult = data0);
+
+            // The crowd's team bet shows; the model's vote opens and the observer's vote is counted
+            BetPanelView bets = OutpostRun.Find<GameUIView>().ObserverView.BetPanelView;
+            Assert.Equal(1u, (uint) Enumerable.Range(0, controller.Game.TeamCount).Sum(t => bets.GetTeamBetCount((uint) t)));
+            run.RunUntil(() => OutpostRun.Find<EventVotePopupView>() != null && OutpostRun.Find<EventVotePopupView>().Active, "the vote");
+            EventVotePopupView vote = OutpostRun.Find<EventVotePopupView>();
+            Host.Call(() => vote.transform.Find("mercenary0Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            run.RunUntil(() => vote.transform.Find("mercenary0VoteCountText").GetComponent<TMPro.TMP_Text>().text == "1", "the vote counted");
 
             // The observer bets on the weakest mercenary, as a tap on it in death bet mode sends
             Mercenary target = controller.Game.Mercenaries.Values.OrderBy(m => m.Energy).First();
