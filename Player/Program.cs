@@ -58,6 +58,14 @@ namespace Player
             ("effect_", typeof(ParticleView)),
             ("muzzle_flash", typeof(MuzzleFlashView)),
             ("shakeParticlesPrefab", typeof(ParticleView)),   // GrassManager's
+            ("ammo_", typeof(ItemView)),   // VfxPoolContainer.PoolGameItems' models, as the model's items and crates name them
+            ("health_", typeof(ItemView)),
+            ("armor_", typeof(ItemView)),
+            ("special_charge", typeof(ItemView)),
+            ("flare_gun", typeof(ItemView)),
+            ("weapon_item_", typeof(WeaponItemView)),
+            ("small_loot", typeof(CrateView)),
+            ("large_loot", typeof(CrateView)),
         };
 
         /// <summary>Wired parts that are another script's part of the same prefab: the input manager listens to the HUD's joysticks.</summary>
