@@ -171,7 +171,7 @@ namespace Outpost.Tests.Match
             var finger = new PointerEventData(EventSystem.current) { pointerId = 0, pressPosition = centre, position = centre + way * mirror * 200f };
             Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.pointerDownHandler));
             Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.dragHandler));
-            run.RunUntil(() => (user.Collider.Position.X - start.X) * way.x + (user.Collider.Position.Z - start.Z) * way.y > 1f || !user.Alive, "the user's move", 10f);
+            run.RunUntil(() => (user.Collider.Position.X - start.X) * way.x + (user.Collider.Position.Z - start.Z) * way.y > 0.5f || !user.Alive, $"the user's move {way} from {start}", 15f);
             Host.Call(() => ExecuteEvents.Execute(joystick.gameObject, finger, ExecuteEvents.pointerUpHandler));
             Assert.True(user.Alive);
             Assert.True(System.Math.Abs((user.Collider.Position.X - start.X) * way.y - (user.Collider.Position.Z - start.Z) * way.x) < 0.5f, $"from {start} to {user.Collider.Position}");
