@@ -176,5 +176,19 @@ namespace Outpost.Tests.Match
             Assert.True(user.Alive);
             Assert.True(System.Math.Abs((user.Collider.Position.X - start.X) * way.y - (user.Collider.Position.Z - start.Z) * way.x) < 0.5f, $"from {start} to {user.Collider.Position}");
         }
+        [Fact]
+        public void PlayAgainFromTheResultEntersTheSameModeAgain()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Player);
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
+            GameController first = GameController.Instance;
+            Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("playAgainButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+
+            // Through the Main scene (exit mode Replay) back into a new Game scene, matchmaking in Survival again
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance != first && GameController.Instance.State >= GameControllerState.Matched, "the second matchmaking", 30f);
+            Assert.Equal((GameMode.Survival, GameUserMode.Player), (GameController.Instance.GameMode, GameController.Instance.GameUserMode));
+            Assert.Contains(run.Log, line => line.Contains("sending SceneChanged, scene: main, exitMode: Replay"));
+        }
     }
 }
