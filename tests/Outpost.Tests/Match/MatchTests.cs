@@ -146,16 +146,23 @@ namespace Outpost.Tests.Match
             Assert.Equal(1u, run.Backend.Users.Get(AppUser.Instance.Id).Games);
         }
         [Fact]
-        public void TheJoysticksPushIsTheServersMove()
+        public void TheDropPointAndTheJoysticksPushAreTheServersMoves()
         {
             if (Isolated.Run(this)) return;
-            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
-            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Player);
+
+            // During the countdown the user picks the drop point, as a tap on the deploy panel's map sends it; the server
+            // echoes it to the panel and drops the user there
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State >= GameControllerState.Matched, "the matchmaking", 30f);
+            var drop = new Point(16f, 0f, 16f);
+            Host.Call(() => GameController.Instance.TatamiClient.SendReliable(TatamiMessage.GetDeploymentPositionMessage(drop)));
+            run.RunUntil(() => GameController.Instance.State == GameControllerState.Started && GameController.Instance.UserMercenary.Grounded, "the landing", 30f);
             Mercenary user = GameController.Instance.UserMercenary;
             Point start = user.Collider.Position;
+            Assert.True(Point.DistanceXZ(start, drop) < 2f, $"landed at {start}");
 
             // The thumb pushes the joystick towards open ground and holds it: the client sends it, the server's model moves
-            // the user that way (on screen right is +X and up +Z; the other way round when the Supply map shows mirrored)
+            // the user that way (on screen right is +X and up +Z; the other way round on a map shown mirrored)
             Map map = GameController.Instance.GameMap;
             bool Open(Vector2 d) => Enumerable.Range(1, 3).All(k =>
             {
