@@ -2,15 +2,17 @@
 // project's own shared model (Pellabex.Senso.Model: SurvivalGame or SupplyDropGame, its Server_* calls, ServerUpdate each
 // tick at the config's ServerUpdateFrequency, CheckGameEndCondition). Each GameUpdate the model returns is sent as the
 // message the client's processor reads (MatchMessages). The stand-in's own parts are only: matchmaking (the arena's team
-// count and size filled with bots), the bots' choices, the observer's chat, bets and votes, and the result written to
-// the stored user. Flow (one message per batch):
+// count and size filled with bots), the bots' choices, the observer's room (a chat line and a team bet from the crowd
+// before the start; death bets settled at the next death; the model's vote started by its own trigger_goat_vote action;
+// the event trigger dropping the event's weapon), and the result written to the stored user. Flow (one message a batch):
 //   MatchmakingRequest(u8 GameMode, u8 GameUserMode, str classId) -> LevelInfo(str arenaId, str mapFile); the client
 //   loads the map from /static/maps and sends Ready -> GameInfo(u8 teams, u8 mercenaries per team, i32 user mercenary id
 //   or -1), MercenaryIn x N, UserMercenaryInfo, MatchmakingComplete(bool false, u8 countdown); during the countdown a
-//   Survival player may send DeploymentPosition (echoed) -> when the model starts the game, GameStart(u8 0, N x (i32 id,
-//   Point, f32 angle)), then the model's updates (GameResume, MercenaryUpdate, items, crates, shrink, events...) each
-//   tick; UserMercenaryInfo twice a second -> when CheckGameEndCondition ends the game (or the time limit passes), the
-//   results are applied to the user and sent as GameResult (Survival player) and GameEnd, then the socket is closed.
+//   Survival player may send DeploymentPosition (echoed; the model drops the user there) -> when the model starts the
+//   game, GameStart(u8 0, N x (i32 id, Point, f32 angle)), then the model's updates (GameResume, MercenaryUpdate, items,
+//   crates, shrink, events...) each tick; UserMercenaryInfo twice a second -> when CheckGameEndCondition ends the game
+//   (the time limit, or in Survival the user's death), the results are applied to the user and sent as GameResult
+//   (Survival player) and GameEnd (with an observer's bet results).
 using System;
 using System.Collections.Generic;
 using System.IO;
