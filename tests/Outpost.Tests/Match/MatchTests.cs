@@ -104,29 +104,23 @@ namespace Outpost.Tests.Match
         {
             if (Isolated.Run(this)) return;
             using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Player);
-            try
-            {
-                run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
-                GameController controller = GameController.Instance;
-                Assert.Equal(4, controller.Game.Mercenaries.Count);
-                Assert.True(controller.HasUserMercenary);
-                Assert.NotEmpty(controller.Game.GetItems());
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            GameController controller = GameController.Instance;
+            Assert.Equal(4, controller.Game.Mercenaries.Count);
+            Assert.True(controller.HasUserMercenary);
+            Assert.NotEmpty(controller.Game.GetItems());
 
-                run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
 
-                // The result is the stored user's: the game counted, the contracts' progress as the client's QuestManager counts it
-                OutpostServer.User stored = run.Backend.Users.Get(AppUser.Instance.Id);
-                Assert.Equal(1u, stored.Games);
-                Assert.Equal(stored.Quests.Select(q => q.Progression), AppUser.Instance.Quests.Select(q => q.Progression));
-                Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("menuButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
-                run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
-                Assert.Equal(GameControllerExitMode.Default, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);
-            }
-            finally
-            {
-                Console.WriteLine(run.Tail(60));
-            }
+            // The result is the stored user's: the game counted, the contracts' progress as the client's QuestManager counts it
+            OutpostServer.User stored = run.Backend.Users.Get(AppUser.Instance.Id);
+            Assert.Equal(1u, stored.Games);
+            Assert.Equal(stored.Quests.Select(q => q.Progression), AppUser.Instance.Quests.Select(q => q.Progression));
+            Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("menuButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
+            Assert.Equal(GameControllerExitMode.Default, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);
         }
+
         [Fact]
         public void SupplyMatchEndsInItsResultsThenRewardsThenMain()
         {
