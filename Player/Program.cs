@@ -71,8 +71,8 @@ namespace Player
             ("large_loot", typeof(CrateView)),
         };
 
-        /// <summary>Wired parts that are another script's part of the same prefab: the input manager listens to the HUD's joysticks.</summary>
-        private static readonly (Type owner, string field, Type holder, string holderField)[] SharedPrefabParts =
+        /// <summary>Wired parts that are a given part of another script of the same prefab: the input manager listens to the HUD's joysticks.</summary>
+        private static readonly (Type owner, string field, Type holder, string holderField)[] PrefabPartsOfOthers =
         {
             (typeof(GameInputManager), "joystick", typeof(ControlView), "joystick"),
             (typeof(GameInputManager), "secondaryJoystick", typeof(ControlView), "secondaryJoystick"),
@@ -154,9 +154,9 @@ namespace Player
             {
                 Host.SetPrefabPartInactive(owner, field);
             }
-            foreach ((Type owner, string field, Type holder, string holderField) in SharedPrefabParts)
+            foreach ((Type owner, string field, Type holder, string holderField) in PrefabPartsOfOthers)
             {
-                Host.SetPrefabSharedPart(owner, field, holder, holderField);
+                Host.SetPrefabPartOf(owner, field, holder, holderField);
             }
             foreach ((string prefix, Type script) in PrefabScripts)
             {
@@ -170,6 +170,12 @@ namespace Player
             {
                 Host.SetPrefabPartHandlerName(owner, field, handlerName);
             }
+            // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
+            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
+            for (int i = 0; i < levels.Length; i++)
+            {
+                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
+            }
             foreach ((Type owner, string field, string container) in PrefabPartContainers)
             {
                 Host.SetPrefabPartContainer(owner, field, container);
@@ -181,12 +187,6 @@ namespace Player
             foreach ((Type owner, string part, EventTriggerType id, string method) in PrefabTriggers)
             {
                 Host.SetPrefabTrigger(owner, part, id, method);
-            }
-            // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
-            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
-            for (int i = 0; i < levels.Length; i++)
-            {
-                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
             }
         }
 

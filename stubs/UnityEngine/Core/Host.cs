@@ -52,7 +52,7 @@ namespace UnityEngine
         public static void SetPrefabValue(Type owner, string field, object value) => Engine.Placeholders.Values[(owner, field)] = value;
 
         /// <summary>Makes a wired field hold the part that another script under the same root holds in its field.</summary>
-        public static void SetPrefabSharedPart(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.Shared[(owner, field)] = (holder, holderField);
+        public static void SetPrefabPartOf(Type owner, string field, Type holder, string holderField) => Engine.Placeholders.PartsOf[(owner, field)] = (holder, holderField);
 
         /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
         public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;

@@ -28,7 +28,7 @@ namespace UnityEngine.Engine
 
         /// <summary>Wired fields holding a part that another script of the same prefab holds (set by the host): the declaring
         /// type and field, and that script's type and field (found under the same root, wired before).</summary>
-        public static readonly Dictionary<(Type, string), (Type, string)> Shared = new();
+        public static readonly Dictionary<(Type, string), (Type, string)> PartsOf = new();
 
         /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
         public static readonly Dictionary<string, Type> Scripts = new();
@@ -113,7 +113,7 @@ namespace UnityEngine.Engine
                         f.SetValue(component, ArrayValue(component, f, array.count, array.under));
                         continue;
                     }
-                    if (Shared.TryGetValue((f.DeclaringType, f.Name), out (Type type, string field) shared)
+                    if (PartsOf.TryGetValue((f.DeclaringType, f.Name), out (Type type, string field) shared)
                         && component.transform.root.gameObject.GetComponentInChildren(shared.type, true) is Component holder)
                     {
                         f.SetValue(component, Serialized.Fields(holder.GetType()).First(h => h.Name == shared.field).GetValue(holder));
