@@ -61,6 +61,14 @@ namespace Player
             ("effect_", typeof(ParticleView)),
             ("muzzle_flash", typeof(MuzzleFlashView)),
             ("shakeParticlesPrefab", typeof(ParticleView)),   // GrassManager's
+            ("ammo_", typeof(ItemView)),   // VfxPoolContainer.PoolGameItems' models, as the model's items and crates name them
+            ("health_", typeof(ItemView)),
+            ("armor_", typeof(ItemView)),
+            ("special_charge", typeof(ItemView)),
+            ("flare_gun", typeof(ItemView)),
+            ("weapon_item_", typeof(WeaponItemView)),
+            ("small_loot", typeof(CrateView)),
+            ("large_loot", typeof(CrateView)),
         };
 
         /// <summary>Wired parts that are a given part of another script of the same prefab: the input manager listens to the HUD's joysticks.</summary>
@@ -81,6 +89,7 @@ namespace Player
         private static readonly (Type owner, string field, string handlerName)[] PrefabHandlerNames =
         {
             (typeof(SettingPanelView), "switchLanguateButton", "switchLanguageButton"),   // SwitchLanguageButtonClick
+            (typeof(NewSurvivalGameResultPanelView), "menuButton", "closeButton"),   // CloseButtonClick, back to the menu
             (typeof(CrateOverviewView), "startButton", "openButton"),   // OpenButtonClick: start unlocking
             (typeof(QuestItemView), "claimButton", "claimQuestButton"),   // ClaimQuestButtonClick
             (typeof(UserCurrencyPanelView), "softCurrencButton", "softCurrencyButton"),   // SoftCurrencyButtonClick

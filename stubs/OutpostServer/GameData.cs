@@ -237,10 +237,11 @@ namespace OutpostServer
 
     public class MatchRules
     {
-        public int SurvivalBots, SupplyTeamSize, Duration, Countdown, HandshakeTimeout;
-        public float DropHeight, FallSpeed, BotDamageFactor, BotFireRange, SpecialChargeTime, SpecialRadius, SpecialDamage, HitRadius;
+        // the match's settings (GameConfig and the SurvivalGame / SupplyDropGame arguments), seconds where timed
+        public int Duration, Countdown, HandshakeTimeout, BeginCountdown, TileRegeneration, CrateEnergy, SupplyDropInterval, RespawnTime, EventVoteTime;
+        public float DropHeight, FallSpeed, SpawnInvulnerability, ShrinkDamage, ShrinkWarningTime, ShrinkDamageInterval, EventWarningTime;
         public string[] BotNames = Array.Empty<string>();
-        public uint SoftCurrencyPerKill;
+        public uint SoftCurrencyPerKill, DeathBetSoftCurrency;
         public uint[] SoftCurrencyByRank = Array.Empty<uint>();
         public int MedalsWin, MedalsLoss;
     }
@@ -284,6 +285,7 @@ namespace OutpostServer
     public sealed class GameData
     {
         private readonly string configText;
+        private readonly Lazy<Pellabex.Senso.Model.Config.ConfigModel> configModel;
 
         public GameData(string folder)
         {
@@ -295,6 +297,23 @@ namespace OutpostServer
             model["Locales"] = JsonNode.Parse(File.ReadAllText(Path.Combine(Folder, "locales.json")));
             ModelJson = model.ToJsonString(Json.Options);
             Model = Json.Read<GameModel>(ModelJson);
+            configModel = new Lazy<Pellabex.Senso.Model.Config.ConfigModel>(() =>
+            {
+                var model = (Pellabex.Senso.Model.Config.ConfigModel)Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(typeof(Pellabex.Senso.Model.Config.ConfigModel), ModelJson);
+                model.PostProcess();
+
+                // The model's entities read the client's Config (Entity: ConfigManager.Config.Prediction): a server on its own
+                // gives them the config it serves, less the client's prediction of its user's mercenary
+                if (Pellabex.Outpost.Model.Config.ConfigManager.Config == null)
+                {
+                    var config = (Pellabex.Outpost.Model.Config.Config)Pellabex.Parzival.Reflection.ReflectionUtils.JsonUtilityFromJsonByType(
+                        typeof(Pellabex.Outpost.Model.Config.Config), ConfigJson(string.Empty, DateTime.UtcNow));
+                    config.Prediction = false;
+                    typeof(Pellabex.Outpost.Model.Config.ConfigManager).GetProperty(nameof(Pellabex.Outpost.Model.Config.ConfigManager.Config)).SetValue(null, config);
+                }
+
+                return model;
+            });
 
             Rules = Json.Read<ServerRules>(File.ReadAllText(Path.Combine(Folder, "server.json")));
 
@@ -309,6 +328,9 @@ namespace OutpostServer
         public ConfigValues Config { get; }
         public GameModel Model { get; }
         public string ModelJson { get; }
+
+        // The same model as the project's own ConfigModel, read and post-processed as the client's ConfigManager does, for the match
+        public Pellabex.Senso.Model.Config.ConfigModel ConfigModel => configModel.Value;
         public ServerRules Rules { get; }
         public Dictionary<string, GameMap> Maps { get; }
 
