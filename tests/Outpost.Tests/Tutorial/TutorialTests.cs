@@ -55,6 +55,7 @@ namespace Outpost.Tests.Tutorial
                 run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main");
                 Assert.Equal(Enumerable.Range(0, (int) TutorialState.Complete + 1).Select(i => (TutorialState) i), states);
                 Assert.True(run.Backend.Users.Get(AppUser.Instance.Id).TutorialComplete);
+                Assert.True(AppUser.Instance.TutorialComplete);
                 Assert.True(OutpostRun.Find<OutpostView>().gameObject.activeInHierarchy);
             }
         }

@@ -525,6 +525,7 @@ namespace Pellabex.Outpost.Tutorial
 
         private void OnUserTutorialComplete(HTTPRequest request, object data, string stringData, object extraData)
         {
+            AppUser.Instance.CompleteTutorial();
             this.SetState(TutorialState.Complete);
         }
 
