@@ -69,6 +69,14 @@ namespace Player
             ("weapon_item_", typeof(WeaponItemView)),
             ("small_loot", typeof(CrateView)),
             ("large_loot", typeof(CrateView)),
+            ("puff", typeof(ParticleView)),   // puff, puff_big: the one-shot particles TutorialTargetItemView and GoatView take from their pools
+            ("item_disappear", typeof(ParticleView)),   // CrateView's and WeaponItemView's
+            ("mercenary_death", typeof(ParticleView)),   // MercenaryView's
+            ("goats", typeof(GoatView)),   // the model's standalone weapon "goats"
+            ("goat_portal", typeof(GoatPortalView)),
+            ("meteor", typeof(ProjectileView)),   // the meteor event's falling meteor, its explosion and the zone it marks
+            ("meteor_explosion", typeof(ExplosionView)),
+            ("meteor_drop_zone", typeof(SimpleAnimationWeaponView)),
         };
 
         /// <summary>Wired parts that are a given part of another script of the same prefab: the input manager listens to the HUD's joysticks.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AssetBundle and Caching (Unity engine, not rebuilt): a bundle names its assets (JSON {"name","assets"}); loading an asset gives a blank placeholder; Caching keeps downloads per version on disk.
+// Stand-in for UnityEngine.AssetBundle and Caching (Unity engine, not rebuilt): a bundle names its assets (JSON {"name","assets","data"}); loading an asset gives a blank placeholder, a data asset (ScriptableObject) the fields its "data" entry holds; Caching keeps downloads per version on disk.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +20,11 @@ namespace UnityEngine
         };
 
         private string[] assetNames = Array.Empty<string>();
+        private readonly Dictionary<string, string> data = new Dictionary<string, string>();
 
         public bool isStreamedSceneAssetBundle { get; private set; }
 
-        /// <summary>The bundle described by these bytes: JSON {"name": ..., "assets": [...], "scenes": bool}; other bytes make an empty bundle named after the file.</summary>
+        /// <summary>The bundle described by these bytes: JSON {"name": ..., "assets": [...], "data": {path: fields}, "scenes": bool}; other bytes make an empty bundle named after the file.</summary>
         internal static AssetBundle FromBytes(byte[] data, string source)
         {
             string fileName = source == null ? "" : Path.GetFileName(source.Split('?')[0]);
@@ -35,6 +36,8 @@ namespace UnityEngine
                 if (root.TryGetProperty("name", out JsonElement n) && n.ValueKind == JsonValueKind.String) bundle.name = n.GetString();
                 if (root.TryGetProperty("assets", out JsonElement a) && a.ValueKind == JsonValueKind.Array)
                     bundle.assetNames = a.EnumerateArray().Select(x => x.GetString().ToLowerInvariant()).ToArray();
+                if (root.TryGetProperty("data", out JsonElement d) && d.ValueKind == JsonValueKind.Object)
+                    foreach (JsonProperty entry in d.EnumerateObject()) bundle.data[entry.Name.ToLowerInvariant()] = entry.Value.GetRawText();
                 if (root.TryGetProperty("scenes", out JsonElement s)) bundle.isStreamedSceneAssetBundle = s.ValueKind == JsonValueKind.True;
             }
             catch (Exception e) when (e is JsonException or InvalidOperationException or ArgumentException) { }
@@ -51,7 +54,10 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        public Object LoadAsset(string name, Type type) => Engine.Placeholders.Asset(this.name + "::" + name.ToLowerInvariant(), type);
+        public Object LoadAsset(string name, Type type) =>
+            typeof(ScriptableObject).IsAssignableFrom(type) && data.TryGetValue(name.ToLowerInvariant(), out string fields)
+                ? Resources.Data(this.name + "::" + name.ToLowerInvariant(), type, Path.GetFileNameWithoutExtension(name), fields)
+                : Engine.Placeholders.Asset(this.name + "::" + name.ToLowerInvariant(), type);
 
         public Object[] LoadAllAssets() => assetNames.Select(a => LoadAsset(a, AssetType(a))).Where(o => o != null).ToArray();
         public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets().OfType<T>().ToArray();

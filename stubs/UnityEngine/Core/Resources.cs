@@ -28,17 +28,20 @@ namespace UnityEngine
                 if (type != typeof(Object)) return null;
             }
             if (type == typeof(Object) && DataType(json) is Type dataType) type = dataType;
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(json))
-            {
-                if (Engine.Placeholders.Cached(path, type) is Object same) return same;   // Unity hands out one asset per path
-                var so = (ScriptableObject)Engine.Cloner.NewInstance(type);
-                so.name = Path.GetFileName(path);
-                Engine.Serialized.ApplyDefaults(so);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(json), so);
-                Engine.LifeCycle.ScriptableObjectCreated(so);
-                return Engine.Placeholders.Remember(path, type, so);
-            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(json)) return Data(path, type, Path.GetFileName(path), File.ReadAllText(json));
             return Engine.Placeholders.Asset(path, type);
+        }
+
+        /// <summary>The data asset (ScriptableObject) at that path, its fields read from the JSON (here or in an asset bundle).</summary>
+        internal static Object Data(string path, Type type, string name, string json)
+        {
+            if (Engine.Placeholders.Cached(path, type) is Object same) return same;   // Unity hands out one asset per path
+            var so = (ScriptableObject)Engine.Cloner.NewInstance(type);
+            so.name = name;
+            Engine.Serialized.ApplyDefaults(so);
+            JsonUtility.FromJsonOverwrite(json, so);
+            Engine.LifeCycle.ScriptableObjectCreated(so);
+            return Engine.Placeholders.Remember(path, type, so);
         }
 
         /// <summary>The ScriptableObject type of a data file for an untyped load: its "$type" entry, else the type named as the file.</summary>

@@ -249,7 +249,7 @@ namespace Outpost.Tests.Services
 
                     Assert.NotNull(AssetManager.GetAssetBundle("initial"));
                     Assert.True(AssetManager.HasObject<AudioClip>("menu_music"));
-                    Assert.True(File.Exists(Path.Combine(dataPath, "UnityCache", "initial", "2.bundle")));
+                    Assert.True(File.Exists(Path.Combine(dataPath, "UnityCache", "initial", "3.bundle")));
 
                     // The next start's backend holds the same model but no bundle files
                     CopyFolder(run.Backend.Data.Folder, serverData);

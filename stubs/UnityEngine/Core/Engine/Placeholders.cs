@@ -30,7 +30,7 @@ namespace UnityEngine.Engine
         /// type and field, and that script's type and field (found under the same root, wired before).</summary>
         public static readonly Dictionary<(Type, string), (Type, string)> PartsOf = new();
 
-        /// <summary>The script a blank prefab carries, by the start of its name (set by the host): what its pool or view asks it for.</summary>
+        /// <summary>The script a blank prefab carries, by the longest start of its name (set by the host): what its pool or view asks it for.</summary>
         public static readonly Dictionary<string, Type> Scripts = new();
 
         /// <summary>Wired parts whose inspector handlers are named after another spelling of the field (set by the host).</summary>
@@ -63,6 +63,8 @@ namespace UnityEngine.Engine
             }
             else if (typeof(ScriptableObject).IsAssignableFrom(type) && !Serialized.IsEngineType(type)) asset = null; // data, not art
             else asset = typeof(Object).IsAssignableFrom(type) && Concrete(type) is Type concrete ? BlankAsset(concrete, name) : null;
+            if (asset is GameObject model && Path.GetExtension(path ?? "").Equals(".fbx", StringComparison.OrdinalIgnoreCase))
+                model.AddComponent<MeshRenderer>().gameObject.AddComponent<MeshFilter>();   // an imported model holds its mesh
             if (asset != null) cache[(path, type)] = asset;
             return asset;
         }
@@ -74,8 +76,8 @@ namespace UnityEngine.Engine
 
         private static GameObject Carry(GameObject prefab)
         {
-            foreach (KeyValuePair<string, Type> script in Scripts)
-                if (prefab.name.StartsWith(script.Key, StringComparison.Ordinal)) prefab.AddComponent(script.Value);
+            string prefix = Scripts.Keys.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);   // the longest start that fits
+            if (prefix != null) prefab.AddComponent(Scripts[prefix]);
             return prefab;
         }
 
