@@ -562,6 +562,12 @@ namespace Pellabex.Outpost.Game {
 
         private void TutorialOnSceneLoaded(GameView source) {
             StartCoroutine(gameView.GatherBits());
+            StartCoroutine(PoolAndLoadTutorialMap());
+        }
+
+        // The weapons and their projectiles are pooled before the tutorial's mercenaries take them up, as a match pools them while matchmaking
+        private IEnumerator PoolAndLoadTutorialMap() {
+            yield return VfxPoolContainer.Instance.PoolAll();
             UnityObjectUtils.LoadWithBestHTTP($"{ConfigManager.Config.StaticBaseUri}/maps/training.map", TutorialOnGameMapLoaded);
         }
 
