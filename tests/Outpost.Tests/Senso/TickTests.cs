@@ -89,7 +89,7 @@ namespace Outpost.Tests.Senso
 			Game game = TrainingGame(model);
 			Mercenary user = SensoModel.User(game, new Point(12f, 0f, 28f));
 			Mercenary sniper = SensoModel.Bot(game, 1, TeamType.Bots, "class_5", 500f, new Point(12f, 0f, 36f));
-			Item pistol = ItemUtils.CreateItem(game, ItemType.Weapon, false, SensoModel.ConfigModel.GetItemById("item_pistol"));
+			Item pistol = ItemUtils.CreateItem(game, ItemType.Weapon, false, SensoModel.ConfigModel.GetItemById("pistol"));
 			game.Shared_SpawnEntity(pistol, 0.4f, 0.5f, user.Collider.Position, new Point(), 0, 0, true);
 			TickUntil(game, () => user.Weapon.CmWeapon.Id == "pistol", 10);
 			Assert.Equal("pistol", user.Weapon.CmWeapon.Id);
