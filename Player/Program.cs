@@ -112,6 +112,7 @@ namespace Player
             (typeof(CrateOverviewView), "timeAmountField", "timeContainer"),
             (typeof(CrateOverviewView), "progressText", "progressContainer"),
             (typeof(QuestItemView), "claimButton", "completeGameObject"),
+            (typeof(SupplyTotaliserBarView), "scrollImage", "container"),   // the wipe's width is its container's
         };
 
         /// <summary>The references their prefabs point at a part wired elsewhere in the scene (the menu's own panels).</summary>

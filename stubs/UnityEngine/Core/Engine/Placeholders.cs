@@ -223,7 +223,7 @@ namespace UnityEngine.Engine
             Transform at = owner.transform;
             if (PartContainers.TryGetValue((owner.GetType(), fieldName), out string container))
             {
-                at = at.Find(container) ?? new GameObject(container, false, rect) { wireOnAdd = true }.transform;
+                at = at.Find(container) ?? new GameObject(container, false, rect || typeof(EventSystems.UIBehaviour).IsAssignableFrom(concrete)) { wireOnAdd = true }.transform;   // a UI part's container is a UI object
                 at.SetParent(owner.transform, false);
             }
             child.transform.SetParent(at, false);
