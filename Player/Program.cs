@@ -53,6 +53,12 @@ namespace Player
             (typeof(QuestItemView), "completeGameObject"),   // shown once the contract is finished
         };
 
+        /// <summary>Scripts that only the code adds to objects (GameTutorialPopupManager's trackers), which no prefab carries.</summary>
+        private static readonly Type[] ScriptsAddedByCode =
+        {
+            typeof(TutorialPopupBoxTracker),
+        };
+
         /// <summary>The script a prefab carries, by the start of its name: what the VFX, weapon and scenery pools ask it for.</summary>
         private static readonly (string prefix, Type script)[] PrefabScripts =
         {
@@ -170,6 +176,10 @@ namespace Player
             foreach ((string prefix, Type script) in PrefabScripts)
             {
                 Host.SetPrefabScript(prefix, script);
+            }
+            foreach (Type script in ScriptsAddedByCode)
+            {
+                Host.SetAddedByCode(script);
             }
             foreach ((Type owner, string field, object value) in PrefabValues)
             {

@@ -110,7 +110,7 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c) && IsAlive(c)) return c;
-            if (isPlaceholder && !isDestroyed && typeof(Component).IsAssignableFrom(type) && Engine.Placeholders.Concrete(type) is Type concrete)
+            if (isPlaceholder && !isDestroyed && typeof(Component).IsAssignableFrom(type) && !Engine.Placeholders.AddedByCode.Contains(type) && Engine.Placeholders.Concrete(type) is Type concrete)
                 return AddComponent(concrete);
             return null;
         }

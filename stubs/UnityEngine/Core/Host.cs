@@ -57,6 +57,9 @@ namespace UnityEngine
         /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
         public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;
 
+        /// <summary>Marks a script that only the code adds to objects: a blank object's GetComponent does not give it one.</summary>
+        public static void SetAddedByCode(Type script) => Engine.Placeholders.AddedByCode.Add(script);
+
         /// <summary>The inspector joins that wired part's events to the owner's handlers named after handlerName (a field spelt otherwise).</summary>
         public static void SetPrefabPartHandlerName(Type owner, string field, string handlerName) => Engine.Placeholders.HandlerNames[(owner, field)] = handlerName;
 

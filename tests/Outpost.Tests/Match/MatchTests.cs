@@ -119,7 +119,7 @@ namespace Outpost.Tests.Match
             Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("menuButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
             Assert.Equal(GameControllerExitMode.Default, ((MainSceneData) OutpostModel.LoadSceneData).GameControllerExitMode);
-            Assert.DoesNotContain(run.Log, line => line.StartsWith("Error"));   // no pool or VFX is missing
+            Assert.DoesNotContain(run.Log, line => line.StartsWith("Error") || line.StartsWith("Exception"));   // no pool or VFX is missing, no view fails
         }
 
         [Fact]

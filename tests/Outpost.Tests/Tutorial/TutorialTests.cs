@@ -57,7 +57,7 @@ namespace Outpost.Tests.Tutorial
                 Assert.True(run.Backend.Users.Get(AppUser.Instance.Id).TutorialComplete);
                 Assert.True(AppUser.Instance.TutorialComplete);
                 Assert.True(OutpostRun.Find<OutpostView>().gameObject.activeInHierarchy);
-                Assert.DoesNotContain(run.Log, line => line.StartsWith("Error") || line.Contains("missing weapon pool"));
+                Assert.DoesNotContain(run.Log, line => line.StartsWith("Error") || line.StartsWith("Exception") || line.Contains("missing weapon pool"));
             }
         }
 

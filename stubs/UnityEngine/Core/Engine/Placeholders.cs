@@ -48,6 +48,9 @@ namespace UnityEngine.Engine
         /// part, or a blank child of that name), the pointer event and the owner's public method it calls.</summary>
         public static readonly List<(Type owner, string part, EventSystems.EventTriggerType id, string method)> Triggers = new();
 
+        /// <summary>Scripts only the code adds (set by the host): no prefab carries them, so a blank object's GetComponent finds none.</summary>
+        public static readonly HashSet<Type> AddedByCode = new();
+
         /// <summary>A blank asset standing for art at that path: a template GameObject outside any scene, a component on one, or a blank asset object.</summary>
         public static Object Asset(string path, Type type)
         {
