@@ -17,8 +17,10 @@ namespace Outpost.Tests.Menu
         {
             if (Isolated.Run(this)) return;
 
+            uint renewedId = 0;
             using OutpostRun run = MetaMenu.Start(user =>
             {
+                renewedId = user.Quests[2].QuestId;   // read before the client starts: it may renew the quest while it logs in
                 user.Quests[0].Progression = user.Quests[0].Template.Goals;
                 user.QuestRewardPoints = 105 - user.Quests[0].Template.QuestPoints;   // the claim reaches the target (100)
                 user.Quests[2].CooldownEndDate = DateTime.UtcNow.AddSeconds(1);   // claimed, its cooldown ends in a second
@@ -26,7 +28,6 @@ namespace Outpost.Tests.Menu
                 user.Mercenaries[0].ClassId = "class_2";
             });
             OutpostServer.User stored = Menu.User(run);
-            uint renewedId = stored.Quests[2].QuestId;
             run.RunUntil(() => stored.Quests.All(q => q.QuestId != renewedId), "quest/renew once the cooldown ends", 8f);
             run.RunUntil(() => AppUser.Instance.Quests.All(q => q.QuestId != renewedId), "the renewed contract");
 

@@ -17,6 +17,7 @@ namespace Outpost.Tests.Verso
 			var wire = new StringBuilder(); // what the server side reads once upgraded
 			var listener = Loopback.Listen();
 			WebsocketConnection server = null;
+			var serverReady = new ManualResetEventSlim(); // the server's handlers are on before the client sends
 			listener.BeginAcceptSocket(r =>
 			{
 				var connection = new Connection(listener.EndAcceptSocket(r));
@@ -26,6 +27,7 @@ namespace Outpost.Tests.Verso
 				server.OnTextMessage += (ws, text) => { log.Add("server text " + text); ws.SendTextMessage("re " + text, 100); };
 				server.OnBinaryMessage += (ws, data) => { log.Add("server binary " + Convert.ToHexString(data)); ws.SendBinaryMessage(data, 1, 2, 100); };
 				server.OnWebsocketConnectionClosed += ws => log.Add("server closed");
+				serverReady.Set();
 			}, null);
 
 			var client = new WebsocketClient();
@@ -41,6 +43,7 @@ namespace Outpost.Tests.Verso
 			client.Open("ws://127.0.0.1:" + Loopback.Port(listener) + "/chat");
 			Assert.Equal("connected", Loopback.Next(log));
 			Assert.True(client.Connected);
+			Assert.True(serverReady.Wait(20000));
 
 			clientWs.SendTextMessage("hello ✓", 5); // 9 UTF-8 bytes in two frames
 			Assert.Equal("frame hello False False", Loopback.Next(log));
