@@ -68,8 +68,8 @@ namespace Player
                         OnLoop(() => Input.SimulateMouseButton(0, false));
                         break;
                     case "type" when words.Length >= 2:
-                        string text = line.Substring(line.IndexOf(words[1], line.IndexOf("type", StringComparison.Ordinal) + 4, StringComparison.Ordinal) + words[1].Length).Trim();
-                        OnLoop(() => Type(words[1], text, output));
+                        string[] typed = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);   // type, NAME, the text as typed
+                        OnLoop(() => Type(words[1], typed.Length == 3 ? typed[2].Trim() : "", output));
                         break;
                     case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
                                                        && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):

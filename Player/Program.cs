@@ -161,6 +161,12 @@ namespace Player
         {
             Host.RegisterScene((int) OutpostScene.Main, "Main", BuildMainScene);
             Host.RegisterScene((int) OutpostScene.Game, "Game", BuildGameScene);
+            // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
+            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
+            for (int i = 0; i < levels.Length; i++)
+            {
+                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
+            }
             foreach ((Type owner, string field, int count, string under) in PrefabArrays)
             {
                 Host.SetPrefabArray(owner, field, count, under);
@@ -188,12 +194,6 @@ namespace Player
             foreach ((Type owner, string field, string handlerName) in PrefabHandlerNames)
             {
                 Host.SetPrefabPartHandlerName(owner, field, handlerName);
-            }
-            // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
-            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
-            for (int i = 0; i < levels.Length; i++)
-            {
-                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
             }
             foreach ((Type owner, string field, string container) in PrefabPartContainers)
             {
