@@ -4,6 +4,7 @@
 // (Device.cs) reads a user's actions from standard input.
 using System;
 using System.Runtime.InteropServices;
+using DefaultNamespace;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Camera;
@@ -97,6 +98,12 @@ namespace Player
         {
             (typeof(GameStormView), "arcLength", 1f),   // [Range(0.01, 3)]: the storm's mesh holds 70 segments at most
             (typeof(ShrinkTargetAreaView), "arcLength", 1f),
+            (typeof(ShopPanelView), "panelIndex", (int) RootPanel.Shop),   // each root panel's page in the pager
+            (typeof(MainMenuPanelView), "panelIndex", (int) RootPanel.Main),
+            (typeof(SquadPanelView), "panelIndex", (int) RootPanel.Squad),
+            (typeof(GuildPanelView), "panelIndex", (int) RootPanel.Guild),
+            (typeof(FootstepController), "minSpeed", 0.01f),   // a step a frame below which a mercenary stands (about a quarter of a walk's)
+            (typeof(FootstepController), "timeBetweenFootsteps", 0.25f),
         };
 
         /// <summary>The wired parts whose handlers the prefab names after another spelling of the field.</summary>
@@ -119,6 +126,15 @@ namespace Player
             (typeof(CrateOverviewView), "progressText", "progressContainer"),
             (typeof(QuestItemView), "claimButton", "completeGameObject"),
             (typeof(SupplyTotaliserBarView), "scrollImage", "container"),   // the wipe's width is its container's
+            (typeof(NewSurvivalGameResultPanelView), "victoryHeaderText", "victoryHeaderGameObject"),   // each result's header shows its own texts
+            (typeof(NewSurvivalGameResultPanelView), "defaultHeaderPositionText", "defaultHeaderGameObject"),
+            (typeof(NewSurvivalGameResultPanelView), "defaultHeaderUserNameText", "defaultHeaderGameObject"),
+            (typeof(NewSurvivalGameResultPanelView), "killLabelText", "killGameObject"),
+            (typeof(NewSurvivalGameResultPanelView), "killText", "killGameObject"),
+            (typeof(MercenaryInfoPopupView), "upgradeButtonLabelText", "upgradeButton"),   // each button's label in it
+            (typeof(MercenaryInfoPopupView), "notUpgradableButtonLabelText", "notUpgradableButton"),
+            (typeof(MercenaryInfoPopupView), "lockedLabelText", "lockedLabelContainer"),
+            (typeof(MercenaryInfoPopupView), "medalText", "medalContainer"),
         };
 
         /// <summary>The references their prefabs point at a part wired elsewhere in the scene (the menu's own panels).</summary>

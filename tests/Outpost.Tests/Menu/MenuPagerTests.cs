@@ -22,10 +22,11 @@ namespace Outpost.Tests.Menu
             OutpostView menu = OutpostView.Instance;
             Assert.Equal(RootPanel.Main, menu.CurrentRootPanel);
 
-            // A finger's drag to the left shows the next page (squad), then one to the right back to the main menu
-            Drag(run, MetaMenu.Part<SnapScrollRect>(menu, "snapScrollRect"), -700f);
-            run.RunUntil(() => menu.CurrentRootPanel == RootPanel.Squad, "the squad page");
+            // A finger's drag to the right shows the previous page (shop), then one to the left back to the main menu, whose
+            // parts are on again
             Drag(run, MetaMenu.Part<SnapScrollRect>(menu, "snapScrollRect"), 700f);
+            run.RunUntil(() => menu.CurrentRootPanel == RootPanel.Shop, "the shop page");
+            Drag(run, MetaMenu.Part<SnapScrollRect>(menu, "snapScrollRect"), -700f);
             run.RunUntil(() => menu.CurrentRootPanel == RootPanel.Main, "the main page");
 
             MainMenuPanelView main = MetaMenu.Part<MainMenuPanelView>(menu, "mainMenuPanelView");

@@ -23,7 +23,8 @@ namespace UnityEngine.Engine
         /// <summary>Wired parts that the prefab holds inactive (set by the host): the declaring type and field.</summary>
         public static readonly HashSet<(Type, string)> InactiveParts = new();
 
-        /// <summary>Serialized numbers the code computes with, as the prefab holds them (set by the host): the declaring type and field.</summary>
+        /// <summary>Serialized numbers the code computes with, as the prefab holds them (set by the host): the declaring type and
+        /// field, or the script's own type and field where each subclass's prefab holds its own value.</summary>
         public static readonly Dictionary<(Type, string), object> Values = new();
 
         /// <summary>Wired fields holding a part that another script of the same prefab holds (set by the host): the declaring
@@ -124,7 +125,7 @@ namespace UnityEngine.Engine
                         f.SetValue(component, Serialized.Fields(holder.GetType()).First(h => h.Name == shared.field).GetValue(holder));
                         continue;
                     }
-                    if (Values.TryGetValue((f.DeclaringType, f.Name), out object value))
+                    if (Values.TryGetValue((type, f.Name), out object value) || Values.TryGetValue((f.DeclaringType, f.Name), out value))
                     {
                         f.SetValue(component, value);
                         continue;
@@ -221,6 +222,8 @@ namespace UnityEngine.Engine
             if (wiring.Contains(ft)) return owner.owner.GetComponentInParent(ft, true);
             Type concrete = ft == typeof(GameObject) ? ft : Concrete(ft);
             if (concrete == null) return null;
+            // a container made for a part declared before it (PartContainers) is that field's own object
+            if (concrete == typeof(GameObject) && PartContainers.ContainsValue(fieldName) && owner.transform.Find(fieldName) is Transform made) return made.gameObject;
             bool rect = owner.transform is RectTransform || concrete == typeof(RectTransform);
             var child = new GameObject(fieldName, false, rect) { isPlaceholder = true, wireOnAdd = true };
             Transform at = owner.transform;
