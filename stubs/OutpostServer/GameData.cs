@@ -239,7 +239,7 @@ namespace OutpostServer
     {
         // the match's settings (GameConfig and the SurvivalGame / SupplyDropGame arguments), seconds where timed
         public int Duration, Countdown, HandshakeTimeout, BeginCountdown, TileRegeneration, CrateEnergy, SupplyDropInterval, RespawnTime, EventVoteTime;
-        public float DropHeight, FallSpeed, SpawnInvulnerability, ShrinkDamage, ShrinkWarningTime, ShrinkDamageInterval, EventWarningTime;
+        public float MatchmakingTime, DropHeight, FallSpeed, SpawnInvulnerability, ShrinkDamage, ShrinkWarningTime, ShrinkDamageInterval, EventWarningTime;
         public string[] BotNames = Array.Empty<string>();
         public uint SoftCurrencyPerKill, DeathBetSoftCurrency;
         public uint[] SoftCurrencyByRank = Array.Empty<uint>();

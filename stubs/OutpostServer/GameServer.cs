@@ -10,7 +10,7 @@
 //
 // Connection: HandshakeToken(str) -> the client's Lidgren peer connects and sends the token over UDP -> HandshakeResult(
 // bool udpSupported) (false when no token came within the handshake timeout) -> the client's AuthRequest(i32 id, str
-// token) -> AuthResult(bool). Then MatchmakingRequest starts a match (see Match).
+// token) -> AuthResult(bool). Then MatchmakingRequest starts a match (see Match) once the matchmaker's wait is over.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -340,6 +340,16 @@ namespace OutpostServer
             }
         }
 
+        // The matchmaker looks for other players for MatchmakingTime seconds, then fills the teams with bots
+        private async Task MatchmakeAsync(Connection connection, GameModeCode mode, GameUserModeCode userMode, string classId)
+        {
+            await Task.Delay(TimeSpan.FromSeconds(backend.Data.Rules.Match.MatchmakingTime), stop.Token).ConfigureAwait(false);
+            if (connection.Open)
+            {
+                connection.Match = new Match(this, connection, mode, userMode, classId);
+            }
+        }
+
         // Without the token over UDP in time, the connection goes on over TCP alone
         private async Task HandshakeTimeoutAsync(Connection connection)
         {
@@ -400,7 +410,7 @@ namespace OutpostServer
                         return;
                     }
 
-                    connection.Match = new Match(this, connection, mode, userMode, classId);
+                    _ = MatchmakeAsync(connection, mode, userMode, classId);
                     return;
                 }
             }
