@@ -57,6 +57,9 @@ namespace UnityEngine
         /// <summary>Gives the blank prefabs whose names start with prefix the script their prefabs carry.</summary>
         public static void SetPrefabScript(string prefix, Type script) => Engine.Placeholders.Scripts[prefix] = script;
 
+        /// <summary>Gives the blank prefabs whose names start so a capsule collider of that radius and height, standing on their origin.</summary>
+        public static void SetPrefabCollider(string prefix, float radius, float height) => Engine.Placeholders.Colliders[prefix] = (radius, height);
+
         /// <summary>Marks a script that only the code adds to objects: a blank object's GetComponent does not give it one.</summary>
         public static void SetAddedByCode(Type script) => Engine.Placeholders.AddedByCode.Add(script);
 

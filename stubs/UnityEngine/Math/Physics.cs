@@ -1,15 +1,24 @@
-// Stand-in for UnityEngine.Physics and Physics2D (Unity engine, not rebuilt): no physics world is simulated, so every query hits nothing.
+// Stand-in for UnityEngine.Physics and Physics2D (Unity engine, not rebuilt): no physics world is simulated; a ray query meets the colliders the scenes' objects hold.
 namespace UnityEngine
 {
     public static class Physics
     {
         public static bool autoSimulation { get; set; } = true;
 
-        /// <summary>No colliders exist in the stand-in: the ray hits nothing.</summary>
+        /// <summary>The nearest enabled collider of an active object that the ray meets.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default;
-            return false;
+            float nearest = float.PositiveInfinity;
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                if (collider.enabled && collider.Raycast(ray, out float distance) && distance < nearest)
+                {
+                    nearest = distance;
+                    hitInfo.transform = collider.transform;
+                }
+            }
+            return hitInfo.transform != null;
         }
     }
 

@@ -58,7 +58,7 @@ namespace UnityEngine
             string.Format(CultureInfo.InvariantCulture, "(normal:{0}, distance:{1:F2})", m_Normal, m_Distance);
     }
 
-    /// <summary>What a physics query hit. Nothing is simulated here, so queries leave it empty.</summary>
+    /// <summary>What a physics query hit: the hit collider's transform.</summary>
     public struct RaycastHit
     {
         public Transform transform { get; set; }

@@ -48,6 +48,10 @@ namespace UnityEngine.Engine
         /// part, or a blank child of that name), the pointer event and the owner's public method it calls.</summary>
         public static readonly List<(Type owner, string part, EventSystems.EventTriggerType id, string method)> Triggers = new();
 
+        /// <summary>The capsule collider a blank prefab holds, by the longest start of its name (set by the host): radius and
+        /// height, standing on the object's origin.</summary>
+        public static readonly Dictionary<string, (float radius, float height)> Colliders = new();
+
         /// <summary>Scripts only the code adds (set by the host): no prefab carries them, so a blank object's GetComponent finds none.</summary>
         public static readonly HashSet<Type> AddedByCode = new();
 
@@ -81,6 +85,13 @@ namespace UnityEngine.Engine
         {
             string prefix = Scripts.Keys.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);   // the longest start that fits
             if (prefix != null) prefab.AddComponent(Scripts[prefix]);
+            string shape = Colliders.Keys.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);
+            if (shape != null)
+            {
+                (float radius, float height) = Colliders[shape];
+                CapsuleCollider collider = prefab.AddComponent<CapsuleCollider>();
+                (collider.radius, collider.height, collider.center) = (radius, height, Vector3.up * (height * 0.5f));
+            }
             return prefab;
         }
 
