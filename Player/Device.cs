@@ -2,12 +2,15 @@
 // standard input and output. It reads one action a line and applies it on the frame loop, sending the events the
 // EventSystem and the on-screen keyboard would send, so the views' own handlers run:
 //   tap NAME          pointer down, up and click on the active part named NAME (object name; "A/B": B under A)
+//   tap X Y           a finger on that point of the screen (pixels, origin bottom left): the mouse there with its first
+//                     button down for that frame, and the tap NAME events to the UI part under it, if any
 //   type NAME TEXT    TEXT typed into that input field (value changed, end edit)
 //   drag NAME DX DY   pointer down, begin drag, a few drag steps over DX DY pixels, end drag, pointer up
 //   back              the Android back button (KeyCode.Escape for one frame)
 //   wait SECONDS      that much time passes before the next line
 //   screen            each active view under the canvases: its name, the texts it shows, its tappable parts; in a
-//                     match, the user's mercenary (position, energy, ammo) and the entities GameView shows
+//                     match, the user's mercenary (position, energy, ammo), the entities GameView shows with their
+//                     screen points, and the areas it shows (tutorial target, storm, shrink target)
 //   quit              closes the app as the OS would (OnApplicationQuit, PlayerPrefs saved)
 // An action it cannot apply prints one line saying so and changes nothing.
 using System;
@@ -15,9 +18,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using static System.FormattableString;
 using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Senso.Model;
@@ -67,6 +72,11 @@ namespace Player
                         OnLoop(() => Tap(words[1], output));
                         OnLoop(() => Input.SimulateMouseButton(0, false));
                         break;
+                    case "tap" when words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                                                      && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y):
+                        OnLoop(() => Touch(new Vector2(x, y), output));
+                        OnLoop(() => Input.SimulateMouseButton(0, false));
+                        break;
                     case "type" when words.Length >= 2:
                         string[] typed = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);   // type, NAME, the text as typed
                         OnLoop(() => Type(words[1], typed.Length == 3 ? typed[2].Trim() : "", output));
@@ -110,8 +120,33 @@ namespace Player
             {
                 return;
             }
-            PointerEventData pointer = Pointer(part);
             Input.SimulateMouseButton(0, true);   // a touch is also the mouse's first button, as Unity's player makes it
+            Click(part, Pointer(part));
+        }
+
+        /// <summary>A finger on that point of the screen, for this frame: the mouse there with its first button down, as Unity's
+        /// touch-as-mouse makes it, and the pointer events of a tap to the topmost UI part under it, if any. The button is let
+        /// go by the caller on the next frame.</summary>
+        public static void Touch(Vector2 point, TextWriter output)
+        {
+            if (point.x < 0f || point.y < 0f || point.x >= UnityEngine.Screen.width || point.y >= UnityEngine.Screen.height)
+            {
+                output.WriteLine(Invariant($"[Device] cannot touch {point.x} {point.y}: off the screen ({UnityEngine.Screen.width}x{UnityEngine.Screen.height})"));
+                return;
+            }
+            Input.SimulateMousePosition(point);
+            Input.SimulateMouseButton(0, true);
+            var pointer = new PointerEventData(EventSystem.current) { pointerId = 0, position = point, pressPosition = point };
+            var hits = new List<RaycastResult>();
+            EventSystem.current?.RaycastAll(pointer, hits);
+            if (hits.Count > 0)
+            {
+                Click(hits[0].gameObject, pointer);
+            }
+        }
+
+        private static void Click(GameObject part, PointerEventData pointer)
+        {
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerClickHandler);
@@ -242,18 +277,49 @@ namespace Player
                     }
                 }
             }
-            // The Game scene: the user's mercenary and the entities GameView shows
-            if (GameView.Instance != null && GameController.Instance != null && GameController.Instance.UserMercenary is Mercenary user)
+            // The Game scene: the user's mercenary (an observer has none), the entities GameView shows where the game camera
+            // shows them, and the areas it shows
+            if (GameView.Instance == null || GameController.Instance == null || GameCamera.Instance == null)
+            {
+                return screen.ToString();
+            }
+            if (GameController.Instance.UserMercenary is Mercenary user)
             {
                 int calibre = user.Weapon.CmWeapon.Calibre;
                 screen.AppendLine(Invariant($"mercenary {user.Name} at {user.Collider.Position.X:0.0} {user.Collider.Position.Z:0.0}: energy {user.Energy:0}/{user.MaxEnergy:0}, {user.Weapon.CmWeapon.Id} ammo {(calibre == 0 ? "-" : user.GetAmmo(calibre).ToString())}, special {user.SpecialWeapon.Energy:0%}"));
-                foreach (EntityView view in GameView.Instance.GetEntityViews<EntityView>().Where(v => v.Entity != null && v.Entity.Alive))
-                {
-                    string energy = view.Entity is Mercenary mercenary ? Invariant($" team {mercenary.TeamIndex} energy {mercenary.Energy:0}") : "";
-                    screen.AppendLine(Invariant($"  {view.Entity.Type} {view.Entity.Id} at {view.Entity.Collider.Position.X:0.0} {view.Entity.Collider.Position.Z:0.0}{energy}"));
-                }
+            }
+            foreach (EntityView view in GameView.Instance.GetEntityViews<EntityView>().Where(v => v.Entity != null && v.Entity.Alive))
+            {
+                string energy = view.Entity is Mercenary mercenary ? Invariant($" team {mercenary.TeamIndex} energy {mercenary.Energy:0}") : "";
+                screen.AppendLine(Invariant($"  {view.Entity.Type} {view.Entity.Id} at {view.Entity.Collider.Position.X:0.0} {view.Entity.Collider.Position.Z:0.0}{energy}, screen {ScreenPoint(view.transform.position)}"));
+            }
+            Transform tutorialTarget = GameView.Instance.transform.Find("tutorialTargetAreaTransform");
+            if (tutorialTarget != null && tutorialTarget.gameObject.activeInHierarchy)
+            {
+                screen.AppendLine(Area("tutorial target area", tutorialTarget.position, tutorialTarget.localScale.x));   // ShowTutorialTargetArea scales it to the radius
+            }
+            GameStormView storm = GameView.Instance.GameStormView;
+            if (storm != null && storm.gameObject.activeInHierarchy)
+            {
+                screen.AppendLine(Area("storm", storm.transform.position, storm.Radius));
+            }
+            foreach (ShrinkTargetAreaView target in UnityEngine.Object.FindObjectsOfType<ShrinkTargetAreaView>())
+            {
+                var radius = (float) typeof(ShrinkTargetAreaView).GetField("radius", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);   // its serialized radius, which its mesh is drawn at
+                screen.AppendLine(Area("shrink target", target.transform.position, radius));
             }
             return screen.ToString();
+        }
+
+        private static string ScreenPoint(Vector3 world)
+        {
+            Vector3 point = GameCamera.Instance.UnityCamera.WorldToScreenPoint(world);
+            return Invariant($"{point.x:0} {point.y:0}");
+        }
+
+        private static string Area(string name, Vector3 centre, float radius)
+        {
+            return Invariant($"{name} at {centre.x:0.0} {centre.z:0.0} radius {radius:0.0}, screen {ScreenPoint(centre)}");
         }
     }
 }

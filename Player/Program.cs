@@ -48,6 +48,7 @@ namespace Player
             (typeof(DefaultRewardView), "unlockingRewardView"),
             (typeof(GameView), "gameStormView"),   // GameView.WarmUpShrinkAreas shows them for a frame
             (typeof(GameView), "shrinkTargetAreaView"),
+            (typeof(GameView), "tutorialTargetAreaTransform"),   // shown by ShowTutorialTargetArea
             (typeof(SurvivalScoreView), "shrinkCompassTransform"),   // shown by ShowShrinkCompass
             (typeof(GrassManager), "shakeParticlesPrefab"),   // a prefab, not a part of the scene
             (typeof(QuestItemView), "completeGameObject"),   // shown once the contract is finished
@@ -83,6 +84,12 @@ namespace Player
             ("meteor", typeof(ProjectileView)),   // the meteor event's falling meteor, its explosion and the zone it marks
             ("meteor_explosion", typeof(ExplosionView)),
             ("meteor_drop_zone", typeof(SimpleAnimationWeaponView)),
+        };
+
+        /// <summary>The colliders their prefabs hold, by the start of the prefab's name: a capsule standing on its origin (radius, height).</summary>
+        private static readonly (string prefix, float radius, float height)[] PrefabColliders =
+        {
+            ("MercenaryContainer", 0.4f, 1.8f),   // MercenaryView's: the model's mercenary collider (CMClass.ColliderRadius, ColliderHeight)
         };
 
         /// <summary>Wired parts that are a given part of another script of the same prefab: the input manager listens to the HUD's joysticks.</summary>
@@ -182,6 +189,10 @@ namespace Player
             foreach ((string prefix, Type script) in PrefabScripts)
             {
                 Host.SetPrefabScript(prefix, script);
+            }
+            foreach ((string prefix, float radius, float height) in PrefabColliders)
+            {
+                Host.SetPrefabCollider(prefix, radius, height);
             }
             foreach (Type script in ScriptsAddedByCode)
             {
