@@ -89,14 +89,60 @@ namespace Outpost.Tests.Match
             Host.Call(() => vote.transform.Find("mercenary0Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
             run.RunUntil(() => vote.transform.Find("mercenary0VoteCountText").GetComponent<TMPro.TMP_Text>().text == "1", "the vote counted");
 
-            // The observer bets on the weakest mercenary, as a tap on it in death bet mode sends
-            Mercenary target = controller.Game.Mercenaries.Values.OrderBy(m => m.Energy).First();
-            Host.Call(() => controller.TatamiClient.SendReliable(TatamiMessage.GetDeathBetMessage(target.Id)));
-            run.RunUntil(() => OutpostRun.Find<Pellabex.Outpost.Game.View.GameView>().GetMercenaryView(target.Id).HasDeathBet, "the bet's marker");
+            // The camera follows the vote's winner; the observer arms the death bet and touches its head where the camera
+            // shows it (a mercenary in front may hide its feet)
+            Pellabex.Outpost.Game.View.MercenaryView target = ShownMercenary(run);
+            ArmDeathBet(run);
+            Touch(() => OnScreen(target.transform.position + Vector3.up * 1.5f));
+            run.RunUntil(() => target.HasDeathBet, "the bet's marker");
             uint soft = AppUser.Instance.SoftCurrency;
             run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
             bool won = (bool) betResult;
             Assert.Equal(soft + (won ? run.Backend.Data.Rules.Match.DeathBetSoftCurrency : 0u), AppUser.Instance.SoftCurrency);
+        }
+
+        [Fact]
+        public void ObserversTouchOnNoMercenaryPlacesNoBet()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Observer, 30);
+            run.Backend.Data.Rules.Match.EventVoteTime = 1;
+            ShownMercenary(run);
+            ArmDeathBet(run);
+
+            // The middle of the screen's quarter farthest from every mercenary: the ray meets none of them
+            Pellabex.Outpost.Game.View.MercenaryView[] views = OutpostRun.FindAll<Pellabex.Outpost.Game.View.MercenaryView>();
+            Touch(() => new[] { new Vector2(480, 270), new Vector2(1440, 270), new Vector2(480, 810), new Vector2(1440, 810) }
+                .OrderByDescending(p => views.Min(v => (p - OnScreen(v.transform.position)).sqrMagnitude)).First());
+            run.RunFor(1f);
+            Assert.True(GameController.Instance.IsDeathBetActive);
+            Assert.DoesNotContain(views, v => v.HasDeathBet);
+        }
+
+        // The mercenary the observer's camera follows once the vote has ended (its winner)
+        private static Pellabex.Outpost.Game.View.MercenaryView ShownMercenary(OutpostRun run)
+        {
+            run.RunUntil(() => Pellabex.Outpost.Game.Camera.GameCamera.Instance?.HasTarget == true, "the camera on the vote's winner", 30f);
+            return Pellabex.Outpost.Game.Camera.GameCamera.Instance.TargetTransform.GetComponent<Pellabex.Outpost.Game.View.MercenaryView>();
+        }
+
+        // The observer's death bet button, once the server opened it
+        private static void ArmDeathBet(OutpostRun run)
+        {
+            var button = OutpostRun.Find<GameUIView>().ObserverView.transform.Find("deathBetButton").GetComponent<UnityEngine.UI.Button>();
+            run.RunUntil(() => button.interactable, "the death bet button");
+            Host.Call(() => button.onClick.Invoke());
+            Assert.True(GameController.Instance.IsDeathBetActive);
+        }
+
+        private static Vector2 OnScreen(Vector3 position) => Pellabex.Outpost.Game.Camera.GameCamera.Instance.UnityCamera.WorldToScreenPoint(position);
+
+        // A finger on that point of the screen for a frame, as Player's device puts it
+        private static void Touch(Func<Vector2> point)
+        {
+            Host.Call(() => Player.Device.Touch(point(), System.IO.TextWriter.Null));
+            Host.Step();
+            Host.Call(() => Input.SimulateMouseButton(0, false));
         }
 
         [Fact]
