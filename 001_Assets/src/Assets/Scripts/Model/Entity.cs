@@ -66,6 +66,7 @@ namespace Pellabex.Senso.Model
 
         public void Spawn(float radius, float height, Point position, Point speed, float angle, float targetLinearSpeed, float maxSpeed, bool setAlive = true) {
             Collider = new Cylinder(new Point(), radius, height);
+            Resting = false;
             
             ExternalUpdate(position, speed, angle, targetLinearSpeed, maxSpeed, setAlive);
             LastPosition = position;

@@ -2187,7 +2187,7 @@ namespace Pellabex.Senso.Model
 
 		CollisionResult CollideWithTiles(Entity entity, bool checkNonWalkables, bool checkWalls, bool checkRoofs)
 		{
-			CollisionResult result = entity.LastCollisionResult;
+			CollisionResult result = entity.LastCollisionResult ?? new CollisionResult();
 			result.Reset();
 
 			Cylinder target = entity.GetTargetCollider();
