@@ -375,6 +375,14 @@ namespace OutpostServer
             CMClass cmClass = data.ConfigModel.GetClassById(classId, level);
             var mercenary = new Mercenary(Entity.GetNewId(), level, cmClass, game, name, (byte)game.Mercenaries.Count, -1);
             game.Server_SpawnMercenary(mercenary, RandomWalkable(), new Point(), 0f, 0f);
+            if (mode == GameModeCode.Supply)
+            {
+                // Supply: the class weapon comes with its start ammo, and the mercenary lands when the game starts (the
+                // model's grounded update, on which the client enables the user's fire)
+                mercenary.UpdateAmmo(new Dictionary<int, int> { { mercenary.Weapon.CmWeapon.Calibre, mercenary.Weapon.CmWeapon.InitialAmmo } });
+                mercenary.Grounded = false;
+            }
+
             return mercenary;
         }
 
@@ -499,7 +507,7 @@ namespace OutpostServer
         private void Send(Message message) => player.Send(message);
 
         // The bots' choices: fire at an enemy the weapon reaches (the model's own autoaim), the special when charged,
-        // else walk towards the nearest enemy, turning aside a while after running into something
+        // else walk towards the nearest supply (in Supply) or enemy, turning aside a while after running into something
         private void ChooseForBots()
         {
             if (game.State != GameState.Playing)
@@ -536,16 +544,18 @@ namespace OutpostServer
                 {
                     botTurns[bot.Id] = turn - 1;
                 }
-                else if (bot.LastCollisionResult.Any)
+                else if (bot.LastCollisionResult?.Any == true)
                 {
                     bot.JoystickAngle = Normalise(bot.JoystickAngle + 90f + random.Next(180));
                     botTurns[bot.Id] = frequency;
                 }
                 else
                 {
-                    Mercenary enemy = game.Mercenaries.Values.Where(m => m.Alive && m.TeamIndex != bot.TeamIndex)
+                    Entity goal = game.GetItems().Where(i => i.ItemType == ItemType.Supply)
+                        .OrderBy(i => Point.DistanceXZ(i.Collider.Position, bot.Collider.Position)).FirstOrDefault();
+                    goal ??= game.Mercenaries.Values.Where(m => m.Alive && m.TeamIndex != bot.TeamIndex)
                         .OrderBy(m => Point.DistanceXZ(m.Collider.Position, bot.Collider.Position)).FirstOrDefault();
-                    Point towards = enemy != null ? enemy.Collider.Position : new Point(game.World.Width / 2f, 0f, game.World.Height / 2f);
+                    Point towards = goal != null ? goal.Collider.Position : new Point(game.World.Width / 2f, 0f, game.World.Height / 2f);
                     bot.JoystickAngle = (towards - bot.Collider.Position).Angle();
                 }
 
