@@ -127,6 +127,17 @@ namespace Outpost.Tests.Match
         {
             if (Isolated.Run(this)) return;
             using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
+
+            // Once landed the bots walk, and the user's fire joystick shows
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            GameController controller = GameController.Instance;
+            Mercenary[] bots = controller.Game.Mercenaries.Values.Where(m => m != controller.UserMercenary).ToArray();
+            Point[] starts = bots.Select(m => m.Collider.Position).ToArray();
+            com.just.joystick.Joystick fire = OutpostRun.Find<GameUIView>().ControlView.SecondaryJoystick;
+            run.RunUntil(() => controller.GameInputManager.FireEnabled && fire.gameObject.activeInHierarchy, "the user's fire joystick");
+            run.RunUntil(() => bots.Where((m, i) => Point.DistanceXZ(m.Collider.Position, starts[i]) > 1f).Any(), "a bot's move");
+            Assert.Null(OutpostRun.Find<GameResultPanelView>());
+
             run.RunUntil(() => OutpostRun.Find<GameResultPanelView>() != null, "the result", 30f);
             GameResultPanelView panel = OutpostRun.Find<GameResultPanelView>();
             Transform rewards = panel.transform.Find("rewardGameObject");

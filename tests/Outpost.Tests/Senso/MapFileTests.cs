@@ -79,8 +79,8 @@ namespace Outpost.Tests.Senso
 			for (int i = 0; i < 50; i++)
 			{
 				Point spawn = world.GetSpawnPointForTeam(1);
-				Assert.InRange(spawn.X, 20f, 26f);
-				Assert.InRange(spawn.Z, 1f, 5f);
+				Assert.InRange(spawn.X, 26f, 30f);
+				Assert.InRange(spawn.Z, 2f, 4f);
 			}
 
 			// A deployment point off the map is brought back onto its edge
