@@ -159,6 +159,14 @@ namespace Player
             (typeof(QuestItemView), "activeStateGameObject", EventTriggerType.PointerClick, nameof(QuestItemView.SkipQuestButtonClick)),   // skip popup
         };
 
+        /// <summary>The arenas' level scenes, with the tile grid each one's tile manager holds (its map's width and height).</summary>
+        private static readonly (string name, int width, int height)[] Levels =
+        {
+            ("training_map_sandy_beach", 24, 72),
+            ("sandy_beach_survival", 32, 32),
+            ("sandy_beach_supply", 32, 32),
+        };
+
         public static void Main(string[] args)
         {
             // Closing the player (Ctrl+C, a terminate signal) quits as Unity does: OnApplicationQuit, PlayerPrefs saved.
@@ -185,10 +193,9 @@ namespace Player
             Host.RegisterScene((int) OutpostScene.Main, "Main", BuildMainScene);
             Host.RegisterScene((int) OutpostScene.Game, "Game", BuildGameScene);
             // The arenas' level scenes (GameView.LoadScenes: the tutorial's, then each arena's SupplySceneId/SurvivalSceneId)
-            string[] levels = { "training_map_sandy_beach", "sandy_beach_survival", "sandy_beach_supply" };
-            for (int i = 0; i < levels.Length; i++)
+            for (int i = 0; i < Levels.Length; i++)
             {
-                Host.RegisterScene((int) OutpostScene.Game + 1 + i, levels[i], BuildLevelScene);
+                Host.RegisterScene((int) OutpostScene.Game + 1 + i, Levels[i].name, BuildLevelScene);
             }
             foreach ((Type owner, string field, int count, string under) in PrefabArrays)
             {
@@ -278,6 +285,9 @@ namespace Player
         /// <summary>A level scene: what GameView.ShowGameScene looks up in it (the tile manager, the lightmap data, the sun).</summary>
         private static void BuildLevelScene(Scene scene)
         {
+            (string name, int width, int height) level = Array.Find(Levels, l => l.name == scene.name);
+            Host.SetPrefabValue(typeof(RuntimeTileManager), "width", level.width);
+            Host.SetPrefabValue(typeof(RuntimeTileManager), "height", level.height);
             Root("Level", null, typeof(RuntimeTileManager), typeof(RuntimeLightmapManager));
             Root("Directional Light", null, typeof(Light));
         }
