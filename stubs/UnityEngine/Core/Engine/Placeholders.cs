@@ -84,9 +84,10 @@ namespace UnityEngine.Engine
 
         private static GameObject Carry(GameObject prefab)
         {
-            string prefix = Scripts.Keys.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);   // the longest start that fits
+            string Fitting(IEnumerable<string> starts) => starts.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);   // the longest start that fits
+            string prefix = Fitting(Scripts.Keys);
             if (prefix != null) prefab.AddComponent(Scripts[prefix]);
-            string shape = Colliders.Keys.Where(k => prefab.name.StartsWith(k, StringComparison.Ordinal)).MaxBy(k => k.Length);
+            string shape = Fitting(Colliders.Keys);
             if (shape != null)
             {
                 (float radius, float height) = Colliders[shape];
