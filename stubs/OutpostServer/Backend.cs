@@ -60,6 +60,7 @@ namespace OutpostServer
         public GameData Data { get; }
         public UserStore Users { get; }
         internal Economy Economy { get; }
+        internal Match LastMatch => game.LastMatch;
 
         public int HttpPort => http.EndPoint.Port;
         public int TcpPort => game.TcpEndPoint.Port;

@@ -250,6 +250,9 @@ namespace OutpostServer
         private readonly ConcurrentDictionary<Connection, bool> connections = new ConcurrentDictionary<Connection, bool>();
         private readonly ConcurrentDictionary<IPEndPoint, bool> udpPeers = new ConcurrentDictionary<IPEndPoint, bool>();
 
+        // The match started last (tests reach its model through it)
+        internal Match LastMatch { get; private set; }
+
         public GameServer(Backend backend, IPAddress address, int tcpPort, int udpPort)
         {
             this.backend = backend;
@@ -346,7 +349,7 @@ namespace OutpostServer
             await Task.Delay(TimeSpan.FromSeconds(backend.Data.Rules.Match.MatchmakingTime), stop.Token).ConfigureAwait(false);
             if (connection.Open)
             {
-                connection.Match = new Match(this, connection, mode, userMode, classId);
+                connection.Match = LastMatch = new Match(this, connection, mode, userMode, classId);
             }
         }
 

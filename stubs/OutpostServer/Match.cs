@@ -58,6 +58,7 @@ namespace OutpostServer
         private int ticks;
         private int deathBetId = -1;
         private uint deathBets, deathBetsWon;
+        private Action<Game> onModel;
 
         public Match(GameServer server, Connection player, GameModeCode mode, GameUserModeCode userMode, string classId)
         {
@@ -86,6 +87,15 @@ namespace OutpostServer
             server.Log($"match {mode} {userMode} in {arena.Id} on {mapFile}");
             player.Send(new Message(ServerCode.LevelInfo).Str(arena.Id).Str(mapFile));
             Task.Run(LoopAsync);
+        }
+
+        // Runs an action on the match's model in the next tick, after its update (as a hit in that update would)
+        internal void OnModel(Action<Game> action)
+        {
+            lock (gate)
+            {
+                onModel += action;
+            }
         }
 
         public void Stop()
@@ -415,6 +425,8 @@ namespace OutpostServer
             ChooseForBots();
             GameState before = game.State;
             List<GameUpdate> updates = game.ServerUpdate();
+            onModel?.Invoke(game);
+            onModel = null;
             if (before == GameState.Countdown && game.State != GameState.Countdown)
             {
                 SendGameStart();
@@ -573,14 +585,14 @@ namespace OutpostServer
             byte winner = game.GetWinner();
             if (mode == GameModeCode.Survival && winner == 255)
             {
-                // the time ran out: the one alive with the most kills and energy wins
-                winner = mercenaries.Where(m => m.Alive).OrderByDescending(m => m.Kills).ThenByDescending(m => m.Energy).Select(m => m.TeamIndex)
-                    .DefaultIfEmpty((byte)255).First();
+                // the time ran out, or all fell together: the one alive with the most kills and energy wins, else the last to fall
+                winner = mercenaries.Where(m => m.Alive).OrderByDescending(m => m.Kills).ThenByDescending(m => m.Energy)
+                    .Concat(mercenaries.Where(m => !m.Alive).OrderBy(m => m.GameRank)).Select(m => m.TeamIndex).DefaultIfEmpty((byte)255).First();
             }
 
-            // The model ranks the fallen in Survival (last place first); the ones alive come first
+            // The model ranks the fallen in Survival (the last to fall best); the ones alive come first
             List<Mercenary> ranking = mercenaries.OrderBy(m => m.TeamIndex == winner ? 0 : 1).ThenBy(m => m.Alive ? 0 : 1)
-                .ThenBy(m => m.Alive ? -m.Kills : m.GameRank >= 0 ? -m.GameRank : 0).ToList();
+                .ThenBy(m => m.Alive ? -m.Kills : m.GameRank).ToList();
             var results = new List<UserGameResultResponseData>();
             foreach (Mercenary m in mercenaries)
             {

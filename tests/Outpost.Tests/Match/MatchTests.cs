@@ -169,10 +169,48 @@ namespace Outpost.Tests.Match
         }
 
         [Fact]
+        public void SurvivalRanksTheFallenAsTheModelAndTheLastToFallWinsWhenAllFall()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Survival, GameUserMode.Player, 60);
+            OutpostServer.User stored = run.Backend.Users.Get(AppUser.Instance.Id);
+
+            // A bot falls, then the user: the user is third of four
+            Kill(run, userFirst: false, count: 1);
+            run.RunFor(0.5f);
+            Kill(run, userFirst: true, count: 1);
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
+            Assert.Equal("#3", OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("positionText").GetComponent<TMPro.TMP_Text>().text);
+
+            // Again, and all fall together, the user first: the last to fall wins, so the user lost
+            Host.Call(() => OutpostRun.Find<NewSurvivalGameResultPanelView>().transform.Find("playAgainButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() == null, "the second match");
+            stored.Medals = 50;
+            Kill(run, userFirst: true, count: 4);
+            run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the second result", 30f);
+            Assert.Equal((uint) (50 + run.Backend.Data.Rules.Match.MedalsLoss), stored.Medals);
+        }
+
+        // Once the match runs, that many mercenaries fall in one tick of the server's model, the user first or last
+        private static void Kill(OutpostRun run, bool userFirst, int count)
+        {
+            run.RunUntil(() => GameController.Instance?.State == GameControllerState.Started, "the match start", 30f);
+            int userId = GameController.Instance.UserMercenary.Id;
+            run.Backend.LastMatch.OnModel(game =>
+            {
+                foreach (Mercenary m in game.Mercenaries.Values.Where(m => m.Alive).OrderBy(m => m.Id == userId == userFirst ? 0 : 1).Take(count))
+                {
+                    m.DoDamage(10000f, null);
+                }
+            });
+        }
+
+        [Fact]
         public void SupplyMatchEndsInItsResultsThenRewardsThenMain()
         {
             if (Isolated.Run(this)) return;
-            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player);
+            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player, 10);
+            run.Backend.Data.Rules.Match.RespawnTime = 1;
 
             // Once landed the bots walk, and the user's fire joystick shows
             run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
@@ -183,6 +221,13 @@ namespace Outpost.Tests.Match
             run.RunUntil(() => controller.GameInputManager.FireEnabled && fire.gameObject.activeInHierarchy, "the user's fire joystick");
             run.RunUntil(() => bots.Where((m, i) => Point.DistanceXZ(m.Collider.Position, starts[i]) > 1f).Any(), "a bot's move");
             Assert.Null(OutpostRun.Find<GameResultPanelView>());
+
+            // A bot kills the user: the camera follows the killer, and the user again once back
+            run.Backend.LastMatch.OnModel(game => game.Mercenaries[controller.UserMercenary.Id].DoDamage(10000f, game.Mercenaries[bots[0].Id].Weapon));
+            run.RunUntil(() => !controller.UserMercenary.Alive, "the user's death");
+            run.RunUntil(() => controller.UserMercenary.Alive, "the user's respawn");
+            run.RunFor(0.2f);
+            Assert.Equal(controller.UserMercenary, Pellabex.Outpost.Game.Camera.GameCamera.Instance.TargetTransform.GetComponent<Pellabex.Outpost.Game.View.MercenaryView>().Mercenary);
 
             run.RunUntil(() => OutpostRun.Find<GameResultPanelView>() != null, "the result", 30f);
             GameResultPanelView panel = OutpostRun.Find<GameResultPanelView>();

@@ -682,6 +682,11 @@ namespace Pellabex.Outpost.Game.View
         {
             Dead = false;
             GameResult = GameResult.None;
+            if (IsUserMercenaryView)
+            {
+                // The camera left for the killer; it comes back as at the start
+                GameController.Instance.StartObservingMercenary(mercenary.Id, true);
+            }
 
             ForceUpdate(true);
 
