@@ -95,10 +95,14 @@ namespace Outpost.Tests.Match
             ArmDeathBet(run);
             Touch(() => OnScreen(target.transform.position + Vector3.up * 1.5f));
             run.RunUntil(() => target.HasDeathBet, "the bet's marker");
+            // Then its event falls where it touches, on parts the client pools (no missing prefab below)
+            Host.Call(() => OutpostRun.Find<GameUIView>().ObserverView.transform.Find("eventTriggerButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke());
+            Touch(() => OnScreen(target.transform.position));
             uint soft = AppUser.Instance.SoftCurrency;
             run.RunUntil(() => OutpostRun.Find<NewSurvivalGameResultPanelView>() != null, "the result", 30f);
             bool won = (bool) betResult;
             Assert.Equal(soft + (won ? run.Backend.Data.Rules.Match.DeathBetSoftCurrency : 0u), AppUser.Instance.SoftCurrency);
+            Assert.DoesNotContain(run.Log, line => line.StartsWith("Error"));
         }
 
         [Fact]
