@@ -247,7 +247,7 @@ namespace OutpostServer
                         CMEvent cmEvent = data.ConfigModel.Events.FirstOrDefault();
                         if (observer && cmEvent != null && game != null && game.State == GameState.Playing)
                         {
-                            game.Server_CreateStandaloneWeapon(cmEvent.ObserverEventWeaponId, target, 0f);
+                            game.AddExternalSpawnedWeapon(game.Server_CreateStandaloneWeapon(cmEvent.ObserverEventWeaponId, target, 0f));
                         }
 
                         return;
