@@ -1,11 +1,15 @@
 // Stand-in for the phone (the device is not rebuilt): its touch screen, keyboard, back button and display, as Player's
 // standard input and output. It reads one action a line and applies it on the frame loop, sending the events the
 // EventSystem and the on-screen keyboard would send, so the views' own handlers run:
-//   tap NAME          pointer down, up and click on the active part named NAME (object name; "A/B": B under A)
+//   tap NAME          pointer down, up and click on the active part named NAME (object name; "A/B": B under A); the
+//                     mouse on the part's point with its first button down for that frame, the raycast there meeting it
 //   tap X Y           a finger on that point of the screen (pixels, origin bottom left): the mouse there with its first
 //                     button down for that frame, and the tap NAME events to the UI part under it, if any
 //   type NAME TEXT    TEXT typed into that input field (value changed, end edit)
-//   drag NAME DX DY   pointer down, begin drag, a few drag steps over DX DY pixels, end drag, pointer up
+//   drag NAME DX DY   pointer down, begin drag, a few drag steps over DX DY pixels, end drag, pointer up; the mouse's
+//                     first button held meanwhile, the mouse on the finger
+//   drag X Y DX DY    a finger down on that point, moved by DX DY over a few frames and let go: the mouse held and moved
+//                     with it, and the drag NAME events to the UI part under it, if any
 //   back              the Android back button (KeyCode.Escape for one frame)
 //   wait SECONDS      that much time passes before the next line
 //   screen            each active view under the canvases: its name, the texts it shows, its tappable parts; in a
@@ -70,7 +74,7 @@ namespace Player
                         break;
                     case "tap" when words.Length == 2:
                         OnLoop(() => Tap(words[1], output));
-                        OnLoop(() => Input.SimulateMouseButton(0, false));
+                        OnLoop(Release);
                         break;
                     case "tap" when words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
                                                       && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y):
@@ -83,7 +87,13 @@ namespace Player
                         break;
                     case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
                                                        && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
-                        Drag(words[1], new Vector2(dx, dy), output);
+                        Drag(words[1], null, new Vector2(dx, dy), output);
+                        break;
+                    case "drag" when words.Length == 5 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float fx)
+                                                       && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float fy)
+                                                       && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float fdx)
+                                                       && float.TryParse(words[4], NumberStyles.Float, CultureInfo.InvariantCulture, out float fdy):
+                        Drag(null, new Vector2(fx, fy), new Vector2(fdx, fdy), output);
                         break;
                     default:
                         output.WriteLine($"[Device] cannot apply \"{line.Trim()}\": unknown action");
@@ -120,8 +130,9 @@ namespace Player
             {
                 return;
             }
-            Input.SimulateMouseButton(0, true);   // a touch is also the mouse's first button, as Unity's player makes it
-            Click(part, Pointer(part));
+            PointerEventData pointer = Pointer(part);
+            Press(part, pointer.position);
+            Click(part, pointer);
         }
 
         /// <summary>A finger on that point of the screen, for this frame: the mouse there with its first button down, as Unity's
@@ -129,20 +140,50 @@ namespace Player
         /// go by the caller on the next frame.</summary>
         public static void Touch(Vector2 point, TextWriter output)
         {
-            if (point.x < 0f || point.y < 0f || point.x >= UnityEngine.Screen.width || point.y >= UnityEngine.Screen.height)
+            if (!OnScreen(point, output))
             {
-                output.WriteLine(Invariant($"[Device] cannot touch {point.x} {point.y}: off the screen ({UnityEngine.Screen.width}x{UnityEngine.Screen.height})"));
                 return;
             }
             Input.SimulateMousePosition(point);
             Input.SimulateMouseButton(0, true);
-            var pointer = new PointerEventData(EventSystem.current) { pointerId = 0, position = point, pressPosition = point };
-            var hits = new List<RaycastResult>();
-            EventSystem.current?.RaycastAll(pointer, hits);
-            if (hits.Count > 0)
+            GameObject hit = Hit(point);
+            if (hit != null)
             {
-                Click(hits[0].gameObject, pointer);
+                Click(hit, new PointerEventData(EventSystem.current) { pointerId = 0, position = point, pressPosition = point });
             }
+        }
+
+        private static bool OnScreen(Vector2 point, TextWriter output)
+        {
+            bool on = point.x >= 0f && point.y >= 0f && point.x < UnityEngine.Screen.width && point.y < UnityEngine.Screen.height;
+            if (!on)
+            {
+                output.WriteLine(Invariant($"[Device] cannot touch {point.x} {point.y}: off the screen ({UnityEngine.Screen.width}x{UnityEngine.Screen.height})"));
+            }
+            return on;
+        }
+
+        // The topmost UI part under that point of the screen, if any
+        private static GameObject Hit(Vector2 point)
+        {
+            var hits = new List<RaycastResult>();
+            EventSystem.current?.RaycastAll(new PointerEventData(EventSystem.current) { pointerId = 0, position = point }, hits);
+            return hits.Count > 0 ? hits[0].gameObject : null;
+        }
+
+        // The finger down on the part at that point: the mouse there with its first button down, as Unity's touch-as-mouse
+        // makes it, and the EventSystem's raycast there meeting the part
+        private static void Press(GameObject part, Vector2 point)
+        {
+            Input.SimulateMousePosition(point);
+            Input.SimulateMouseButton(0, true);
+            EventSystem.SimulatePress(part, point);
+        }
+
+        private static void Release()
+        {
+            Input.SimulateMouseButton(0, false);
+            EventSystem.SimulatePress(null, Vector2.zero);
         }
 
         private static void Click(GameObject part, PointerEventData pointer)
@@ -171,21 +212,30 @@ namespace Player
             field.onEndEdit.Invoke(field.text);
         }
 
-        private static void Drag(string name, Vector2 delta, TextWriter output)
+        // The part named, or the one under the point (none on the ground); the mouse's first button is the finger
+        private static void Drag(string name, Vector2? at, Vector2 delta, TextWriter output)
         {
             GameObject part = null;
             PointerEventData pointer = null;
             OnLoop(() =>
             {
-                part = Find(name, output);
-                if (part == null)
+                if (at != null && !OnScreen(at.Value, output))
                 {
                     return;
                 }
-                pointer = Pointer(part);
-                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
-                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.initializePotentialDrag);
-                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.beginDragHandler);
+                part = at == null ? Find(name, output) : Hit(at.Value);
+                if (at == null && part == null)
+                {
+                    return;
+                }
+                pointer = at == null ? Pointer(part) : new PointerEventData(EventSystem.current) { pointerId = 0, position = at.Value, pressPosition = at.Value };
+                Press(part, pointer.position);
+                if (part != null)
+                {
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerDownHandler);
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.initializePotentialDrag);
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.beginDragHandler);
+                }
             });
             if (pointer == null)
             {
@@ -199,13 +249,25 @@ namespace Player
                     Vector2 next = pointer.pressPosition + delta * ((float) i / DragSteps);
                     pointer.delta = next - pointer.position;
                     pointer.position = next;
-                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.dragHandler);
+                    Press(part, next);
+                    if (part != null)
+                    {
+                        ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.dragHandler);
+                    }
                 });
+            }
+            if (at != null)
+            {
+                Thread.Sleep(500);   // the finger rests on its last point before it is let go, as the observer's map eases to it
             }
             OnLoop(() =>
             {
-                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.endDragHandler);
-                ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
+                Release();
+                if (part != null)
+                {
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.endDragHandler);
+                    ExecuteEvents.ExecuteHierarchy(part, pointer, ExecuteEvents.pointerUpHandler);
+                }
             });
         }
 

@@ -142,6 +142,11 @@ namespace Player
             (typeof(MercenaryInfoPopupView), "notUpgradableButtonLabelText", "notUpgradableButton"),
             (typeof(MercenaryInfoPopupView), "lockedLabelText", "lockedLabelContainer"),
             (typeof(MercenaryInfoPopupView), "medalText", "medalContainer"),
+            (typeof(MinimapView), "bigMapUIPointerClickHandler", "bigMapGameObject"),   // one map shows at a time (SetMode)
+            (typeof(MinimapView), "bigMapCloseButton", "bigMapGameObject"),
+            (typeof(MinimapView), "bigMapImage", "bigMapGameObject"),
+            (typeof(MinimapView), "smallMapUiPointerClickHandler", "smallMapGameObject"),
+            (typeof(MinimapView), "smallMapImage", "smallMapGameObject"),
         };
 
         /// <summary>The references their prefabs point at a part wired elsewhere in the scene (the menu's own panels).</summary>

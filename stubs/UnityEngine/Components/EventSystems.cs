@@ -238,7 +238,8 @@ namespace UnityEngine.EventSystems
             currentSelectedGameObject = selected;
         }
 
-        // Every active raycaster's hits, topmost first (higher canvas sorting order, then later in draw order).
+        // Every active raycaster's hits, topmost first (higher canvas sorting order, then later in draw order); the part a
+        // driver presses by name at that point first, as its prefab's raycast target under the finger would be.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
@@ -252,6 +253,20 @@ namespace UnityEngine.EventSystems
                 if (a.depth != b.depth) return b.depth.CompareTo(a.depth);
                 return a.distance.CompareTo(b.distance);
             });
+            if (pressed != null && pressedPoint == eventData.position)
+            {
+                raycastResults.Insert(0, new RaycastResult { gameObject = pressed, screenPosition = pressedPoint });
+            }
+        }
+
+        private static GameObject pressed;
+        private static Vector2 pressedPoint;
+
+        /// <summary>Host side: the part a driver's finger presses at that point (the driver sends its events), or none.</summary>
+        public static void SimulatePress(GameObject part, Vector2 point)
+        {
+            pressed = part;
+            pressedPoint = point;
         }
     }
 }

@@ -30,6 +30,7 @@ namespace UnityEngine
     /// No keyboard, mouse, pad or touch screen is attached: nothing is pressed, axes are 0, there are no touches.
     /// A host (Player) or a test may feed state with the Simulate* methods; a press or release shows in the
     /// *Down/*Up queries during the first frame (Time.frameCount) in which it is asked about, as a frame of Unity would.
+    /// As in Unity's default input settings, the button "Fire1" is the mouse's first button.
     /// </summary>
     public static class Input
     {
@@ -97,17 +98,17 @@ namespace UnityEngine
 
         public static bool GetButton(string buttonName)
         {
-            lock (Gate) return Get(Buttons, buttonName).Pressed;
+            lock (Gate) return Button(buttonName).Pressed;
         }
 
         public static bool GetButtonDown(string buttonName)
         {
-            lock (Gate) return Get(Buttons, buttonName).Down();
+            lock (Gate) return Button(buttonName).Down();
         }
 
         public static bool GetButtonUp(string buttonName)
         {
-            lock (Gate) return Get(Buttons, buttonName).Up();
+            lock (Gate) return Button(buttonName).Up();
         }
 
         public static bool GetKeyDown(KeyCode key)
@@ -147,7 +148,7 @@ namespace UnityEngine
 
         public static void SimulateButton(string buttonName, bool pressed)
         {
-            lock (Gate) Get(Buttons, buttonName).Set(pressed);
+            lock (Gate) Button(buttonName).Set(pressed);
         }
 
         public static void SimulateAxis(string axisName, float value)
@@ -179,6 +180,8 @@ namespace UnityEngine
                 touchSupported = false;
             }
         }
+
+        private static Control Button(string buttonName) => buttonName == "Fire1" ? Get(MouseButtons, 0) : Get(Buttons, buttonName);
 
         private static Control Get<TKey>(Dictionary<TKey, Control> controls, TKey key)
         {

@@ -197,6 +197,33 @@ namespace Outpost.Tests.Match
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Main && GameController.Instance == null, "the return to Main", 15f);
             Assert.Equal(1u, run.Backend.Users.Get(AppUser.Instance.Id).Games);
         }
+
+        [Fact]
+        public void ATouchOnTheGroundFiresThereAndTheFireJoysticksTapOnlyAtTheEnemy()
+        {
+            if (Isolated.Run(this)) return;
+            using OutpostRun run = Enter(GameMode.Supply, GameUserMode.Player, 30);
+            run.RunUntil(() => GameController.Instance != null && GameController.Instance.State == GameControllerState.Started, "the match start", 30f);
+            GameController controller = GameController.Instance;
+            run.RunUntil(() => controller.GameInputManager.FireEnabled && controller.UserMercenary.Grounded, "the user's fire");
+            var fires = new System.Collections.Generic.List<string>();
+            controller.GameInputManager.PointerUpdate += (source, control, state, index, screen, world) => fires.Add($"{state} at {screen.x:0} {screen.y:0}");
+            controller.GameInputManager.JoystickButtonTap += (source, control) => fires.Add("autoaim");
+
+            // A finger on the ground fires towards that point: the pistol's ammo drops
+            Mercenary user = controller.UserMercenary;
+            int calibre = user.Weapon.CmWeapon.Calibre, ammo = user.GetAmmo(calibre);
+            Touch(() => new Vector2(900, 400));
+            run.RunUntil(() => user.GetAmmo(calibre) < ammo, "the shot's ammo");
+            Assert.Equal("Down at 900 400", fires[0]);
+
+            // A tap on the fire joystick fires at the nearest enemy (the model's autoaim), not where the finger was before
+            fires.Clear();
+            Player.Device.Start(new System.IO.StringReader("tap secondaryJoystick"), System.IO.TextWriter.Null);
+            run.RunUntil(() => fires.Count > 0, "the joystick's tap");
+            run.RunFor(0.5f);
+            Assert.Equal(new[] { "autoaim" }, fires);
+        }
         [Fact]
         public void TheDropPointAndTheJoysticksPushAreTheServersMoves()
         {
