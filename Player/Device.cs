@@ -14,7 +14,7 @@
 //   wait SECONDS      that much time passes before the next line
 //   screen            each active view under the canvases: its name, the texts it shows, its tappable parts; in a
 //                     match, the user's mercenary (position, energy, ammo), the entities GameView shows with their
-//                     screen points, and the areas it shows (tutorial target, storm, shrink target)
+//                     screen points, the explosions, and the areas it shows (tutorial target, storm, shrink target)
 //   quit              closes the app as the OS would (OnApplicationQuit, PlayerPrefs saved)
 // An action it cannot apply prints one line saying so and changes nothing.
 using System;
@@ -354,6 +354,11 @@ namespace Player
             {
                 string energy = view.Entity is Mercenary mercenary ? Invariant($" team {mercenary.TeamIndex} energy {mercenary.Energy:0}") : "";
                 screen.AppendLine(Invariant($"  {view.Entity.Type} {view.Entity.Id} at {view.Entity.Collider.Position.X:0.0} {view.Entity.Collider.Position.Z:0.0}{energy}, screen {ScreenPoint(view.transform.position)}"));
+            }
+            foreach (ExplosionView explosion in UnityEngine.Object.FindObjectsOfType<ExplosionView>().Where(e => e.enabled))   // until its duration ends
+            {
+                Vector3 centre = explosion.transform.position;
+                screen.AppendLine(Invariant($"  explosion at {centre.x:0.0} {centre.z:0.0}, screen {ScreenPoint(centre)}"));
             }
             Transform tutorialTarget = GameView.Instance.transform.Find("tutorialTargetAreaTransform");
             if (tutorialTarget != null && tutorialTarget.gameObject.activeInHierarchy)
