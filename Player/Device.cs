@@ -79,7 +79,7 @@ namespace Player
                     case "tap" when words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
                                                       && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y):
                         OnLoop(() => Touch(new Vector2(x, y), output));
-                        OnLoop(() => Input.SimulateMouseButton(0, false));
+                        OnLoop(Release);
                         break;
                     case "type" when words.Length >= 2:
                         string[] typed = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);   // type, NAME, the text as typed
@@ -144,12 +144,11 @@ namespace Player
             {
                 return;
             }
-            Input.SimulateMousePosition(point);
-            Input.SimulateMouseButton(0, true);
+            Press(null, point);
             GameObject hit = Hit(point);
             if (hit != null)
             {
-                Click(hit, new PointerEventData(EventSystem.current) { pointerId = 0, position = point, pressPosition = point });
+                Click(hit, Finger(point));
             }
         }
 
@@ -167,7 +166,7 @@ namespace Player
         private static GameObject Hit(Vector2 point)
         {
             var hits = new List<RaycastResult>();
-            EventSystem.current?.RaycastAll(new PointerEventData(EventSystem.current) { pointerId = 0, position = point }, hits);
+            EventSystem.current?.RaycastAll(Finger(point), hits);
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
@@ -228,7 +227,7 @@ namespace Player
                 {
                     return;
                 }
-                pointer = at == null ? Pointer(part) : new PointerEventData(EventSystem.current) { pointerId = 0, position = at.Value, pressPosition = at.Value };
+                pointer = at == null ? Pointer(part) : Finger(at.Value);
                 Press(part, pointer.position);
                 if (part != null)
                 {
@@ -281,7 +280,13 @@ namespace Player
                 rect.GetWorldCorners(corners);
                 position = (corners[0] + corners[2]) * 0.5f;
             }
-            return new PointerEventData(EventSystem.current) { pointerId = 0, position = position, pressPosition = position };
+            return Finger(position);
+        }
+
+        // The first finger's pointer, pressed at that point
+        private static PointerEventData Finger(Vector2 point)
+        {
+            return new PointerEventData(EventSystem.current) { pointerId = 0, position = point, pressPosition = point };
         }
 
         // The active object named by the path's last name, under objects named by the ones before it; the topmost
