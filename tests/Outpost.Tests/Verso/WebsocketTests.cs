@@ -14,7 +14,7 @@ namespace Outpost.Tests.Verso
 		public void ClientAndServerExchangeMessagesPingAndClose()
 		{
 			var log = new BlockingCollection<string>();
-			var wire = new StringBuilder(); // what the server side reads once upgraded
+			var wire = new StringBuilder(); // what the server side reads
 			var listener = Loopback.Listen();
 			WebsocketConnection server = null;
 			var serverReady = new ManualResetEventSlim(); // the server's handlers are on before the client sends
@@ -22,7 +22,7 @@ namespace Outpost.Tests.Verso
 			{
 				var connection = new Connection(listener.EndAcceptSocket(r));
 				server = new WebsocketConnection(connection, WebsocketMode.BOTH, false);
-				server.OnWebsocketConnectionEstablished += ws => connection.OnDataReceived += (c, data) => { lock (wire) wire.Append(Convert.ToHexString(data)); };
+				connection.OnDataReceived += (c, data) => { lock (wire) wire.Append(Convert.ToHexString(data)); };
 				server.OnTextFrame += (ws, type, fin, cont, mask, text) => log.Add("frame " + text + " " + fin + " " + cont);
 				server.OnTextMessage += (ws, text) => { log.Add("server text " + text); ws.SendTextMessage("re " + text, 100); };
 				server.OnBinaryMessage += (ws, data) => { log.Add("server binary " + Convert.ToHexString(data)); ws.SendBinaryMessage(data, 1, 2, 100); };

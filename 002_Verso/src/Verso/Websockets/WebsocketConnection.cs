@@ -62,8 +62,8 @@ namespace Verso.Protocols.Websockets
 			
 			this.message = new byte[0];
 			
-			this.textConnection.OnTextReceived += this.TextConnection_OnTextReceived;
 			this.connection = connection;
+			this.textConnection.OnTextReceived += this.TextConnection_OnTextReceived;
 
 			if (isClient) SendUpgradeRequest(this.config);
 		}
