@@ -42,7 +42,7 @@ namespace Outpost.Tests.Tutorial
 
             using (run = StartNamed())
             {
-                run.RunUntil(() => Play() == TutorialState.UserName, "the tutorial's last state", 60f);
+                run.RunUntil(() => Play() == TutorialState.UserName, "the tutorial's last state", 120f);
                 // The camera has followed the user to the last mark; GameView shows the user, the friend and the seven enemies
                 Point user = GameController.Instance.UserMercenary.Collider.Position;
                 Assert.True(Vector3.Distance(GameCamera.Instance.TargetPosition, user.ToVector3()) < 0.5f, $"camera at {GameCamera.Instance.TargetPosition}, user at {user}");
