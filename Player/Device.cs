@@ -59,7 +59,7 @@ namespace Player
                 }
                 switch (words[0])
                 {
-                    case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds):
+                    case "wait" when words.Length == 2 && Number(words[1], out float seconds):
                         Thread.Sleep(TimeSpan.FromSeconds(Math.Max(0f, seconds)));
                         break;
                     case "back" when words.Length == 1:
@@ -76,8 +76,7 @@ namespace Player
                         OnLoop(() => Tap(words[1], output));
                         OnLoop(Release);
                         break;
-                    case "tap" when words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-                                                      && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float y):
+                    case "tap" when words.Length == 3 && Number(words[1], out float x) && Number(words[2], out float y):
                         OnLoop(() => Touch(new Vector2(x, y), output));
                         OnLoop(Release);
                         break;
@@ -85,14 +84,11 @@ namespace Player
                         string[] typed = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);   // type, NAME, the text as typed
                         OnLoop(() => Type(words[1], typed.Length == 3 ? typed[2].Trim() : "", output));
                         break;
-                    case "drag" when words.Length == 4 && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
-                                                       && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy):
+                    case "drag" when words.Length == 4 && Number(words[2], out float dx) && Number(words[3], out float dy):
                         Drag(words[1], null, new Vector2(dx, dy), output);
                         break;
-                    case "drag" when words.Length == 5 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float fx)
-                                                       && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float fy)
-                                                       && float.TryParse(words[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float fdx)
-                                                       && float.TryParse(words[4], NumberStyles.Float, CultureInfo.InvariantCulture, out float fdy):
+                    case "drag" when words.Length == 5 && Number(words[1], out float fx) && Number(words[2], out float fy)
+                                                       && Number(words[3], out float fdx) && Number(words[4], out float fdy):
                         Drag(null, new Vector2(fx, fy), new Vector2(fdx, fdy), output);
                         break;
                     default:
@@ -152,6 +148,12 @@ namespace Player
             }
         }
 
+        // A number as the README writes them (a dot for decimals, whatever the machine's culture)
+        private static bool Number(string word, out float value)
+        {
+            return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+
         private static bool OnScreen(Vector2 point, TextWriter output)
         {
             bool on = point.x >= 0f && point.y >= 0f && point.x < UnityEngine.Screen.width && point.y < UnityEngine.Screen.height;
@@ -179,7 +181,8 @@ namespace Player
             EventSystem.SimulatePress(part, point);
         }
 
-        private static void Release()
+        /// <summary>The finger lifted: the mouse's first button up, and no part pressed.</summary>
+        public static void Release()
         {
             Input.SimulateMouseButton(0, false);
             EventSystem.SimulatePress(null, Vector2.zero);

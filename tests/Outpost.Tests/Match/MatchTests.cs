@@ -146,7 +146,7 @@ namespace Outpost.Tests.Match
         {
             Host.Call(() => Player.Device.Touch(point(), System.IO.TextWriter.Null));
             Host.Step();
-            Host.Call(() => Input.SimulateMouseButton(0, false));
+            Host.Call(Player.Device.Release);
         }
 
         [Fact]
