@@ -301,6 +301,13 @@ namespace Pellabex.Outpost.Levels
 
             // randomize shaking a bit
             if (Random.value <= 0.6f) return;
+
+            if (pool == null)
+            {
+                if (shakeParticlesPrefab == null) return;
+                var sceneryFactory = new SceneryFactory(shakeParticlesPrefab);
+                pool = new PoolManager(string.Empty, sceneryFactory, PoolableResetType.ResetOnGet, 30u, 99u);
+            }
             
             var particles = pool.Get() as ParticleView;
             if (particles == null) return;
