@@ -28,6 +28,7 @@ namespace Outpost.Tests.Menu
             MetaMenu.Tap(soldier, "infoButton");
             MercenaryInfoPopupView popup = OutpostRun.Find<MercenaryInfoPopupView>();
             Assert.NotNull(popup);
+            Assert.False(MetaMenu.Part<Transform>(popup, "notUpgradableButton").gameObject.activeSelf);
             uint gold = AppUser.Instance.SoftCurrency;
             MetaMenu.Tap(popup, "upgradeButton");
             run.RunUntil(() => soldier.UserMercenary.Level == 2, "the upgrade");
@@ -37,6 +38,7 @@ namespace Outpost.Tests.Menu
             Assert.Equal(stored.SoftCurrency, AppUser.Instance.SoftCurrency);
             Assert.Equal("Level 2", MetaMenu.Part<TMPro.TMP_Text>(popup, "levelText").text);
             Assert.False(MetaMenu.Part<Transform>(popup, "upgradeButton").gameObject.activeSelf);
+            Assert.True(MetaMenu.Part<Transform>(popup, "notUpgradableButton").gameObject.activeSelf);
             MetaMenu.NoException(run);
         }
 

@@ -131,7 +131,7 @@ public class MercenaryInfoPopupView : BaseUIView
 
         lockedLabelContainer.SetActive(false);
         medalContainer.SetActive(true);
-        notUpgradableButton.gameObject.SetActive(true);
+        notUpgradableButton.gameObject.SetActive(!UserMercenary.IsUpgradable);
 
         // check for reward not received yet
         if (!AppUser.Instance.MercenaryClassMap.ContainsKey(UserMercenary.CmClass.Id))
