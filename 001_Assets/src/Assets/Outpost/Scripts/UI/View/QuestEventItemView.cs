@@ -121,6 +121,12 @@ namespace Pellabex.Outpost.UI.View
         {
             base.OnDestroy();
 
+            if (!string.IsNullOrEmpty(timerId))
+            {
+                TimeManager.StopTimer(timerId);
+                TimeManager.UnregisterTimerCallback(timerId, ShowTimerCallback);
+            }
+
             if (QuestEventFinished != null)
             {
                 foreach(var handler in QuestEventFinished.GetInvocationList()) 
