@@ -66,6 +66,7 @@ namespace Pellabex.Parzival.System
 
         private void ProcessOnExited(object sender, global::System.EventArgs e)
         {
+            process.WaitForExit();
             exited = true;
 
             Process proc = sender as Process;
