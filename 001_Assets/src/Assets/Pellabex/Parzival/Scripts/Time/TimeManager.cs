@@ -242,6 +242,7 @@ namespace Pellabex.Parzival.Time
 		private static IEnumerator ProcessTimer1(string timerId, float intervalSeconds)
 		{
 			yield return new WaitForSecondsRealtime(intervalSeconds);
+			timerCoroutineMap.TryGetValue(timerId, out var coroutine);
 			
 			EventManager.Dispatch(null, EventTimerTick, timerId, intervalSeconds);
 			if (TimerTick != null) TimerTick(timerId, intervalSeconds);
@@ -255,7 +256,7 @@ namespace Pellabex.Parzival.Time
 				}
 			}
 
-			ProcessTimer0(timerId, intervalSeconds);
+			if (timerCoroutineMap.TryGetValue(timerId, out var current) && current == coroutine) ProcessTimer0(timerId, intervalSeconds);
 		}
 
 		public static void Log(object message)
