@@ -189,8 +189,10 @@ namespace Pellabex.Outpost.Audio
             }
             else
             {
-                GoTween goTween = musicPoolableAudioSource.TweenVolume(0f, fade, 0f, GoEaseType.Linear, GoUpdateType.TimeScaleIndependentUpdate);
-                goTween.setOnCompleteHandler(OnMusicFadeOutTweenComplete);
+                PoolableAudioSource fadingSource = musicPoolableAudioSource;
+                musicPoolableAudioSource = null;
+                GoTween goTween = fadingSource.TweenVolume(0f, fade, 0f, GoEaseType.Linear, GoUpdateType.TimeScaleIndependentUpdate);
+                goTween.setOnCompleteHandler(t => fadingSource.Return());
             }
         }
 
