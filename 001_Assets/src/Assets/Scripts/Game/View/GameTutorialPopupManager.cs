@@ -233,6 +233,7 @@ namespace Pellabex.Outpost.Game.View
                 {
                     RemovePopupForEntity(currentEntity);
                     currentEntity = null;
+                    entityToShow = null;
                 }
             }
 
