@@ -45,6 +45,9 @@ namespace UnityEngine
             }
         }
 
+        // Unity: the camera rendering now; nothing renders here, so none.
+        public static Camera current => null;
+
         public float fieldOfView { get => fov; set => fov = value; }
         public float nearClipPlane { get => near; set => near = value; }
         public float farClipPlane { get => far; set => far = value; }

@@ -23,6 +23,13 @@ namespace Pellabex.Parzival.Graphics
             PreRendered(Camera);
         }
 
+        private void OnRenderObject()
+        {
+            if (Camera.current != Camera) return;
+
+            OnRender();
+        }
+
         private void OnRender()
         {
             if (Rendered == null) return;
