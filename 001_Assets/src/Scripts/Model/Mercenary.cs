@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Lidgren.Network;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model.Config;
@@ -244,9 +245,9 @@ namespace Pellabex.Senso.Model
             {
                 case ItemType.Battery:
                     BatteryNumericalValue += int.Parse(item.CmItem.Value[0]);
-                    healthBonus += float.Parse(item.CmItem.Value[1]) / 100;
-                    DamageBonus += float.Parse(item.CmItem.Value[2]) / 100;
-                    SpecialDamageBonus += float.Parse(item.CmItem.Value[3]) / 100;
+                    healthBonus += float.Parse(item.CmItem.Value[1], CultureInfo.InvariantCulture) / 100;
+                    DamageBonus += float.Parse(item.CmItem.Value[2], CultureInfo.InvariantCulture) / 100;
+                    SpecialDamageBonus += float.Parse(item.CmItem.Value[3], CultureInfo.InvariantCulture) / 100;
                     maxEnergy = baseMaxEnergy * (1 + healthBonus);
                     break;
                 case ItemType.Supply:

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 
@@ -121,19 +122,19 @@ namespace Pellabex.Senso.Utils
 					break;
 
 				case "Ammo":
-					value = float.Parse(cmItem.Value[1]);
+					value = float.Parse(cmItem.Value[1], CultureInfo.InvariantCulture);
 					break;
 
 				case "Health":
-					value = float.Parse(cmItem.Value[0]);
+					value = float.Parse(cmItem.Value[0], CultureInfo.InvariantCulture);
 					break;
 
 				case "Armor":
-					value = float.Parse(cmItem.Value[0]);
+					value = float.Parse(cmItem.Value[0], CultureInfo.InvariantCulture);
 					break;
 
 				case "SpecialAmmo":
-					value = float.Parse(cmItem.Value[0]);
+					value = float.Parse(cmItem.Value[0], CultureInfo.InvariantCulture);
 					break;
 
 				case "Flare":				

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -81,9 +82,9 @@ namespace Pellabex.Parzival.Graphics
         {
             var values = readLine.Split(' ');
             return new Vector3(
-                Convert.ToSingle(values[0]),
-                Convert.ToSingle(values[1]),
-                Convert.ToSingle(values[2]));
+                Convert.ToSingle(values[0], CultureInfo.InvariantCulture),
+                Convert.ToSingle(values[1], CultureInfo.InvariantCulture),
+                Convert.ToSingle(values[2], CultureInfo.InvariantCulture));
         }
 
         private static int GetCount(string readLine)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Physics;
@@ -1104,8 +1105,8 @@ namespace Pellabex.Senso.Model
 
 			for(int i = 0; i < CmArena.TargetPositions.Length; i += 3)
 			{
-				float x = float.Parse(CmArena.TargetPositions[i]);
-				float z = float.Parse(CmArena.TargetPositions[i + 1]);
+				float x = float.Parse(CmArena.TargetPositions[i], CultureInfo.InvariantCulture);
+				float z = float.Parse(CmArena.TargetPositions[i + 1], CultureInfo.InvariantCulture);
 				int id = int.Parse(CmArena.TargetPositions[i + 2]);
 
 				Server_CreateCrate(id, new Math.Point(x, 0, z));
