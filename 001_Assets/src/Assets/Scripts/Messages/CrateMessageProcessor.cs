@@ -42,6 +42,11 @@ namespace Pellabex.Outpost.Game.Message
             int requesterId = binaryReader.ReadInt32();
 
             Crate crate = game.GetCrate(entityId);
+            if (crate == null)
+            {
+                game.Shared_DestroyEntity(entityId);
+                return;
+            }
             int crateType = (int)crate.CmCrate.Type;
             if (crateType == CrateTypeEnergy)
             {
