@@ -185,7 +185,7 @@ namespace Pellabex.Senso.Model
                         }
                         this.Collider.Position.Y = position.Y;
 
-                        float angleDelta = Mathf.DeltaAngle(Angle, angle);
+                        float angleDelta = Mathf.Abs(Mathf.DeltaAngle(Angle, angle));
                         if (angleDelta > 10) {
                             Angle = angle;
                         } else if(angleDelta > config.ReconciliationAngleIFT) {
