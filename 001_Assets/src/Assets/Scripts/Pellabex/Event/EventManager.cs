@@ -54,17 +54,17 @@ namespace Pellabex.Parzival.Event
         {
             if (OnceCallbacks.ContainsKey(eventName))
             {
-                foreach (var once in OnceCallbacks[eventName])
+                var onceList = OnceCallbacks[eventName];
+                OnceCallbacks.Remove(eventName);
+                foreach (var once in onceList)
                 {
                     once(source, data0, data1);
                 }
-
-                OnceCallbacks.Remove(eventName);
             }
             
             if (Callbacks.ContainsKey(eventName))
             {
-                foreach (var cb in Callbacks[eventName])
+                foreach (var cb in Callbacks[eventName].ToArray())
                 {
                     cb(source, data0, data1);
                 }
