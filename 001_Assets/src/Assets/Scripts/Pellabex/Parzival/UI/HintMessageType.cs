@@ -9,6 +9,6 @@ namespace Pellabex.Parzival.UI
         Normal,
         AutoClose,
         TapToClose = Normal,
-        Persistent
+        Persistent = AutoClose + 1
     }
 }
