@@ -123,7 +123,7 @@ namespace Pellabex.Parzival.UI
             {
                 Debug.LogWarning($"UIManager.AddCanvas overriding layer {layer}");
             }
-            canvases.Add(layer, canvas);
+            canvases[layer] = canvas;
         }
         
         public static RectTransform GetCanvas(UILayer layer)
