@@ -761,6 +761,9 @@ namespace Pellabex.Senso.Model
 			if (merc.Revealed)
 				return true;
 
+			if (viewerTeamIndex < 0)
+				return false;
+
 			Team team = teams[viewerTeamIndex];
 			if (!team.IsBuildingVisible (merc.TileX, merc.TileZ))
 				return false;
@@ -1733,7 +1736,7 @@ namespace Pellabex.Senso.Model
 
 				if(m.Alive && m.Grounded && m != projectile.lastEntityHit && WithinImpactRange(projectile.LastPosition, m.Collider.Position, Math.Point.ModuleXZ(projectile.Speed) + 2.0f))
 				{
-					if(projectile.Weapon.Mercenary == null || m == projectile.Weapon.Mercenary)
+					if(projectile.Weapon.Mercenary != null && m == projectile.Weapon.Mercenary)
 					{
 						// Check owner collider
 						if(cmProjectile.HasOwnerEffect)
@@ -1741,7 +1744,7 @@ namespace Pellabex.Senso.Model
 							collided = CheckProjectileMercenaryImpact(projectile, m, cmProjectile.OwnerEffect);
 						}
 					}
-					else if(projectile.Weapon.Mercenary == null || m.TeamIndex == projectile.Weapon.Mercenary.TeamIndex)
+					else if(projectile.Weapon.Mercenary != null && m.TeamIndex == projectile.Weapon.Mercenary.TeamIndex)
 					{
 						// Check team collider
 						if(cmProjectile.HasTeamEffect)
