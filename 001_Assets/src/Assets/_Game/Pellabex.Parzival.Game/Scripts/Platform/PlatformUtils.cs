@@ -183,7 +183,7 @@ namespace Pellabex.Parzival.Platform
                 vibrate = vibrate
             };
             var localNotificationId = EtceteraAndroid.scheduleNotification(notificationConfig);
-            localNotificationMap.Add(id, localNotificationId);
+            localNotificationMap[id] = localNotificationId;
             return localNotificationId;
         }
 
