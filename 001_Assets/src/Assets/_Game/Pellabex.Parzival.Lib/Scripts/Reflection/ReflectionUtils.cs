@@ -57,7 +57,7 @@ namespace Pellabex.Parzival.Reflection
             // cache generic
             if (jsonUtilityFromJsonMethodInfo == null)
             {
-                jsonUtilityFromJsonMethodInfo = GetMemberInfo(typeof(JsonUtility), FromJsonMethodName) as MethodInfo;
+                jsonUtilityFromJsonMethodInfo = Array.Find(typeof(JsonUtility).GetMethods(BindingFlags.Public | BindingFlags.Static), m => m.Name == FromJsonMethodName && m.IsGenericMethodDefinition);
             }
 
             if (!JsonUtilityFromJsonGenericMethodInfoMap.ContainsKey(type))
