@@ -62,11 +62,6 @@ namespace Pellabex.Outpost.Game.Camera
 
 		public void Shake(float amplitude, float distance, ShakeMode mode = ShakeMode.Auto)
 		{
-			if (Active)
-			{
-				return;
-			}
-
 			if (distance >= MaxRange)
 			{
 				return;

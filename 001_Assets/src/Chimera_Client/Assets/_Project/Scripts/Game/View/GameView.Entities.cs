@@ -473,7 +473,7 @@ namespace Pellabex.Outpost.Game.View
         float dz = cameraPosition.z - z;
         float distance = Mathf.Sqrt(dx * dx + dz * dz);
 
-        Pellabex.Outpost.Game.Camera.GameCamera.Instance.Shake(cmExplosion.ShakeAmount, distance, Pellabex.Outpost.Game.Camera.ShakeMode.Auto);
+        Pellabex.Outpost.Game.Camera.GameCamera.Instance.Shake(cmExplosion.ShakeAmount, distance, Pellabex.Outpost.Game.Camera.ShakeMode.Explosion);
       }
     }
 
