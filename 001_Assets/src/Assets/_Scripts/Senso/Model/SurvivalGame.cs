@@ -250,6 +250,11 @@ namespace Pellabex.Senso.Model
             curTeamId++;
           }
 
+          if (pickingOptions.Count == 1)
+          {
+            pickingOptions[0].SetTeam(curTeamId);
+          }
+
           break;
       }
 
