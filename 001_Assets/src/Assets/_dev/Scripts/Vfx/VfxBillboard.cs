@@ -7,15 +7,17 @@ namespace Pellabex.Parzival.Vfx
     public class VfxBillboard : MonoBehaviour
     {
         private static Camera targetCamera;
+        private static Camera chosenCamera;
 
         public static void ChangeTargetCamera(Camera newCamera)
         {
+            chosenCamera = newCamera;
             targetCamera = newCamera;
         }
 
         private void OnEnable()
         {
-            targetCamera = GameCamera.Instance?.UnityCamera;
+            targetCamera = chosenCamera != null ? chosenCamera : GameCamera.Instance?.UnityCamera;
 
             if (targetCamera == null)
             {
