@@ -68,6 +68,7 @@ namespace Pellabex.Parzival.Vfx
 
         public void ResetAll()
         {
+            ClearRoutine();
             Destroyed = false;
             InternalReset();
         }
