@@ -89,8 +89,6 @@ namespace Pellabex.Outpost.Game.View
       foreach (EntityView entityView in entityViews.Values.ToList())
       {
         RemoveEntity(entityView.Entity);
-
-        OutpostGameObjectPoolManager.Instance.Return(entityView);
       }
 
       entityViews.Clear();
@@ -107,8 +105,6 @@ namespace Pellabex.Outpost.Game.View
           RemoveEntity(entityView.Entity);
 
           entityViews.Remove(entityView.Entity);
-
-          OutpostGameObjectPoolManager.Instance.Return(entityView);
         }
       }
     }
