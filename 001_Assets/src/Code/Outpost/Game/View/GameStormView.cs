@@ -104,9 +104,9 @@ namespace Pellabex.Outpost.Game.View
         {
             var pivot = Vector3.zero;
 
-            var maxCircleLength = arcLength * Mathf.Max(1, Mathf.Floor(radius / 4));
             var circumference = 2 * Mathf.PI * radius;
-            var numFullCircles = circumference / maxCircleLength;
+            var maxCircleLength = Mathf.Max(arcLength * Mathf.Max(1, Mathf.Floor(radius / 4)), circumference / 70f);
+            var numFullCircles = Mathf.Min(circumference / maxCircleLength, 70f);
             var integerPart = Mathf.FloorToInt(numFullCircles);
             var fractionalPart = numFullCircles % 1;
             var hasFraction = fractionalPart > 0f;
