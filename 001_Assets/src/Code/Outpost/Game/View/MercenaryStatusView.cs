@@ -297,6 +297,9 @@ public class MercenaryStatusView : BaseUIView
 	{
 		tween.destroy();
 		healthBarTweenInProgress = false;
+		healthTemp = healthTarget;
+		healthTempBack = healthTarget;
+		UpdateMercenaryHealthUI(true);
 	}
 
 	private void OnHealthTweenUpdate(AbstractGoTween tween)
