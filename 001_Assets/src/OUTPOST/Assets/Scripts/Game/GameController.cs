@@ -1695,7 +1695,7 @@ namespace Pellabex.Outpost.Game {
 
         private void OutpostAppPause(OutpostApp source, bool isPaused) {
             if (isPaused) {
-                int aliveMercenaryCount = Game.AliveMercenaryCount();
+                int aliveMercenaryCount = Game != null ? Game.AliveMercenaryCount() : 0;
                 float duration = (float) System.Math.Ceiling(DateTime.UtcNow.Subtract(gameStartTimeUtc).TotalSeconds);
 
                 EventManager.Dispatch(null, EventGamePause, GameQuitAnalyticData.FromGameQuitResponse(duration, State, aliveMercenaryCount, UserMercenary));
@@ -1703,7 +1703,7 @@ namespace Pellabex.Outpost.Game {
         }
 
         private void OutpostAppQuit(OutpostApp source) {
-            int aliveMercenaryCount = Game.AliveMercenaryCount();
+            int aliveMercenaryCount = Game != null ? Game.AliveMercenaryCount() : 0;
             float duration = (float) System.Math.Ceiling(DateTime.UtcNow.Subtract(gameStartTimeUtc).TotalSeconds);
 
             EventManager.Dispatch(null, EventGameQuit, GameQuitAnalyticData.FromGameQuitResponse(duration, State, aliveMercenaryCount, UserMercenary));
