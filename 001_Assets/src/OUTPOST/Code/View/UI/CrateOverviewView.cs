@@ -169,7 +169,7 @@ public class CrateOverviewView : BaseUIView
 		LocalisationManager.ApplyLiteral(goldAmountField, string.Format("{0} - {1}",
 			this.reward.CMReward.MinSoftCurrency.Apply(arenaIndex),
 			this.reward.CMReward.MaxSoftCurrency.Apply(arenaIndex)));
-		LocalisationManager.ApplyLocaleId(cardAmountField, this.reward.CMReward.MaxMercenaryXp.Apply(arenaIndex).ToString());
+		LocalisationManager.ApplyLiteral(cardAmountField, this.reward.CMReward.MaxMercenaryXp.Apply(arenaIndex).ToString());
 
 		this.SetupCard(0, this.commonAmountField, this.commonCard);
 		this.SetupCard(1, this.rareAmountField, this.rareCard);
@@ -182,7 +182,7 @@ public class CrateOverviewView : BaseUIView
 		}
 		this.crateImage.sprite = crateSprite;
 
-		LocalisationManager.ApplyLocaleId(timeAmountField, this.reward.UnlockRemainingTime > TimeSpan.Zero ?
+		LocalisationManager.ApplyLiteral(timeAmountField, this.reward.UnlockRemainingTime > TimeSpan.Zero ?
 			DateUtils.TimespanToFormattedString(this.reward.UnlockRemainingTime) : DateUtils.SecondsToFormattedString((int) this.reward.UnlockTime));
 		LocalisationManager.ApplyFormattedLocaleId(buyNowAmountField, "hard_currency_price", this.rewardCost);
 
@@ -221,7 +221,7 @@ public class CrateOverviewView : BaseUIView
 			uint arenaIndex = AppUser.Instance.ArenaIndex;
 			int rarityValue = (int) cmReward.MaxRarityMercenaryXp[rarityID].Apply(arenaIndex);
 			string finalString = rarityValue > 0 ? rarityValue.ToString() : UnknownString;
-			LocalisationManager.ApplyLocaleId(textTarget, string.Format("x{0}", finalString));
+			LocalisationManager.ApplyLiteral(textTarget, string.Format("x{0}", finalString));
 		}
 		else
 		{
