@@ -35,6 +35,7 @@ namespace Pellabex.Outpost.Game.View.UI
 			base.Init(id, parent);
 
 			this.time = time;
+			this.userNameText.text = userName;
 
 			TimeManager.UnregisterTimerCallback("TimeManager.OneSecondTimer", this.OnTimeManagerOneSecondTimerTick);
 			TimeManager.RegisterTimerCallback("TimeManager.OneSecondTimer", this.OnTimeManagerOneSecondTimerTick);
