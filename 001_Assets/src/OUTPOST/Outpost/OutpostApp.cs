@@ -119,7 +119,7 @@ namespace Pellabex.Outpost
 		private static void TaskSchedulerOnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
 		{
 			Debug.LogError($"[OutpostApp.TaskSchedulerOnUnobservedTaskException] unobserved task exception {e.Exception.Message}");
-			throw e.Exception;
+			e.SetObserved();
 		}
 
 		private void SceneManagerOnActiveSceneChanged(UnityEngine.SceneManagement.Scene sourceScene, UnityEngine.SceneManagement.Scene targetScene)
