@@ -170,7 +170,7 @@ namespace Pellabex.Outpost.UI.View
                 var currencyExplosionViewInstance = Instantiate(currencyExplosionView);
                 var spawnPosition = questPanelView.QuestItemContainer.position;
                 currencyExplosionViewInstance.Init(UIManager.GetCanvas(UILayer.Foreground), (int)oldQuestPoints, (int)newQuestPoints, spawnPosition, questPointsTarget.position, "questPoints", questPointsText,questPointsSlider, (int)questPanelView.TargetRewardPoints, 1, true);
-                SetOldPropertyValues();
+                oldQuestPoints = newQuestPoints;
             }
         }
 
