@@ -90,7 +90,7 @@ namespace Pellabex.Parzival.Net
                 Debug.LogWarning(string.Format("[WebServiceManager.AddRouteTypeMap] overriding route {0} type map with type {1}", route, type.FullName));
             }
 
-            routeTypeMap.Add(route, type);
+            routeTypeMap[route] = type;
             return routeTypeMap.Count;
         }
 
@@ -145,7 +145,7 @@ namespace Pellabex.Parzival.Net
 
             foreach (KeyValuePair<string, object> entry in data)
             {
-                request.AddField(entry.Key, JsonUtility.ToJson(entry.Value));
+                request.AddField(entry.Key, entry.Value is string || (entry.Value != null && entry.Value.GetType().IsPrimitive) ? global::System.Convert.ToString(entry.Value, global::System.Globalization.CultureInfo.InvariantCulture) : JsonUtility.ToJson(entry.Value));
             }
 
             request.Send();
