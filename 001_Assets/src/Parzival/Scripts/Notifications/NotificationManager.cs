@@ -113,6 +113,11 @@ namespace Pellabex.Parzival.Notifications
         {
             Debug.LogWarning("[NotificationManager.ScheduleReminderLocalNotifications]");
 
+            if (ConfigManager.Config == null)
+            {
+                return;
+            }
+
             DateTime shortReminderNotificationTime = DateTime.Parse(ConfigManager.Config.ShortNotificationLocalTime);
             DateTime longReminderNotificationTime = DateTime.Parse(ConfigManager.Config.LongNotificationLocalTime);
 
