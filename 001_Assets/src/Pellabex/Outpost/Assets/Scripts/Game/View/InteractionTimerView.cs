@@ -70,7 +70,7 @@ namespace Pellabex.Outpost.Game.View
 
     private void UpdateTimer(float timeLeft)
     {
-      int roundTime = Mathf.CeilToInt(timeLeft);
+      int roundTime = Mathf.Max(0, Mathf.CeilToInt(timeLeft));
 
       if (roundTime == lastRoundedTimeLeft) return;
 
