@@ -144,6 +144,7 @@ namespace Pellabex.Parzival.Analytics
             
             FirebaseAnalytics.LogEvent(eventName, parameters);
             
+            eventData = new Dictionary<string, object>(eventData);
             ApplyCustomProperties(eventData);
 
             var message = new StringBuilder();
@@ -188,7 +189,7 @@ namespace Pellabex.Parzival.Analytics
         {
             foreach (var propertyName in customProperties.Keys)
             {
-                eventData.Add(propertyName, customProperties[propertyName]);
+                eventData[propertyName] = customProperties[propertyName];
             }
 
             if (customPropertyProcessor == null)

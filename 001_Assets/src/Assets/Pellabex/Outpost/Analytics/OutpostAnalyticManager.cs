@@ -173,13 +173,13 @@ namespace Pellabex.Outpost.Analytics
 
             var user = AppUser.Instance;
             
-            eventData.Add("u:xp", user.Xp.ToString());
-            eventData.Add("u:level", user.Level.ToString());
-            eventData.Add("u:elo", user.Elo.ToString());
-            eventData.Add("u:arena", user.ArenaIndex.ToString());
-            eventData.Add("u:soft", user.SoftCurrency.ToString());
-            eventData.Add("u:hard", user.HardCurrency.ToString());
-            eventData.Add("u:tut", user.TutorialComplete.ToString());
+            eventData["u:xp"] = user.Xp.ToString();
+            eventData["u:level"] = user.Level.ToString();
+            eventData["u:elo"] = user.Elo.ToString();
+            eventData["u:arena"] = user.ArenaIndex.ToString();
+            eventData["u:soft"] = user.SoftCurrency.ToString();
+            eventData["u:hard"] = user.HardCurrency.ToString();
+            eventData["u:tut"] = user.TutorialComplete.ToString();
 
         }
         private static void BootstrapManagerOnBootstrapProgress(BootstrapStep step, float time)
