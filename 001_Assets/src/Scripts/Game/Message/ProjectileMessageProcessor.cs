@@ -113,7 +113,7 @@ namespace Pellabex.Outpost.Game.Message
                         {
                             var mercenary = weapon.Mercenary;
                             var mercenaryView = gameView.GetMercenaryView(mercenary.Id);
-                            mercenaryView.ImpactShield();
+                            if (mercenaryView != null) mercenaryView.ImpactShield();
                         }
                         break;
 
@@ -129,7 +129,7 @@ namespace Pellabex.Outpost.Game.Message
                 {
                     var mercenary = weapon.Mercenary;
                     var mercenaryView = gameView.GetMercenaryView(mercenary.Id);
-                    mercenaryView.ImpactShield();
+                    if (mercenaryView != null) mercenaryView.ImpactShield();
                 }
                 else
                 {
