@@ -152,6 +152,24 @@ namespace Outpost.Tests.Senso
 		}
 
 		[Fact]
+		public void AFallenMercenaryDropsHalfItsAmmoAndKeepsTheOtherHalf()
+		{
+			if (Isolated.Run(this)) return;
+			using SensoModel model = SensoModel.Load();
+			Game game = TrainingGame(model);
+			Mercenary user = SensoModel.User(game, new Point(11f, 0f, 3f));
+			Mercenary enemy = SensoModel.Bot(game, 1, TeamType.Bots, "class_5", 500f, new Point(12f, 0f, 3f));
+			user.UpdateEnergy(1f, 500f, 0f, 100f);
+			user.CurrentAmmoAmount[2] = 9;
+
+			Fire(enemy, user.Collider.Position);
+			game.ServerUpdate();
+			Assert.False(user.Alive);
+			Assert.Equal(5, user.CurrentAmmoAmount[2]);
+			Assert.Equal(4f, game.GetItems().Single(i => i.ItemType == ItemType.Ammo).Value);
+		}
+
+		[Fact]
 		public void MercenariesStopAtWallsAndBuildingsAndWadeThroughWater()
 		{
 			if (Isolated.Run(this)) return;

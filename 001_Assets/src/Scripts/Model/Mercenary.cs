@@ -486,10 +486,11 @@ namespace Pellabex.Senso.Model
             } while (cmItem != null);
 
             // Decrease ammo from every calibre
-            foreach (var calibre in CurrentAmmoAmount.Keys)
+            foreach (var calibre in new List<int>(CurrentAmmoAmount.Keys))
             {
                 int currentAmount = CurrentAmmoAmount[calibre];
                 if (currentAmount <= 0) continue;
+                CurrentAmmoAmount[calibre] = currentAmount - currentAmount / 2;
 
                 int itemId = GetNewId();
                 cmItem = game.ConfigModel.GetAmmoItemByCalibreAndAmmoAmount(calibre, currentAmount / 2);
