@@ -74,7 +74,7 @@ namespace Pellabex.Outpost.Graphics
                 return;
             }
 
-            targetLight.transform.Translate(scrollVector * scrollSpeed * Time.deltaTime, Space.Self);
+            targetLight.transform.Translate(scrollVector * scrollSpeed * Time.deltaTime, Space.World);
 
             Vector3 offset = targetLight.transform.position - startPosition;
             if (offset.sqrMagnitude > sqrCookieSize)
