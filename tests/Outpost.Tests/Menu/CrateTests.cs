@@ -45,6 +45,25 @@ namespace Outpost.Tests.Menu
         }
 
         [Fact]
+        public void MaintenanceWhileStartingACrateShowsOnlyTheMaintenancePopup()
+        {
+            if (Isolated.Run(this)) return;
+
+            using OutpostRun run = MetaMenu.Start();
+            DefaultRewardView slot = OutpostRun.Find<DefaultRewardView>();
+            MetaMenu.Tap(slot, "idleRewardView/button");
+            CrateOverviewView overview = Overview(run);
+            run.Backend.Data.Rules.Maintenance = true;
+            MetaMenu.Tap(overview, "startButton");
+            run.RunUntil(() => OutpostRun.Find<PopupView>() != null, "the maintenance popup");
+            run.RunFor(0.5f);
+            PopupView popup = Assert.Single(OutpostRun.FindAll<PopupView>());
+            Assert.Contains(popup.GetComponentsInChildren<TMPro.TMP_Text>(), text => text.text == "Maintenance");
+            Assert.Equal(RewardState.Default, slot.Reward.State);
+            Assert.False(Host.QuitRequested);
+        }
+
+        [Fact]
         public void ForcingWithoutEnoughHardCurrencyOffersTheShop()
         {
             if (Isolated.Run(this)) return;

@@ -73,8 +73,6 @@ namespace Pellabex.Outpost.Net
 		private static void RequestOnError(HTTPRequest request, RequestError error, int statusCode, string message,
 			object extraData)
 		{
-			var popupView = UIManager.ShowPopup("general_error_title".ToLocale(), "general_error_body".ToLocale(),
-				new[] {"option_cancel".ToLocale(), "option_accept".ToLocale()});
 
 			
 			var extraDataTuple = extraData as Tuple<RequestCompleteCallback, RequestErrorCallback, Object>;
@@ -87,12 +85,14 @@ namespace Pellabex.Outpost.Net
 				? realExtraTuple.Item3
 				: null;
 			
-			if (ConfigManager.Config.BushidoCustomErrorStatusCodes.Contains(statusCode))
+			if (ConfigManager.Config.BushidoCustomErrorStatusCodes.Contains(statusCode) && ProcessCustomError(statusCode,message))
 			{
-				ProcessCustomError(statusCode,message);
+				return;
 			}
 			else
 			{
+				var popupView = UIManager.ShowPopup("general_error_title".ToLocale(), "general_error_body".ToLocale(),
+					new[] {"option_cancel".ToLocale(), "option_accept".ToLocale()});
 				popupView.ExtraData = new Tuple<HTTPRequest, RequestError, int, string, Object, RequestErrorCallback>(request, error, statusCode, message, realExtraData, errorCallback);
 				popupView.Closed += ErrorPopupViewOnClosed;
 				popupView.OptionSelected += ErrorPopupOnOptionSelected;
