@@ -238,7 +238,8 @@ namespace Pellabex.Outpost.UI.View.Rewards
                 remainingContainerGameObject.SetActive(true);
 
                 string classId = rewardMecenaryData.ClassId;
-                CMClass cMMercenary = ConfigManager.ConfigModel.ClassMap[classId];
+                CMClass cMMercenary;
+                ConfigManager.ConfigModel.ClassMap.TryGetValue(classId, out cMMercenary);
 
                 if (cMMercenary != null)
                 {
@@ -450,7 +451,13 @@ namespace Pellabex.Outpost.UI.View.Rewards
             {
                 string classId = rewardContentData.Mercenaries[i].ClassId;
 
-                CMClass cMMercenary = ConfigManager.ConfigModel.ClassMap[classId];
+                CMClass cMMercenary;
+                ConfigManager.ConfigModel.ClassMap.TryGetValue(classId, out cMMercenary);
+
+                if (cMMercenary == null)
+                {
+                    continue;
+                }
 
                 Sprite sprite = AssetManager.LoadFromBundleAndPath<Sprite>("mercenaries", $"Assets/Outpost/Textures/Mercenary/{cMMercenary.PortraitId}_sprite.png");
 
