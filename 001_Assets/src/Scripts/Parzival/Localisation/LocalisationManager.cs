@@ -196,7 +196,7 @@ namespace Pellabex.Parzival.Localisation
                 return hardcodedLocales[localeId];
             }
 
-            if (locales[DefaultLanguage].ContainsKey(localeId))
+            if (locales.ContainsKey(DefaultLanguage) && locales[DefaultLanguage].ContainsKey(localeId))
             {
                 return locales[DefaultLanguage][localeId];
             }
