@@ -74,10 +74,10 @@ public class HintMessageView : BaseUIView
 
 			case HintMessagePosition.TopLeft:
 
-				this.startPosition.x = width / 2 + this.rectTransform.sizeDelta.x;
+				this.startPosition.x = -width / 2 - this.rectTransform.sizeDelta.x;
 				this.startPosition.y = height / 2 - this.rectTransform.sizeDelta.y / 2 - PaddingYTop;
 
-				this.endPosition.x = width / 2 - this.rectTransform.sizeDelta.x / 2 - PaddingX;
+				this.endPosition.x = -width / 2 + this.rectTransform.sizeDelta.x / 2 + PaddingX;
 				this.endPosition.y = height / 2 - this.rectTransform.sizeDelta.y / 2 - PaddingYTop;
 				break;
 
@@ -101,10 +101,10 @@ public class HintMessageView : BaseUIView
 
 			case HintMessagePosition.BottomLeft:
 
-				this.startPosition.x = width / 2 + this.rectTransform.sizeDelta.x;
+				this.startPosition.x = -width / 2 - this.rectTransform.sizeDelta.x;
 				this.startPosition.y = -height / 2 + this.rectTransform.sizeDelta.y / 2 + PaddingYBottom;
 
-				this.endPosition.x = width / 2 - this.rectTransform.sizeDelta.x / 2 - PaddingX;
+				this.endPosition.x = -width / 2 + this.rectTransform.sizeDelta.x / 2 + PaddingX;
 				this.endPosition.y = -height / 2 + this.rectTransform.sizeDelta.y / 2 + PaddingYBottom;
 				break;
 		}
