@@ -47,7 +47,7 @@ namespace Pellabex.Outpost.Game.View
 
 		private void Update()
 		{
-			if (currentAlpha < 0.99f)
+			if (initialised && currentAlpha < 0.99f)
 			{
 				currentAlpha = Mathf.Lerp(currentAlpha, targetAlpha, alphaSpeed * Time.deltaTime);
 				meshRenderer.sharedMaterial.SetFloat(ShaderProperties.Alpha, currentAlpha);
