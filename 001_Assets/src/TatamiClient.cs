@@ -339,7 +339,7 @@ namespace Pellabex.Outpost.Net {
                         break;
 
                     case NetIncomingMessageType.Data:
-                        var stream = new MemoryStream(im.Data);
+                        var stream = new MemoryStream((byte[])im.Data.Clone());
                         var binaryReader = new BinaryReader(stream);
                         var firstByte = binaryReader.ReadByte();
 
@@ -556,6 +556,7 @@ namespace Pellabex.Outpost.Net {
                     }
                 } else if (isHighLatency) {
                     isHighLatency = false;
+                    highLatencyCounter = 0;
                     OutpostApp.SynchronizationContext.Post(_ => { HighLatencyFinished?.Invoke(this); }, null);
                 }
             }
@@ -567,6 +568,7 @@ namespace Pellabex.Outpost.Net {
                 udpClient.ConnectionStatus != NetConnectionStatus.Disconnected) {
                 udpClient?.Disconnect("Requested by user");
             }
+            udpClient?.Shutdown("Requested by user");
         }
 
         public void Dispose() {

@@ -371,6 +371,14 @@ namespace Lidgren.Network
             Close(byeMessage);
         }
 
+        // Lidgren: disconnects and stops the peer; it must be started again before a connect.
+        public void Shutdown(string bye)
+        {
+            Disconnect(bye);
+            running?.Cancel();
+            running = null;
+        }
+
         // Private methods ////
 
         private static IPAddress ResolveAddress(string host)
