@@ -46,8 +46,11 @@ public class QuestSkipView : BaseUIView
     [SerializeField]
     private TMP_ColorGradient affordableGradient;
 
+    private bool affordable;
+
     public void Init(string id, BaseUIView parent, bool affordableCost, Quest quest)
     {
+        affordable = affordableCost;
         base.Init(id, parent);
         
         LocalisationManager.ApplyLocaleId(skipInfoText, "quest_skip_info");
@@ -83,7 +86,7 @@ public class QuestSkipView : BaseUIView
         base.Enable(recursively);
 
         closeButton.interactable = true;
-        skipButton.interactable = true;
+        skipButton.interactable = affordable;
     }
 
     protected override void OnDestroy()
