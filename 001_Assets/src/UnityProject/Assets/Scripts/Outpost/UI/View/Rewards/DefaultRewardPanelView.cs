@@ -98,7 +98,7 @@ namespace Pellabex.Outpost.UI.View.Rewards
         {
             for (var i = 0; i < rewardViewContainers.Length; i++)
             {
-                DefaultRewardView defaultRewardView = rewardViewContainers[i].GetComponent<DefaultRewardView>();
+                DefaultRewardView defaultRewardView = rewardViewContainers[i].GetComponentInChildren<DefaultRewardView>(true);
 
                 if (defaultRewardView != null && defaultRewardView.Reward.Id == rewardId)
                 {
