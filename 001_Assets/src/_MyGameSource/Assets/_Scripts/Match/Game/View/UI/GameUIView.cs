@@ -426,8 +426,15 @@ namespace Pellabex.Outpost.Game.View.UI
                         else
                         {
                             controlView.Show(false, true);
-                            controlView.ShowWeapon();
-                            controlView.SetWeapon(GameController.Instance.UserMercenary.Weapon.CmWeapon);
+                            if (GameController.Instance.UserMercenary != null)
+                            {
+                                controlView.ShowWeapon();
+                                controlView.SetWeapon(GameController.Instance.UserMercenary.Weapon.CmWeapon);
+                            }
+                            else
+                            {
+                                controlView.HideWeapon();
+                            }
 
                             controlView.ShowJoystick();
                             controlView.HideSecondaryJoystick();
