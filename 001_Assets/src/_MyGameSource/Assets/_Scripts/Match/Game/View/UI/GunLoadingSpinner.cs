@@ -75,9 +75,9 @@ namespace Pellabex.Outpost.UI.View
 
             for (int i = 0; i < reloadCount; i++)
             {
-                if (!bulletList[Mathf.Min(i, bulletCount)].GetActive())
+                if (!bulletList[Mathf.Min(i, bulletCount - 1)].GetActive())
                 {
-                    bulletList[Mathf.Min(i, bulletCount)].ShowBullet();
+                    bulletList[Mathf.Min(i, bulletCount - 1)].ShowBullet();
                 }
             }
         }
