@@ -695,7 +695,7 @@ namespace Pellabex.Outpost.Tutorial
 
         private void ShowHintMessage(string localeId, HintMessageType type, HintMessagePosition position, Action callback = null)
         {
-            this.ShowHintMessage(new string[]{LocalisationManager.GetLocale(localeId)}, type, position, callback);
+            this.ShowHintMessage(new string[]{localeId}, type, position, callback);
         }
         
         private void ShowHintMessage(string[] localeIds, HintMessageType type, HintMessagePosition position, Action callback = null)
@@ -834,7 +834,7 @@ namespace Pellabex.Outpost.Tutorial
                 mercenary.JoystickAngle             = targetAngle;
                 mercenary.JoystickIntensity         = 1.0f;
                 
-                this.mercenaryTargets.Add(mercenaryId, new Tuple<Point, float>(targetPosition, targetRadius));
+                this.mercenaryTargets[mercenaryId] = new Tuple<Point, float>(targetPosition, targetRadius);
             }
         }
 
