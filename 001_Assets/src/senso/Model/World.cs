@@ -74,6 +74,8 @@ namespace Pellabex.Senso.Model
 
             spawnAreas = new Dictionary<int, List<SpawnArea>>();
             spawnAreas[255] = new List<SpawnArea>();
+            for (int j = 0; j < teamCount; j++)
+                spawnAreas[j] = new List<SpawnArea>();
 
             for (int i = 0; i < map.SpawnAreas.Length; i++)
             {
