@@ -20,9 +20,9 @@ namespace Pellabex.Senso.Physics
 				float a = gravity;
 				float m = nominalSpeed.Y / nominalSpeed.X;
 				float A = range * FloatUtils.Sqrt(FloatUtils.Abs(a));
-				float B = FloatUtils.Sqrt(2) * FloatUtils.Sqrt(FloatUtils.Abs(m * m * -yStart - m * range));
-				speed.Y = A / B;
-				speed.X = speed.Y * m;
+				float B = FloatUtils.Sqrt(2) * FloatUtils.Sqrt(FloatUtils.Abs(yStart + m * range));
+				speed.X = A / B;
+				speed.Y = speed.X * m;
 			}
 
 			return speed;
