@@ -45,7 +45,7 @@ namespace Pellabex.Senso.Model.Bushido
 		public bool IsMaxLevel => this.CmClass == null || this.CmClassRarity == null || this.Level >= this.CmClassRarity.LevelXp.Length;
 		public uint CurrentLevelXp => this.IsMaxLevel ? 0 : (uint)(this.CmClassRarity.LevelXp[this.Level] - this.CmClassRarity.LevelXp[this.Level - 1]);
 		public uint XpFromCurrentLevel => this.IsMaxLevel ? 0 : (uint)(this.Xp - this.CmClassRarity.LevelXp[this.Level - 1]);
-		public uint XpToNextLevel => this.IsMaxLevel ? 0 : (uint)(this.CmClassRarity.LevelXp[this.Level] - this.Xp);
+		public uint XpToNextLevel => this.IsMaxLevel || this.Xp >= this.CmClassRarity.LevelXp[this.Level] ? 0 : (uint)(this.CmClassRarity.LevelXp[this.Level] - this.Xp);
 		public float UpgradeNormalizedProgress => this.XpFromCurrentLevel / (float)this.CurrentLevelXp;
 		public bool IsUpgradable => !this.IsMaxLevel && this.UpgradeNormalizedProgress >= 1f;
 		public int UpgradeSoftCurrencyCost => this.IsUpgradable ? this.CmClassRarity.UpgradeSoftCurrencyCost[this.Level - 1] : 0;
