@@ -113,9 +113,9 @@ namespace Outpost.Tests.Services
                     sfx.value = 0.25f;
                     music.value = 0.5f;
 
-                    // The mixer's exposed volumes are in decibels
-                    Assert.Equal(-12.04f, AudioManager.Instance.GetGroupVolume("SfxVolume"), 2);
-                    Assert.Equal(-6.02f, AudioManager.Instance.GetGroupVolume("MusicVolume"), 2);
+                    // The mixer's exposed volumes, in decibels, read back as the sliders' values
+                    Assert.Equal(0.25f, AudioManager.Instance.GetGroupVolume("SfxVolume"), 2);
+                    Assert.Equal(0.5f, AudioManager.Instance.GetGroupVolume("MusicVolume"), 2);
 
                     // What the first run's name popup and tutorial match leave on the backend
                     OutpostServer.User user = run.Backend.Users.Get(AppUser.Instance.Id);
@@ -322,7 +322,7 @@ namespace Outpost.Tests.Services
 
             Assert.Equal(0.25f, OutpostAudioManager.SfxVolume);
             Assert.Equal(0.5f, OutpostAudioManager.MusicVolume);
-            Assert.Equal(-12.04f, AudioManager.Instance.GetGroupVolume("SfxVolume"), 2);
+            Assert.Equal(0.25f, AudioManager.Instance.GetGroupVolume("SfxVolume"), 2);
 
             // The menu music plays at the music volume
             AudioSource menuMusic = OutpostRun.FindAll<AudioSource>().Single(s => s.isPlaying && s.clip != null && s.clip.name == "menu_music");

@@ -84,7 +84,7 @@ namespace Pellabex.Parzival.Audio
 				return 0f;
 			}
 
-			return value;
+			return AudioUtils.DecibelToLinear(value);
 		}
 
 		/// <summary>
@@ -265,6 +265,7 @@ namespace Pellabex.Parzival.Audio
 		{
 			PoolableAudioSource audioSource = GetAudioSource(audioSourceType);
 			audioSource.PlayDelayed(audioClip, delay, loop);
+			ApplyGroupToSource(groupName ?? audioClip.name, audioSource);
 			return audioSource;
 		}
 
@@ -339,6 +340,7 @@ namespace Pellabex.Parzival.Audio
 		{
 			PoolableAudioSource audioSource = GetAudioSource(audioSourceType);
 			audioSource.PlayScheduled(audioClip, time, loop);
+			ApplyGroupToSource(groupName ?? audioClip.name, audioSource);
 			return audioSource;
 		}
 
