@@ -19,7 +19,10 @@ namespace Pellabex.Parzival.Coroutines
 
 		private void OnDestroy()
 		{
-			Instance = null;
+			if (Instance == this)
+			{
+				Instance = null;
+			}
 		}
 
 		public Coroutine StartExternalCoroutine(string methodName)
