@@ -32,7 +32,7 @@ namespace Pellabex.Parzival.Date
 		/// <returns>Returns DateTime object that represents value of the Unix time.</returns>
 		public static DateTime UnixTicksToDateTime(long ticks)
 		{
-			return UnixEpoch.AddMilliseconds(ticks);
+			return UnixEpoch.AddSeconds(ticks);
 		}
 		
 		public static TimeSpan SecondsToTimeSpan(int seconds)
