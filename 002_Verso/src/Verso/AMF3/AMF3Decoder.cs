@@ -105,6 +105,7 @@ namespace Verso.Protocols.AMF3
 				case 10: //Object
 					data = ReadObject();
 					break;
+				case 7: //XMLDocument
 				case 11: //XML string
 					data = ReadXMLString();
 					break;
@@ -213,12 +214,12 @@ namespace Verso.Protocols.AMF3
 			
 			if (b) 
 			{
+                   this.objectlist.Add(array);
   				   for (i=0; i<P; i++) 
    				   {
    				       object asd = this.ReadData();
    				       array.Add(asd);
     				   }
-                   this.objectlist.Add(array);
 				   return array;
 			}
 			else 
@@ -250,20 +251,19 @@ namespace Verso.Protocols.AMF3
   				if (b2) 
 				{
 					className = this.ReadString();
-					if (className != "") this.stringlist.Add(className);
 				}
 				else 
 				{
 					className = (string)this.stringlist[P/2];
 				}               
 
+				this.objectlist.Add(obj);
 				string tref;
 				while ((tref = this.ReadString()) != null && tref.Length > 0)
  				{
 					obj.Add(tref, this.ReadData());					
  				}
 					
-				this.objectlist.Add(obj);
  				return obj;
 			}
 			else 
@@ -282,12 +282,15 @@ namespace Verso.Protocols.AMF3
 			if ((sref & 1)==1) b = true; else b = false;
 			if (b) 
 			{
-				string nullXML = null;
-				return nullXML;
+				byte[] bytes = new byte[sref >> 1];
+				for (int i = 0; i < bytes.Length; i++) bytes[i] = this.ReadByte();
+				string xml = System.Text.Encoding.UTF8.GetString(bytes);
+				this.objectlist.Add(xml);
+				return xml;
 			}
 			else
 			{
-				return (string)this.stringlist[sref/2];
+				return (string)this.objectlist[sref/2];
 			}
 		}        
 	}
