@@ -55,8 +55,15 @@ namespace Outpost.Tests.Verso
 			Assert.Equal("server binary 01020304", Loopback.Next(log));
 			Assert.Equal("client binary 0203", Loopback.Next(log));
 
-			server.SendPingFrame("hi"); // the client answers with a pong carrying the same data
-			Assert.True(SpinWait.SpinUntil(() => { lock (wire) return wire.ToString().EndsWith("8A026869"); }, 20000));
+			server.SendPingFrame("hi"); // the client answers with a pong carrying the same data, masked as every client frame (RFC 6455 5.1)
+			Assert.True(SpinWait.SpinUntil(() =>
+			{
+				string w;
+				lock (wire) w = wire.ToString();
+				if (w.Length < 16 || !w.Substring(w.Length - 16).StartsWith("8A82")) return false;
+				byte[] pong = Convert.FromHexString(w.Substring(w.Length - 16)); // 8A 82, masking key, masked "hi"
+				return (pong[6] ^ pong[2]) == 'h' && (pong[7] ^ pong[3]) == 'i';
+			}, 20000));
 
 			client.Close();
 			var closed = new[] { Loopback.Next(log), Loopback.Next(log) };

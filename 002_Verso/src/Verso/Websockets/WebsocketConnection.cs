@@ -355,6 +355,8 @@ namespace Verso.Protocols.Websockets
 				  	        
 				  	        if (frameDataLength==0)
 				  	        {
+								this.frameData = new byte[0];
+								ProcessFrame();
 								this.state = 0;	
 				  	        }else{
 								this.state = 16;
@@ -464,7 +466,7 @@ namespace Verso.Protocols.Websockets
 			            	break;
 						case 9://Ping
 								byte[] data = frameData;
-								SendFrame(10, true, false, false, data, 0, data.Length);
+								SendFrame(10, true, false, this.isClient, data, 0, data.Length);
 								break;
 						case 10://Pong
 			            	break;
@@ -540,8 +542,13 @@ namespace Verso.Protocols.Websockets
 			if (mask)
 			{
 				byte[] keys = new byte[4];
-				keys[0] = 0; keys[1]=0; keys[2] = 0; keys[3] = 0;
+				RandomNumberGenerator.Create().GetBytes(keys);
 				this.connection.Send(keys, 0 , 4, true);
+				byte[] masked = new byte[length];
+				for (int i = 0; i < length; i++)
+					masked[i] = (byte)(data[offset + i] ^ keys[i % 4]);
+				data = masked;
+				offset = 0;
 			}
 		  	this.connection.Send(data, offset , length, true);
 		}
