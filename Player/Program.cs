@@ -284,7 +284,10 @@ namespace Player
             GameController controller = Root("GameController", null, typeof(GameController)).GetComponent<GameController>();
             // The special weapon button's pointer-up trigger (its prefab's EventTrigger) calls the input manager
             Button special = controller.GetComponentInChildren<SpecialWeaponButtonView>(true).GetComponentInChildren<Button>(true);
-            special.onClick.AddListener(controller.GameInputManager.UISpecialFireButtonUp);
+            EventTrigger trigger = special.gameObject.AddComponent<EventTrigger>();
+            var pointerUp = new EventTrigger.Entry { eventID = EventTriggerType.PointerUp };
+            pointerUp.callback.AddListener(data => controller.GameInputManager.UISpecialFireButtonUp());
+            trigger.triggers.Add(pointerUp);
         }
 
         /// <summary>A level scene: what GameView.ShowGameScene looks up in it (the tile manager, the lightmap data, the sun).</summary>

@@ -140,7 +140,7 @@ namespace Outpost.Tests.Tutorial
                     throwing &= game.UserMercenary.SpecialWeapon.Energy >= 1f;
                     if (!game.IsSpecialFireActive && game.UserMercenary.SpecialWeapon.Energy >= 1f && !throwing)
                     {
-                        controls.SpecialWeaponButtonView.GetComponentInChildren<Button>().onClick.Invoke();
+                        ExecuteEvents.Execute(controls.SpecialWeaponButtonView.GetComponentInChildren<Button>().gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
                         throwing = game.IsSpecialFireActive;
                         break;
                     }
