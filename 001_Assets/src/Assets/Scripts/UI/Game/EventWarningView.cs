@@ -138,7 +138,7 @@ public class EventWarningView : BaseUIView
         tweenInFlow = new GoTweenFlow();
         tweenInFlow.insert(0.5f, growToSizeGoTween);
         tweenInFlow.setOnBeginHandler(OnTweenInFlowBegin);
-        tweenInFlow.setOnCompleteHandler(OnTweenInFlowComplete0);
+        tweenInFlow.setOnCompleteHandler(OnGrowInComplete);
         tweenInFlow.play();
     }
 
@@ -147,7 +147,7 @@ public class EventWarningView : BaseUIView
         EnableCanvas();
     }
 
-    private void OnTweenInFlowComplete0(AbstractGoTween tween)
+    private void OnGrowInComplete(AbstractGoTween tween)
     {
         ClearTweenInFlow();
 
@@ -162,11 +162,11 @@ public class EventWarningView : BaseUIView
         tweenInFlow = new GoTweenFlow();
         tweenInFlow.insert(0f, goToGoTween);
         tweenInFlow.insert(0f, goToBottomGoTween);
-        tweenInFlow.setOnCompleteHandler(OnTweenInFlowComplete1);
+        tweenInFlow.setOnCompleteHandler(OnSlideInComplete);
         tweenInFlow.play();
     }
 
-    private void OnTweenInFlowComplete1(AbstractGoTween tween)
+    private void OnSlideInComplete(AbstractGoTween tween)
     {
         ClearTweenInFlow();
 
@@ -190,11 +190,11 @@ public class EventWarningView : BaseUIView
 
         tweenOutFlow = new GoTweenFlow();
         tweenOutFlow.insert(0f, growToSizeGoTween);
-        tweenOutFlow.setOnCompleteHandler(OnTweenOutFlowComplete0);
+        tweenOutFlow.setOnCompleteHandler(OnShrinkOutComplete);
         tweenOutFlow.play();
     }
 
-    private void OnTweenOutFlowComplete0(AbstractGoTween tween)
+    private void OnShrinkOutComplete(AbstractGoTween tween)
     {
         ClearTweenOutFlow();
 
@@ -214,11 +214,11 @@ public class EventWarningView : BaseUIView
         tweenOutFlow = new GoTweenFlow();
         tweenOutFlow.insert(0f, goToGoTween);
         tweenOutFlow.insert(0f, goToBottomGoTween);
-        tweenOutFlow.setOnCompleteHandler(OnTweenOutFlowComplete1);
+        tweenOutFlow.setOnCompleteHandler(OnSlideOutComplete);
         tweenOutFlow.play();
     }
 
-    private void OnTweenOutFlowComplete1(AbstractGoTween tween)
+    private void OnSlideOutComplete(AbstractGoTween tween)
     {
         ClearTweenOutFlow();
 
