@@ -60,42 +60,42 @@ namespace Pellabex.Outpost.Game.View.UI
 			LocalisationManager.ApplyLocaleId(this.headerText, "mercenary_vote_header");
 			LocalisationManager.ApplyLiteral(this.mercenary0NameText, mercenary0.Name);
 			LocalisationManager.ApplyLiteral(this.mercenary1NameText, mercenary1.Name);
-			Sprite objInFirst0 = AssetManager.LoadFromBundleAndPath<Sprite>(
+			Sprite mercenary0Portrait = AssetManager.LoadFromBundleAndPath<Sprite>(
 				"mercenaries", 
 				string.Format("Assets/Outpost/Textures/Mercenary/{0}_sprite.png", mercenary0.CmClass.PortraitId)
 			);
-			if (objInFirst0 == null)
+			if (mercenary0Portrait == null)
 			{
-				objInFirst0 = AssetManager.LoadFromBundleAndPath<Sprite>(
+				mercenary0Portrait = AssetManager.LoadFromBundleAndPath<Sprite>(
 					"mercenaries", 
 					string.Format("Assets/Outpost/Textures/Mercenary/{0}.png", mercenary0.CmClass.PortraitId)
 				);
 			}
 
-			if (objInFirst0 != null)
+			if (mercenary0Portrait != null)
 			{
-				this.mercenary0Image.sprite = objInFirst0;
+				this.mercenary0Image.sprite = mercenary0Portrait;
 			}
 			else
 			{
 				this.mercenary0Image.gameObject.SetActive(false);
 			}
 
-			Sprite objInFirst1 = AssetManager.LoadFromBundleAndPath<Sprite>(
+			Sprite mercenary1Portrait = AssetManager.LoadFromBundleAndPath<Sprite>(
 				"mercenaries", 
 				string.Format("Assets/Outpost/Textures/Mercenary/{0}_sprite.png", mercenary1.CmClass.PortraitId)
 			);
-			if (objInFirst1 == null)
+			if (mercenary1Portrait == null)
 			{
-				objInFirst1 = AssetManager.LoadFromBundleAndPath<Sprite>(
+				mercenary1Portrait = AssetManager.LoadFromBundleAndPath<Sprite>(
 					"mercenaries", 
 					string.Format("Assets/Outpost/Textures/Mercenary/{0}.png", mercenary1.CmClass.PortraitId)
 				);
 			}
 
-			if (objInFirst1 != null)
+			if (mercenary1Portrait != null)
 			{
-				this.mercenary1Image.sprite = objInFirst1;
+				this.mercenary1Image.sprite = mercenary1Portrait;
 			}
 			else
 			{

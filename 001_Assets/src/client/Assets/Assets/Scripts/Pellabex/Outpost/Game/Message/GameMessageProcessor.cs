@@ -812,13 +812,13 @@ namespace Pellabex.Outpost.Game.Message
                 string betResultJSON = binaryReader.ReadString();
                 if (!string.IsNullOrEmpty(betResultJSON))
                 {
-                    UserBetResultResponseData ubrrd =
+                    UserBetResultResponseData betResult =
                         ReflectionUtils.JsonUtilityFromJsonByType(typeof(UserBetResultResponseData),
                             betResultJSON) as UserBetResultResponseData;
-                    if (ubrrd != null)
+                    if (betResult != null)
                     {
                         UIManager.ShowPopup("bet_result_title".ToLocale(),
-                            ubrrd.TeamBet ? "bet_result_success_body".ToLocale() : "bet_result_failure_body".ToLocale(),
+                            betResult.TeamBet ? "bet_result_success_body".ToLocale() : "bet_result_failure_body".ToLocale(),
                             new[] { "option_accept".ToLocale() });
                     }
                     else
