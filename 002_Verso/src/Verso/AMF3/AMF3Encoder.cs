@@ -7,7 +7,7 @@ namespace Verso.Protocols.AMF3
 {
 	public class AMF3Encoder
 	{
-		private MemoryStream ns;
+		private MemoryStream stream;
 		
 		private byte ReadByte()
 		{
@@ -16,14 +16,14 @@ namespace Verso.Protocols.AMF3
 
 		private void WriteByte(byte b)
 		{
-			ns.WriteByte(b);
+			stream.WriteByte(b);
 		}
 		
 		public byte[] Encode(object obj)
 		{			
-			ns = new MemoryStream();
+			stream = new MemoryStream();
 			WriteData(obj);			
-			return ns.ToArray();
+			return stream.ToArray();
 		}		
 		
 		private void WriteData(object data)
