@@ -63,7 +63,7 @@ namespace Pellabex.Outpost.Game.View
 			if (muzzleFlash == null)
 			{
 				GameObject muzzleFlashPrefab = AssetManager.GetObject<GameObject>(muzzleFlashDefault);
-				GameObject muzzleFlashClone = (GameObject)GameObject.Instantiate(muzzleFlashPrefab);
+				GameObject muzzleFlashClone = GameObject.Instantiate(muzzleFlashPrefab);
 				muzzleFlashClone.transform.localScale = Vector3.one;
 				muzzleFlashClone.transform.SetParent(muzzleLocator);
 				muzzleFlashClone.transform.localPosition = Vector3.zero;

@@ -243,7 +243,7 @@ public class CMWeapon
 		if (HasProjectile)
 		{
 			CMProjectile levelProjectile = configModel.GetProjectileById(ProjectileId, mercenaryLevel);
-			if (levelProjectile != null && (object)levelProjectile != (object)Projectile)
+			if (levelProjectile != null && levelProjectile != Projectile)
 			{
 				Projectile = levelProjectile;
 				Projectile.ApplyLevelModifierReferences(configModel, mercenaryLevel);
@@ -252,7 +252,7 @@ public class CMWeapon
 		if (HasExpireEffect)
 		{
 			CMEffect levelExpireEffect = configModel.GetEffectById(ExpireEffectId, mercenaryLevel);
-			if (levelExpireEffect != null && (object)levelExpireEffect != (object)ExpireEffect)
+			if (levelExpireEffect != null && levelExpireEffect != ExpireEffect)
 			{
 				ExpireEffect = levelExpireEffect;
 				ExpireEffect.ApplyLevelModifierReferences(configModel, mercenaryLevel);
@@ -261,7 +261,7 @@ public class CMWeapon
 		if (HasOwnerEffect)
 		{
 			CMEffect levelOwnerEffect = configModel.GetEffectById(OwnerEffectId, mercenaryLevel);
-			if (levelOwnerEffect != null && (object)levelOwnerEffect != (object)OwnerEffect)
+			if (levelOwnerEffect != null && levelOwnerEffect != OwnerEffect)
 			{
 				OwnerEffect = levelOwnerEffect;
 				OwnerEffect.ApplyLevelModifierReferences(configModel, mercenaryLevel);
@@ -270,7 +270,7 @@ public class CMWeapon
 		if (HasTeamEffect)
 		{
 			CMEffect levelTeamEffect = configModel.GetEffectById(TeamEffectId, mercenaryLevel);
-			if (levelTeamEffect != null && (object)levelTeamEffect != (object)TeamEffect)
+			if (levelTeamEffect != null && levelTeamEffect != TeamEffect)
 			{
 				TeamEffect = levelTeamEffect;
 				TeamEffect.ApplyLevelModifierReferences(configModel, mercenaryLevel);
@@ -279,7 +279,7 @@ public class CMWeapon
 		if (HasEnemyEffect)
 		{
 			CMEffect levelEnemyEffect = configModel.GetEffectById(EnemyEffectId, mercenaryLevel);
-			if (levelEnemyEffect != null && (object)levelEnemyEffect != (object)EnemyEffect)
+			if (levelEnemyEffect != null && levelEnemyEffect != EnemyEffect)
 			{
 				EnemyEffect = levelEnemyEffect;
 				EnemyEffect.ApplyLevelModifierReferences(configModel, mercenaryLevel);
@@ -288,7 +288,7 @@ public class CMWeapon
 		if (HasTriggerEffect)
 		{
 			CMEffect levelTriggerEffect = configModel.GetEffectById(TriggerEffectId, mercenaryLevel);
-			if (levelTriggerEffect != null && (object)levelTriggerEffect != (object)TriggerEffect)
+			if (levelTriggerEffect != null && levelTriggerEffect != TriggerEffect)
 			{
 				TriggerEffect = levelTriggerEffect;
 				TriggerEffect.ApplyLevelModifierReferences(configModel, mercenaryLevel);

@@ -115,7 +115,7 @@ namespace Pellabex.Outpost.UI.View
                 }
                 else if (appUser.ArenaIndex < cmClass.MinArenaIndex || cmClass.IsMystery)
                 {
-                    AddMysteryMercenaryItem((int) cmClass.MinArenaIndex);
+                    AddMysteryMercenaryItem(cmClass.MinArenaIndex);
                 }
                 else
                 {

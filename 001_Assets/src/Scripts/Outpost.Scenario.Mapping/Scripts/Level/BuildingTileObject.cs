@@ -17,7 +17,7 @@ namespace Pellabex.Outpost.Levels
         {
             Senso.Model.Tile tile = TileData;
             byte extra = Pattern[index];
-            tile.Extra |= (byte)(extra & (byte)0x000F);
+            tile.Extra |= (byte)(extra & 0x000F);
             tile.Walkable = false;
             tile.Type = type;
             return tile;

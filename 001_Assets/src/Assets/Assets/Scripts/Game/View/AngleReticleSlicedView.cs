@@ -46,7 +46,7 @@ namespace Pellabex.Outpost.Game.View
                 CollisionPoint collisionPoint;
                 if (ReticleUtils.Raycast(ray, out collisionPoint, range))
                 {
-                    Vector3 hitPoint = new Vector3((float)collisionPoint.TileX, offset.y, (float)collisionPoint.TileZ);
+                    Vector3 hitPoint = new Vector3(collisionPoint.TileX, offset.y, collisionPoint.TileZ);
                     float distance = Vector3.Distance(hitPoint, rayStart);
                     Vector3 scaledDirection = rayDirection * distance + rotatedOffset;
                     vertices[i] = scaledDirection;

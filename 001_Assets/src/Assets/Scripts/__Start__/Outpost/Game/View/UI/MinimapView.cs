@@ -35,7 +35,7 @@ namespace Pellabex.Outpost.Game.View.UI
         [SerializeField] private int animationFrameDivider = 2;
 
         private const int MapBorderSize = 10;
-        private const float MapBorderSizePlus0_5 = (float) MapBorderSize + 0.5f;
+        private const float MapBorderSizePlus0_5 = MapBorderSize + 0.5f;
 
         private MinimapMode mode;
 
@@ -152,8 +152,8 @@ namespace Pellabex.Outpost.Game.View.UI
             yield return new WaitForEndOfFrame();
 
             smallMapPixelsPerUnitX =
-                smallMapRectTransform.sizeDelta.x / (float) mapWidthWithBorder / smallMapZoom;
-            smallMapPixelsPerUnitY = smallMapRectTransform.sizeDelta.y / (float) mapHeightWithBorder / smallMapZoom /
+                smallMapRectTransform.sizeDelta.x / mapWidthWithBorder / smallMapZoom;
+            smallMapPixelsPerUnitY = smallMapRectTransform.sizeDelta.y / mapHeightWithBorder / smallMapZoom /
                                      mapTextureAspectRatio;
 
             kRatioX = mapTextureWidth * smallMapPixelsPerUnitX / mapTexturePixelsPerUnitX;
