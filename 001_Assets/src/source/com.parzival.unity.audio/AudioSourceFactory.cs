@@ -20,8 +20,7 @@ namespace Pellabex.Parzival.Audio
 		public IPoolable Create()
 		{
 			AudioSource audioSource = Object.Instantiate(referenceSource, parent);
-			PoolableAudioSource poolable = new PoolableAudioSource(audioSource, referenceSource);
-			return poolable;
+			return new PoolableAudioSource(audioSource, referenceSource);
 		}
 	}
 }

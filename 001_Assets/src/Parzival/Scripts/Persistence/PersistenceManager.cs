@@ -90,9 +90,7 @@ namespace Pellabex.Parzival.Persistence
         {
             try
             {
-                string fileContent = File.ReadAllText(filePath);
-
-                return fileContent;
+                return File.ReadAllText(filePath);
             }
             catch (Exception e)
             {

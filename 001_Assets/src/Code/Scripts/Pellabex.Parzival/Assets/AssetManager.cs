@@ -271,8 +271,7 @@ namespace Pellabex.Parzival.Assets
         public static T LoadFromBundleAndPath<T>(string bundle, string path) where T : UnityEngine.Object
         {
             AssetBundle assetBundle = GetAssetBundle(bundle);
-            T obj = assetBundle == null ? null : assetBundle.LoadAsset<T>(path);
-            return obj;
+            return assetBundle == null ? null : assetBundle.LoadAsset<T>(path);
         }
 
         public static GameObject LoadFromBundleAndPath(string bundle, string path)

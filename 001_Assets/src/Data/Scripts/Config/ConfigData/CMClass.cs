@@ -147,8 +147,7 @@ namespace Pellabex.Senso.Model.Config
 
 		public CMClass Clone()
 		{
-			CMClass c = this.MemberwiseClone() as CMClass;
-			return c;
+			return this.MemberwiseClone() as CMClass;
 		}
 
 		#endregion

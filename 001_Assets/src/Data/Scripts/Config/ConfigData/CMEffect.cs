@@ -74,8 +74,7 @@ namespace Pellabex.Senso.Model.Config
 
 		public CMEffect Clone()
 		{
-			CMEffect c = this.MemberwiseClone() as CMEffect;
-			return c;
+			return this.MemberwiseClone() as CMEffect;
 		}
 		#endregion
 

@@ -38,9 +38,7 @@ namespace Pellabex.Parzival.Pooling
 
         public virtual IPoolable Pool()
         {
-            var item = Factory.Create();
-
-            return item;
+            return Factory.Create();
         }
 
         public virtual IPoolable Get()

@@ -54,25 +54,21 @@ namespace Pellabex.Parzival.Reflection
             
             memoryStream.Position = 0;
             var sr = new StreamReader(memoryStream);
-            var result = sr.ReadToEnd();
-            return result;
+            return sr.ReadToEnd();
         }
 
         public static object DeserializeJson(Type type, string jsonData, Encoding encoding)
         {
             var serializer = GetDataContractJsonSerializer(type);
             var memoryStream = new MemoryStream(encoding.GetBytes(jsonData));
-            var result = serializer.ReadObject(memoryStream);
-
-            return result;
+            return serializer.ReadObject(memoryStream);
         }
 
         public static T DeserializeObject<T>(Stream stream)
         {
             try
             {
-                var result = (T) binaryFormatter.Deserialize(stream);
-                return result;
+                return (T) binaryFormatter.Deserialize(stream);
             }
             catch (Exception e)
             {

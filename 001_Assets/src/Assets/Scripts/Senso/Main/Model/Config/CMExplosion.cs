@@ -55,8 +55,7 @@ namespace Pellabex.Senso.Model.Config
 
         public CMExplosion Clone()
         {
-            CMExplosion clone = (this.MemberwiseClone() as CMExplosion);
-            return clone;
+            return this.MemberwiseClone() as CMExplosion;
         }
 
         private bool appliedLevelModifierReferences;

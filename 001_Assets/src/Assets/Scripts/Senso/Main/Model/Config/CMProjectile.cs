@@ -82,8 +82,7 @@ namespace Pellabex.Senso.Model.Config
 
         public CMProjectile Clone()
         {
-            CMProjectile clone = (this.MemberwiseClone() as CMProjectile);
-            return clone;
+            return this.MemberwiseClone() as CMProjectile;
         }
 
         private bool appliedLevelModifierReferences;

@@ -244,8 +244,7 @@ namespace Pellabex.Outpost.Game.View.UI
 		{
 			float r = DamageNumberCount * NumberSpreadFactor * 360.0f;
 			float radians = r * Mathf.Deg2Rad;
-			Vector2 result = new Vector2(PositionRadius * Mathf.Sin(radians), PositionRadius * Mathf.Cos(radians));
-			return result;
+			return new Vector2(PositionRadius * Mathf.Sin(radians), PositionRadius * Mathf.Cos(radians));
 		}
 
 		public void OnUpdate(AbstractGoTween tween)

@@ -135,8 +135,7 @@ namespace Pellabex.Outpost.Game.View.UI
 				return;
 			}
 			Vector2 toTarget = targetPosition - position;
-			float magnitude = toTarget.magnitude;
-			float lineLength = magnitude;
+			float lineLength = toTarget.magnitude;
 			lineLength -= stormRadius;
 			if (lineLength > 0f)
 			{

@@ -177,9 +177,7 @@ namespace Pellabex.Outpost.UI.View
             xPText.text = string.Format("{0}/{1}", xp, maxXp);
             levelText.text = userLevel.ToString();
 
-            var fillAmount = (float) xp / maxXp;
-
-            levelSlider.fillAmount = fillAmount;
+            levelSlider.fillAmount = (float) xp / maxXp;
         }
 
         #endregion
