@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
@@ -57,7 +58,7 @@ namespace Pellabex.Outpost.Pooling
             switch (targetScene.buildIndex)
             {
                 // Main
-                case 0:
+                case (int) OutpostScene.Main:
                     RemoveType<Game.View.SupplyItemView>();
                     RemoveType<Game.View.UI.EnergyUpdateView>();
                     RemoveType<Game.View.UI.FragItemView>();
@@ -68,7 +69,7 @@ namespace Pellabex.Outpost.Pooling
                     break;
 
                 // Game
-                case 1:
+                case (int) OutpostScene.Game:
                     AddType<Game.View.SupplyItemView>(new GameObjectPoolTypeSettings(PoolableResetType.ResetOnGet, 10, 20, "Prefabs/Mock/MockSupplyItem", false));
                     AddType<Game.View.UI.EnergyUpdateView>(new GameObjectPoolTypeSettings(PoolableResetType.ResetOnGet, 50, 99, "Prefabs/BattleUI/Universal/EnergyUpdate", true));
                     AddType<Game.View.UI.FragItemView>(new GameObjectPoolTypeSettings(PoolableResetType.ResetOnGet, 5, 10, "Prefabs/BattleUI/Universal/ListItemFrag", true));

@@ -222,7 +222,7 @@ namespace Pellabex.Outpost.Game.View.UI
 				
 				float deltaX = position.x - this.shrinkAreaPosition.x;
 				float deltaZ = position.z - this.shrinkAreaPosition.y;
-				float angle = Mathf.Atan2(deltaZ, deltaX) * 57.29578f + 90f;
+				float angle = Mathf.Atan2(deltaZ, deltaX) * Mathf.Rad2Deg + 90f;
 				this.shrinkCompassTransform.eulerAngles = new Vector3(0f, 0f, 46f + angle);
 			}
 		}

@@ -139,7 +139,7 @@ namespace Pellabex.Outpost.Game.View.UI
 			lineLength -= stormRadius;
 			if (lineLength > 0f)
 			{
-				float angle = Mathf.Atan2(toTarget.y, toTarget.x) * 57.29578f;
+				float angle = Mathf.Atan2(toTarget.y, toTarget.x) * Mathf.Rad2Deg;
 				lineLength += 1f;
 				directionRectTransform.anchoredPosition = position;
 				directionRectTransform.eulerAngles = new Vector3(0f, 0f, angle);
