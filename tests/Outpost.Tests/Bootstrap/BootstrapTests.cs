@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Outpost.Tests.Bootstrap
 {
-    // Issue 5: the start of the app, from Player's scenes to BootstrapComplete, against the backend stand-in.
+    // The start of the app, from Player's scenes to BootstrapComplete, against the backend stand-in.
     public class BootstrapTests
     {
         [Fact]

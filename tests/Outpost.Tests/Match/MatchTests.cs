@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Outpost.Tests.Match
 {
-    // Issue 11 (J18-J20): matchmaking against the game-server stand-in, the networked match on the shared model, the end.
+    // Matchmaking against the game-server stand-in, the networked match on the shared model, the end.
     public class MatchTests
     {
         // A bootstrapped user enters the Game scene in that mode, as the menu's play buttons send it; the match is short

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J11: the arena widget opens the arena ladder, whose mercenaries open their info or say where they
-    // unlock; J12: the shop and guild pages as far as their code goes.
+    // The arena widget opens the arena ladder, whose mercenaries open their info or say where they
+    // unlock; also the shop and guild pages as far as their code goes.
     public class ArenaShopTests
     {
         [Fact]

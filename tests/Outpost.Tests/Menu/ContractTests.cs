@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J7: the contracts panel lists, claims, renews and skips contracts; the contract crate opens.
+    // The contracts panel lists, claims, renews and skips contracts; the contract crate opens.
     public class ContractTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J8: the crate slots (unlock, force with hard currency, open), the free and the victory crate.
+    // The crate slots (unlock, force with hard currency, open), the free and the victory crate.
     public class CrateTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J6: back from a match, the menu bursts the xp gained into the bar; a level gained opens the level-up
+    // Back from a match, the menu bursts the xp gained into the bar; a level gained opens the level-up
     // popup, whose close hands on to the contracts panel, which bursts the contract points the level brought.
     public class MatchReturnTests
     {
@@ -23,7 +23,7 @@ namespace Outpost.Tests.Menu
             MetaMenu.Tap(main, "survivalGameModePlayButton");
             run.RunUntil(() => OutpostApp.Instance.ActiveScene == OutpostScene.Game, "the Game scene");
 
-            // What the match's result brings (the match itself is issue 11's): level 2, then the game exits to the menu
+            // What the match's result brings (the match itself is MatchTests'): level 2, then the game exits to the menu
             lock (run.Backend.Users.Lock)
             {
                 OutpostServer.User stored = Menu.User(run);

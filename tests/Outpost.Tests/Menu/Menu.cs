@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace Outpost.Tests.Menu
 {
-    /// <summary>What the J4-J8 tests read beside MetaMenu's start at the menu: the stored user, a part's state.</summary>
+    /// <summary>What the menu tests read beside MetaMenu's start at the menu: the stored user, a part's state.</summary>
     internal static class Menu
     {
         public static OutpostServer.User User(OutpostRun run) => run.Backend.Users.Get(AppUser.Instance.Id);

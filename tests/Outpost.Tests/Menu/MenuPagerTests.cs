@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J4: the menu's pager, its panels' buttons, and the play buttons into the Game scene.
+    // The menu's pager, its panels' buttons, and the play buttons into the Game scene.
     public class MenuPagerTests
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Outpost.Tests.Menu
 {
     /// <summary>
-    /// A returning user's start at the main menu (J9-J12): the backend holds a named user past the tutorial, set up as
+    /// A returning user's start at the main menu: the backend holds a named user past the tutorial, set up as
     /// its user/create would and changed by setUp, whose id and uid the client kept; then bootstrap runs to the menu.
     /// Parts are tapped as the device stand-in taps them (pointer down, up, click through ExecuteEvents).
     /// </summary>

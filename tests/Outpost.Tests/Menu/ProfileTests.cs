@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J5: the profile widgets show what AppUser holds and follow its changes; the currency buttons head to the shop.
+    // The profile widgets show what AppUser holds and follow its changes; the currency buttons head to the shop.
     public class ProfileTests
     {
         [Fact]

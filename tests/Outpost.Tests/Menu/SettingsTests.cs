@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J10: the settings panel's volumes, secondary joystick, links and language.
+    // The settings panel's volumes, secondary joystick, links and language.
     public class SettingsTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Outpost.Tests.Menu
 {
-    // Issue 10, J9: the squad page selects a mercenary and saves the choice; the info popup upgrades it through
+    // The squad page selects a mercenary and saves the choice; the info popup upgrades it through
     // mercenary/upgrade, or offers the shop; the selection popup.
     public class SquadTests
     {

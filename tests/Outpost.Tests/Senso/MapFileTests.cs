@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Outpost.Tests.Senso
 {
-	// J21: map files read (MapReader) and written (MapWriter), and the World the game builds on a map.
+	// Map files read (MapReader) and written (MapWriter), and the World the game builds on a map.
 	public class MapFileTests
 	{
 		private static string Describe(Shape shape)
@@ -16,7 +16,7 @@ namespace Outpost.Tests.Senso
 		}
 
 		[Fact]
-		public void J21_MapWrittenByMapWriterReadsBackIntoTheSameWorld()
+		public void MapWrittenByMapWriterReadsBackIntoTheSameWorld()
 		{
 			if (Isolated.Run(this)) return;
 			using SensoModel model = SensoModel.Load();

@@ -206,7 +206,7 @@ namespace Outpost.Tests.Senso
 		}
 
 		[Fact]
-		public void J22_SuppliedCrateFallsOpensAndItsLootIsPickedUp()
+		public void SuppliedCrateFallsOpensAndItsLootIsPickedUp()
 		{
 			if (Isolated.Run(this)) return;
 			using SensoModel model = SensoModel.Load();

@@ -21,11 +21,11 @@ using Xunit;
 
 namespace Outpost.Tests.Services
 {
-    // Issue 5: the services that start-up wires (localisation, audio, notifications, analytics, asset bundles), each
+    // The services that start-up wires (localisation, audio, notifications, analytics, asset bundles), each
     // reached from the start of the program against the backend stand-in.
     public class ServicesTests
     {
-        // J13 //////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // Localisation /////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
         public void SavedLanguageChoiceWinsOverTheSystemLanguage()
@@ -88,7 +88,7 @@ namespace Outpost.Tests.Services
             }
         }
 
-        // J14 //////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // Audio ////////////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
         public void VolumesSetInTheSettingsAreKeptForTheNextStart()
@@ -160,7 +160,7 @@ namespace Outpost.Tests.Services
             Assert.DoesNotContain(OutpostRun.FindAll<AudioSource>(), s => s.clip != null && s.clip.name == "sfx_explosion");
         }
 
-        // J15 //////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // Notifications ////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
         public void AllowingNotificationsSchedulesRemindersAndSendsThePushToken()
@@ -208,7 +208,7 @@ namespace Outpost.Tests.Services
             Assert.True(PlayerPrefs.HasKey(NotificationManager.ShortReminderNotificationKey));
         }
 
-        // J16 //////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // Analytics ////////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
         public void GameEventsReachFirebaseAndUnityAnalytics()
@@ -230,7 +230,7 @@ namespace Outpost.Tests.Services
             Assert.Equal("1", record.Data["u:level"]);
         }
 
-        // J17 //////////////////////////////////////////////////////////////////////////////////////////////////////////
+        // Asset bundles ////////////////////////////////////////////////////////////////////////////////////////////////
 
         [Fact]
         public void AssetBundlesDownloadOnceThenLoadFromTheCache()

@@ -22,7 +22,7 @@ using Joystick = com.just.joystick.Joystick;
 
 namespace Outpost.Tests.Tutorial
 {
-    // Issue 9 (J3): the offline tutorial a named new user plays, from Player's start to the menu, driven by the device's input.
+    // The offline tutorial a named new user plays, from Player's start to the menu, driven by the device's input.
     public class TutorialTests
     {
         private readonly List<TutorialState> states = new List<TutorialState>();
