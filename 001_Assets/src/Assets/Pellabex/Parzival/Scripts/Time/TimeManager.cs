@@ -125,7 +125,7 @@ namespace Pellabex.Parzival.Time
 				if (coroutineManager != null) coroutineManager.StopExternalCoroutine(timerCoroutineMap[timerId]);
 				timerCoroutineMap.Remove(timerId);
 			}
-			ProcessTimer0(timerId, intervalSeconds);
+			StartTimerCoroutine(timerId, intervalSeconds);
 		}
 
 		/// <summary>
@@ -233,13 +233,13 @@ namespace Pellabex.Parzival.Time
 		}
 
 		
-		private static void ProcessTimer0(string timerId, float intervalSeconds)
+		private static void StartTimerCoroutine(string timerId, float intervalSeconds)
 		{
-			var coroutine = CoroutineManager.Instance.StartExternalCoroutine(ProcessTimer1(timerId, intervalSeconds));
+			var coroutine = CoroutineManager.Instance.StartExternalCoroutine(TimerCoroutine(timerId, intervalSeconds));
 			timerCoroutineMap[timerId] = coroutine;
 		}
 
-		private static IEnumerator ProcessTimer1(string timerId, float intervalSeconds)
+		private static IEnumerator TimerCoroutine(string timerId, float intervalSeconds)
 		{
 			yield return new WaitForSecondsRealtime(intervalSeconds);
 			timerCoroutineMap.TryGetValue(timerId, out var coroutine);
@@ -256,7 +256,7 @@ namespace Pellabex.Parzival.Time
 				}
 			}
 
-			if (timerCoroutineMap.TryGetValue(timerId, out var current) && current == coroutine) ProcessTimer0(timerId, intervalSeconds);
+			if (timerCoroutineMap.TryGetValue(timerId, out var current) && current == coroutine) StartTimerCoroutine(timerId, intervalSeconds);
 		}
 
 		public static void Log(object message)
