@@ -300,7 +300,7 @@ namespace Pellabex.Outpost
 			popupView.OptionSelected -= ErrorPopupViewOnOptionSelected;
 
 			// Go back one step in bootstrap and try again
-			BootstrapManager.BootstrapFrom((BootstrapStep)((BootstrapStep)popupView.ExtraData - 1));
+			BootstrapManager.BootstrapFrom((BootstrapStep)popupView.ExtraData - 1);
 		}
 		
 		public void SwitchScene(OutpostScene scene, ISceneData sceneData)

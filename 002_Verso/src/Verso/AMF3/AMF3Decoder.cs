@@ -63,9 +63,7 @@ namespace Verso.Protocols.AMF3
 		{
 			stringlist = new List<String>();
 			objectlist = new List<object>();
-			object obj = ReadData();
-			
-			return obj;
+			return ReadData();
 		}
 		
 		private object ReadData()
@@ -137,8 +135,7 @@ namespace Verso.Protocols.AMF3
 			if (bc == 3 && (d & 0x10000000) != 0)
      	        d |= 0xE0000000;
 
-			int n = (int) d;
-			return n;
+			return (int) d;
 		}
 		
 	    private double ReadFloat()
@@ -147,8 +144,7 @@ namespace Verso.Protocols.AMF3
             for (int i = 0; i < 8; ++i)
                 bits = (bits * 256) + this.ReadByte();
 
-            double value = BitConverter.Int64BitsToDouble(bits);
-            return value;
+            return BitConverter.Int64BitsToDouble(bits);
         }
 
         private string ReadString()
@@ -217,8 +213,7 @@ namespace Verso.Protocols.AMF3
                    this.objectlist.Add(array);
   				   for (i=0; i<P; i++) 
    				   {
-   				       object asd = this.ReadData();
-   				       array.Add(asd);
+   				       array.Add(this.ReadData());
     				   }
 				   return array;
 			}
@@ -254,7 +249,7 @@ namespace Verso.Protocols.AMF3
 				}
 				else 
 				{
-					className = (string)this.stringlist[P/2];
+					className = this.stringlist[P/2];
 				}               
 
 				this.objectlist.Add(obj);

@@ -47,7 +47,7 @@ namespace Pellabex.Outpost.Game.Message
                 game.Shared_DestroyEntity(entityId);
                 return;
             }
-            int crateType = (int)crate.CmCrate.Type;
+            int crateType = crate.CmCrate.Type;
             if (crateType == CrateTypeEnergy)
             {
                 if (requesterId != NoRequesterId)

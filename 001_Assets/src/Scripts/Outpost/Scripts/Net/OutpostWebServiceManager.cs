@@ -134,15 +134,13 @@ namespace Pellabex.Outpost.Net
 			{
 				case "maintenance":
 					processed = true;
-					PopupView mPopupView = UIManager.ShowPopup("maintenance_title".ToLocale(), "maintenance_locale".ToLocale(), new Locale[]{});
-					mPopupView.DisableClose();
+					UIManager.ShowPopup("maintenance_title".ToLocale(), "maintenance_locale".ToLocale(), new Locale[]{}).DisableClose();
 					break;
 				case "sync":
 					break;
 				case "ban":
 					processed = true;
-					var mPopupView2 = UIManager.ShowPopup("ban_title".ToLocale(), "ban_locale".ToLocale(), new Locale[]{});
-					mPopupView2.DisableClose();
+					UIManager.ShowPopup("ban_title".ToLocale(), "ban_locale".ToLocale(), new Locale[]{}).DisableClose();
 					break;
 			}
 

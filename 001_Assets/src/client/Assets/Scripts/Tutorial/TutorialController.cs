@@ -728,8 +728,7 @@ namespace Pellabex.Outpost.Tutorial
         private bool CheckTarget()
         {
             float distance = Point.DistanceXZ(this.userMercenary.Collider.Position, this.targetPosition);
-            bool reached = distance < this.targetRadius;
-            return reached;
+            return distance < this.targetRadius;
         }
 
         private Mercenary AddFriend(int mercenaryId, string classId, float energy, Point position)

@@ -65,8 +65,7 @@ namespace Pellabex.Parzival.Reflection
                 JsonUtilityFromJsonGenericMethodInfoMap[type] = jsonUtilityFromJsonMethodInfo.MakeGenericMethod(type);
             }
 
-            var result = JsonUtilityFromJsonGenericMethodInfoMap[type].Invoke(null, new object[] {data});
-            return result;
+            return JsonUtilityFromJsonGenericMethodInfoMap[type].Invoke(null, new object[] {data});
         }
     }
 }
