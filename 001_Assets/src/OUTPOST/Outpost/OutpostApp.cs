@@ -139,7 +139,7 @@ namespace Pellabex.Outpost
 			switch (index)
 			{
 				// Main
-				case 0:
+				case (int) OutpostScene.Main:
 				{
 					if (Bootstrapped)
 					{
@@ -370,13 +370,13 @@ namespace Pellabex.Outpost
 			// Stop menu music 
 			OutpostAudioManager.StopMusic(0.5f);
 			
-			SceneManager.LoadSceneAsync(1, UnityEngine.SceneManagement.LoadSceneMode.Additive, false, OnGameSceneLoadComplete, OnGameSceneLoadProgress);
+			SceneManager.LoadSceneAsync((int) OutpostScene.Game, UnityEngine.SceneManagement.LoadSceneMode.Additive, false, OnGameSceneLoadComplete, OnGameSceneLoadProgress);
 		}
 
 		private void OnGameSceneLoadComplete(UnityEngine.SceneManagement.Scene scene)
 		{
 			// Fix scene issue where sometimes the game scene isn't set to be the active scene
-			UnityEngine.SceneManagement.SceneManager.SetActiveScene(UnityEngine.SceneManagement.SceneManager.GetSceneByBuildIndex(1));
+			UnityEngine.SceneManagement.SceneManager.SetActiveScene(UnityEngine.SceneManagement.SceneManager.GetSceneByBuildIndex((int) OutpostScene.Game));
 		}
 		
 		private void OnGameSceneLoadProgress(float progress, AsyncOperation asyncOperation)

@@ -86,7 +86,7 @@ namespace Pellabex.Outpost.UI.View
                 return;
             }
 
-            if (((Scene)object0).buildIndex == 0)
+            if (((Scene)object0).buildIndex == (int) OutpostScene.Main)
             {
                 SetOldPropertyValues();
                 return;
