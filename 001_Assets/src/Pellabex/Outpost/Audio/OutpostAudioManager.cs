@@ -196,15 +196,6 @@ namespace Pellabex.Outpost.Audio
             }
         }
 
-        private static void OnMusicFadeOutTweenComplete(AbstractGoTween tween)
-        {
-            if (musicPoolableAudioSource != null)
-            {
-                musicPoolableAudioSource.Return();
-                musicPoolableAudioSource = null;
-            }
-        }
-        
         public static void PlayEffect(string name, Vector3 position, AudioSourceType sourceType, string groupName = null, int priority = -1)
         {
             PoolableAudioSource audioSource = AudioManager.Instance.Play(name, sourceType, groupName, false, priority);

@@ -84,13 +84,19 @@ namespace Pellabex.Outpost.Levels
                 outTranches.Add(new List<ColorEntry>());
             }
 
+            CreatePool();
+            
+            StartCoroutine(UpdateAll());
+        }
+
+        // The shake particles' pool, once the prefab is set (in the prefab, or later by SetShakeParticlesPrefab)
+        private void CreatePool()
+        {
             if (pool == null && shakeParticlesPrefab != null)
             {
                 var sceneryFactory = new SceneryFactory(shakeParticlesPrefab);
                 pool = new PoolManager(string.Empty, sceneryFactory, PoolableResetType.ResetOnGet, 30u, 99u);
             }
-            
-            StartCoroutine(UpdateAll());
         }
 
         private IEnumerator UpdateAll()
@@ -302,12 +308,8 @@ namespace Pellabex.Outpost.Levels
             // randomize shaking a bit
             if (Random.value <= 0.6f) return;
 
-            if (pool == null)
-            {
-                if (shakeParticlesPrefab == null) return;
-                var sceneryFactory = new SceneryFactory(shakeParticlesPrefab);
-                pool = new PoolManager(string.Empty, sceneryFactory, PoolableResetType.ResetOnGet, 30u, 99u);
-            }
+            CreatePool();
+            if (pool == null) return;
             
             var particles = pool.Get() as ParticleView;
             if (particles == null) return;
