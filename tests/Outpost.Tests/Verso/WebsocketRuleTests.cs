@@ -48,6 +48,13 @@ namespace Outpost.Tests.Verso
 				Thread.Sleep(20);
 			}
 			Assert.Equal("300 0 5", Loopback.Next(log));
+
+			// A frame declaring 2^32 + 5 bytes: the server closes with 1009 (too big) and hangs up
+			raw.Send(new byte[] { 0x82, 0x80 | 127, 0, 0, 0, 1, 0, 0, 0, 5, 1, 2, 3, 4 });
+			var close = new byte[4];
+			for (int got = 0; got < 4; ) got += raw.Receive(close, got, 4 - got, SocketFlags.None);
+			Assert.Equal(new byte[] { 0x88, 2, 0x03, 0xF1 }, close);
+			Assert.Equal(0, raw.Receive(new byte[16]));
 			raw.Close();
 		}
 

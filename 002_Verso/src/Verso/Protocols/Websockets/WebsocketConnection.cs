@@ -25,7 +25,8 @@ namespace Verso.Protocols.Websockets
 		private bool binaryMode = false;
 		
 		private byte state = 0;
-		private int frameDataLength = 0;
+		private const int MAX_FRAME_LENGTH = 16 * 1024 * 1024;
+		private long frameDataLength = 0;
 		private byte[] frameData;
 		private int frameDataIndex;
 		
@@ -334,6 +335,15 @@ namespace Verso.Protocols.Websockets
 				  	  	  	break;
 				  	  case 11:
 				  	        frameDataLength = (frameDataLength << 8) + dataByte;
+				  	        if (frameDataLength < 0 || frameDataLength > MAX_FRAME_LENGTH)	//a length we won't hold: fail the connection (1009: too big)
+				  	        {
+				  	        	if (this.OnError!=null)
+				  	        		OnError(this,"Frame of " + (ulong)frameDataLength + " bytes is over the limit");
+				  	        	this.binaryMode = false;
+				  	        	SendCloseFrame(1009);
+				  	        	this.connection.Close();
+				  	        	return;
+				  	        }
 				  	  		if (mask)	//If we have the masking key, read it
 								this.state = 12;
 							else  //else, data starts reading the received data
@@ -365,7 +375,7 @@ namespace Verso.Protocols.Websockets
 							}
 				  	  	  	break;
 				  	  case 16:
-				  	  		int length = Math.Min(data.Length - i, frameDataLength - frameDataIndex);
+				  	  		int length = (int)Math.Min(data.Length - i, frameDataLength - frameDataIndex);
 				  	  		Buffer.BlockCopy(data, i, frameData, frameDataIndex, length);
 				  	  		frameDataIndex +=length;
 				  	  		i+=(length-1);
