@@ -70,6 +70,26 @@ namespace Outpost.Tests.Verso
 		}
 
 		[Fact]
+		public void DecoderReadsByteArraysVectorsAndDictionariesAndWhatFollowsThem()
+		{
+			var bytes = new List<byte> { 9, 0x0D, 1 }; // array of 6 dense items
+			bytes.AddRange(new byte[] { 12, 0x05, 7, 8 }); // ByteArray [7, 8]
+			bytes.AddRange(new byte[] { 13, 0x05, 0, 0xFF, 0xFF, 0xFF, 0xFE, 0, 0, 1, 0 }); // Vector.<int> [-2, 256]
+			bytes.AddRange(new byte[] { 14, 0x03, 0, 0xFF, 0xFF, 0xFF, 0xFE }); // Vector.<uint> [4294967294]
+			bytes.AddRange(new byte[] { 15, 0x03, 1 }); // Vector.<Number> [0.5], fixed
+			bytes.AddRange(BitConverter.GetBytes(0.5).Reverse());
+			bytes.AddRange(new byte[] { 16, 0x03, 0, 0x01, 6, 0x03, (byte)'x' }); // Vector.<*> ["x"]
+			bytes.AddRange(new byte[] { 17, 0x03, 0, 4, 1, 6, 0x03, (byte)'y' }); // Dictionary {1: "y"}
+			var list = (List<object>)Decode(bytes.ToArray());
+			Assert.Equal(new byte[] { 7, 8 }, list[0]);
+			Assert.Equal(new List<object> { -2, 256 }, list[1]);
+			Assert.Equal(new List<object> { 4294967294u }, list[2]);
+			Assert.Equal(new List<object> { 0.5 }, list[3]);
+			Assert.Equal(new List<object> { "x" }, list[4]);
+			Assert.Equal("y", ((Dictionary<object, object>)list[5])[1]);
+		}
+
+		[Fact]
 		public void ObjectChannelCarriesObjectsBothWays()
 		{
 			var leftGot = new BlockingCollection<object>();

@@ -17,6 +17,8 @@ namespace Verso.Protocols.AMF3
 		
 		private byte[] currentData = null;
 
+		private bool closed = false;
+
 		public AMF3Decoder()
 		{
 			incomingData = new Queue<byte[]>();
@@ -32,6 +34,8 @@ namespace Verso.Protocols.AMF3
 					lock (sync)
 					{
 						dataAvailable = incomingData.Count > 0;
+						if (!dataAvailable && closed)
+							throw new ObjectDisposedException("AMF3Decoder");
 					}
 					Thread.Sleep(1);
 				}
@@ -59,6 +63,15 @@ namespace Verso.Protocols.AMF3
 			}
 		}
 		
+		//No more data will come: once what was added is read, reading throws ObjectDisposedException
+		public void Close()
+		{
+			lock (sync)
+			{
+				closed = true;
+			}
+		}
+
 		public object Decode()
 		{
 			stringlist = new List<String>();
@@ -106,6 +119,18 @@ namespace Verso.Protocols.AMF3
 				case 7: //XMLDocument
 				case 11: //XML string
 					data = ReadXMLString();
+					break;
+				case 12: //ByteArray
+					data = ReadByteArray();
+					break;
+				case 13: //Vector of int
+				case 14: //Vector of uint
+				case 15: //Vector of double
+				case 16: //Vector of objects
+					data = ReadVector(type);
+					break;
+				case 17: //Dictionary
+					data = ReadDictionary();
 					break;
 			}
 
@@ -288,5 +313,58 @@ namespace Verso.Protocols.AMF3
 				return (string)this.objectlist[sref/2];
 			}
 		}        
+
+		private byte[] ReadByteArray()
+		{
+			int bref = this.ReadInt();
+			if ((bref & 1)==1)
+			{
+				byte[] bytes = new byte[bref >> 1];
+				this.objectlist.Add(bytes);
+				for (int i = 0; i < bytes.Length; i++) bytes[i] = this.ReadByte();
+				return bytes;
+			}
+			else return (byte[])this.objectlist[bref/2];
+		}
+
+		//A vector's items are 4-byte ints or uints, 8-byte doubles, or values after the item type's name
+		private List<object> ReadVector(byte type)
+		{
+			int vref = this.ReadInt();
+			if ((vref & 1)==0) return (List<object>)this.objectlist[vref/2];
+
+			List<object> vector = new List<object>();
+			this.objectlist.Add(vector);
+			this.ReadByte(); //fixed length
+			if (type == 16) this.ReadString();
+			for (int i = 0; i < vref >> 1; i++)
+			{
+				if (type == 15) vector.Add(this.ReadFloat());
+				else if (type == 16) vector.Add(this.ReadData());
+				else
+				{
+					UInt32 u = 0;
+					for (int j = 0; j < 4; j++) u = (u << 8) + this.ReadByte();
+					if (type == 13) vector.Add((int)u); else vector.Add(u);
+				}
+			}
+			return vector;
+		}
+
+		private Dictionary<object, object> ReadDictionary()
+		{
+			int dref = this.ReadInt();
+			if ((dref & 1)==0) return (Dictionary<object, object>)this.objectlist[dref/2];
+
+			Dictionary<object, object> dictionary = new Dictionary<object, object>();
+			this.objectlist.Add(dictionary);
+			this.ReadByte(); //weak keys
+			for (int i = 0; i < dref >> 1; i++)
+			{
+				object key = this.ReadData();
+				dictionary[key] = this.ReadData();
+			}
+			return dictionary;
+		}
 	}
 }
