@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace Verso.Protocols.AMF3
@@ -14,6 +15,7 @@ namespace Verso.Protocols.AMF3
 		{
 			this.connection = connection;
 			connection.OnDataReceived += this.Connection_OnDataReceived;
+			connection.OnConnectionClosed += this.Connection_OnConnectionClosed;
 			encoder = new AMF3Encoder();
 			decoder = new AMF3Decoder();
 			
@@ -24,11 +26,18 @@ namespace Verso.Protocols.AMF3
 
 		private void DecodingThread()
 		{
-			while (true)
+			try
 			{
-				object obj = decoder.Decode();
+				while (true)
+				{
+					object obj = decoder.Decode();
 
-				connection.GetTaskQueue().AddTask(new Task(this, TASK_OBJECT, obj));
+					connection.GetTaskQueue().AddTask(new Task(this, TASK_OBJECT, obj));
+				}
+			}
+			catch (ObjectDisposedException)
+			{
+				//the connection closed and its data is decoded
 			}
 		}
 
@@ -48,6 +57,13 @@ namespace Verso.Protocols.AMF3
 		private void Connection_OnDataReceived(Connection connection, byte[] data)
 		{
 			this.decoder.AddData(data);
+		}
+
+		private void Connection_OnConnectionClosed(Connection connection)
+		{
+			connection.OnDataReceived -= this.Connection_OnDataReceived;
+			connection.OnConnectionClosed -= this.Connection_OnConnectionClosed;
+			this.decoder.Close();
 		}
 
 		
