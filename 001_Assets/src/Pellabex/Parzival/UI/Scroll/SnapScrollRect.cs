@@ -65,6 +65,8 @@ namespace Pellabex.Parzival.UI.Scroll
 		{
 			if (!interactable) return;
 			
+			base.OnEndDrag(eventData); // before the snap, which turns interactable off
+			
 			if (snapThreshold > 0f)
 			{
 				var absolute = Mathf.Abs(horizontalNormalizedPosition - dragHorizontalNormalizedPosition);
@@ -90,8 +92,6 @@ namespace Pellabex.Parzival.UI.Scroll
 				var itemIndex = Mathf.RoundToInt(horizontalNormalizedPosition / normalizedStep);
 				SetItemIndex(itemIndex);
 			}
-			
-			base.OnEndDrag(eventData);
 		}
 
 		public void SetItemIndex(int itemIndex)
