@@ -59,7 +59,7 @@ namespace Pellabex.Outpost.Game.Message
 
             var enteringUser = binaryReader.ReadBoolean();
             var enterPoint = binaryReader.ReadPoint();
-            var vehicle = new Vehicle(0,null,0,0,null);
+            var vehicle = game.GetEntity(vehicleId) as Vehicle;
             if (vehicle != null)
             {
                 var mercenary = game.GetMercenary(mercenaryId);
@@ -91,7 +91,7 @@ namespace Pellabex.Outpost.Game.Message
             var vehicleId = binaryReader.ReadInt32();
             var mercenaryId = binaryReader.ReadInt32();
 
-            var vehicle = new Vehicle(0,null,0,0,null);
+            var vehicle = game.GetEntity(vehicleId) as Vehicle;
             if (vehicle != null)
             {
                 var mercenary = game.GetMercenary(mercenaryId);
